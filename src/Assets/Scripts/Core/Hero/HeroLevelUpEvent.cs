@@ -1,0 +1,9 @@
+public struct HeroLevelUpEvent
+{
+    public int LevelUpCount;
+
+    public HeroLevelUpEvent(int levelUpCount)
+    {
+        LevelUpCount = levelUpCount;
+    }
+}

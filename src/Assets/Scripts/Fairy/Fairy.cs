@@ -1,0 +1,347 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Rewards;
+using Talents;
+using UniRx;
+using UniRx.Diagnostics;
+using UnityEngine;
+
+public class Fairy : DisposableBase
+{
+    static readonly UniRx.Diagnostics.Logger logger = new UniRx.Diagnostics.Logger("Fairy");
+
+    RewardInbox inbox;
+    HeroInventory heroInventory;
+    DropInbox dropInbox;
+    IServiceProvider services;
+
+    ReadOnlyReactiveProperty<bool> enabled;
+
+    Subject<IReward> expired;
+
+    public Fairy(
+        RewardInbox inbox,
+        HeroInventory heroInventory,
+        DropInbox dropInbox,
+        IScheduler scheduler,
+        IServiceProvider services)
+    {
+        this.inbox = inbox;
+        this.heroInventory = heroInventory;
+        this.dropInbox = dropInbox;
+        this.services = services;
+
+        inbox.Clear(); // クリーンビルドするとゴミ箱の中に妖精が残るので
+
+        enabled = MessageBroker.Default.ObserveAgreedVotes<FairyDisableVote>()
+            .Select(disableVotes => !disableVotes.Any()).ToReadOnlyReactiveProperty(true).AddTo(Disposables);
+
+        enabled.Select(x => x ? Observable.RepeatSafe(Observable.Defer(() =>
+        {
+            var interval = GetFairyInterval();
+            logger.LogFormatLazy("fairy timer={0} sec", interval.TotalSeconds);
+
+            return Observable.Timer(interval, scheduler).AsUnitObservable();
+        })) : Observable.Never<Unit>())
+            .Switch()
+            .Subscribe(_ =>
+        {
+            if (inbox.Rewards.Count >= 1)
+            {
+                logger.Log("fairy skipped");
+                return;
+            }
+
+            var reward = GetRandomReward();
+            if (reward != null)
+            {
+                logger.LogFormatLazy("fairy gift={0}", reward);
+                inbox.Add(reward);
+            
+                MessageBroker.Default.Publish(FairyGiftEvent.Default); // ビューぽんお知らせ
+            }
+        }).AddTo(Disposables);
+
+        enabled.Subscribe(x =>
+        {
+            if (!x)
+            {
+                inbox.Clear();
+            }
+        }).AddTo(Disposables);
+
+        // 30秒経っても捕まえていない場合は期限切れ報酬を発行
+        inbox.ObserveAdd().Delay(TimeSpan.FromSeconds(30), scheduler).Subscribe(reward =>
+        {
+            if (expired != null)
+            {
+                expired.OnNext(reward);
+            }
+        }).AddTo(Disposables);
+    }
+
+    /// <summary>どこかにいる妖精が持っているギフト達。images/gift/</summary>
+    public RewardInbox Inbox
+    {
+        get { return inbox; }
+    }
+
+    public IObservable<IReward> ObserveExpired()
+    {
+        return (expired ?? (expired = new Subject<IReward>().AddTo(Disposables)));
+    }
+
+    static TimeSpan GetFairyInterval()
+    {
+        var interval = TimeSpan.FromSeconds(180);
+        return interval;
+    }
+
+    IReward GetRandomReward()
+    {
+        int goldRange, videoToGoldRange, diamondRange, videoToDiamondRange, videoToManaRange, videoToRuneRange, skillRange;
+        var statistics = (Statistics)services.GetService(typeof(Statistics));
+        var stageProgress = (StageProgress)services.GetService(typeof(StageProgress));
+        if (statistics.PrestigeCount.Value == 0)
+        {
+            // 初転生前
+            goldRange = 10;
+            videoToGoldRange = 35;
+            diamondRange = 10;
+            videoToDiamondRange = 15;
+            videoToManaRange = 0;
+            videoToRuneRange = 10;
+            skillRange = 20;
+        }
+        else
+        {
+            var stageHp = StageProgress.GetZakoHP(stageProgress.Round.Value);
+            var mobLifeTurnCount = stageHp / heroInventory.PartyDps.Value;
+            if (mobLifeTurnCount < 5)
+            {
+                goldRange = 10;
+                videoToGoldRange = 0;
+                diamondRange = 10;
+                videoToDiamondRange = 40;
+                videoToManaRange = 10;
+                videoToRuneRange = 10;
+                skillRange = 20;
+            }
+            else
+            {
+                goldRange = 10;
+                videoToGoldRange = 30;
+                diamondRange = 10;
+                videoToDiamondRange = 10;
+                videoToManaRange = 10;
+                videoToRuneRange = 10;
+                skillRange = 20;
+            }
+        }
+        var rand = UnityEngine.Random.Range(0, 100);
+        logger.LogFormatLazy("fairy rand={0}", rand);
+        if ((rand -= goldRange) < 0)
+        {
+            return this.GoldReward();
+        }
+        if ((rand -= videoToGoldRange) < 0)
+        {
+            return this.GoldRewardWithVideo();
+        }
+        if ((rand -= diamondRange) < 0)
+        {
+            return this.DiamondReward();
+        }
+        if ((rand -= videoToDiamondRange) < 0)
+        {
+            return this.DiamondRewardWithVideo();
+        }
+        if ((rand -= videoToManaRange) < 0)
+        {
+            return this.ManaRewardWithVideo();
+        }
+        if ((rand -= videoToRuneRange) < 0)
+        {
+            return this.RuneRewardWithVideo();
+        }
+
+        var skillFuncs = new List<Func<IReward>>();
+        if (heroInventory.ItemsForIds.ContainsKey("hero_mary"))
+        {
+            skillFuncs.Add(() => GlareBloom());
+        }
+        if (heroInventory.ItemsForIds.ContainsKey("hero_josef"))
+        {
+            skillFuncs.Add(() => DeadlyChop());
+        }
+        if (heroInventory.ItemsForIds.ContainsKey("hero_phynn"))
+        {
+            skillFuncs.Add(() => SongOfSpirits());
+        }
+        if (heroInventory.ItemsForIds.ContainsKey("hero_sylvia"))
+        {
+            skillFuncs.Add(() => CureEtoile());
+        }
+        if (heroInventory.ItemsForIds.ContainsKey("hero_ken"))
+        {
+            skillFuncs.Add(() => RagingPower());
+        }
+        if (heroInventory.ItemsForIds.ContainsKey("hero_yaito"))
+        {
+            skillFuncs.Add(() => GoldSteel());
+        }
+        if (skillFuncs.Count >= 1)
+        {
+            return skillFuncs[UnityEngine.Random.Range(0, skillFuncs.Count)]();
+        }
+
+        return null;
+    }
+
+    FairyGift GoldReward()
+    {
+        var stageProgress = (StageProgress)services.GetService(typeof(StageProgress));
+        var globalTalentOwner = (IGlobalTalentOwner)services.GetService(typeof(IGlobalTalentOwner));
+        var gold = new Gold((stageProgress.BaseGold.Value * 10)
+            .AddTalentsAsPercent<IncreaseFairyGold>(globalTalentOwner));
+        var goldWallet = (GoldWallet)services.GetService(typeof(GoldWallet));
+        var reward = new FairyGift(new DropGold(gold, 20, "FAIRY", goldWallet, dropInbox), false);
+        return reward;
+    }
+
+    FairyGift GoldRewardWithVideo()
+    {
+        var stageProgress = (StageProgress)services.GetService(typeof(StageProgress));
+        var globalTalentOwner = (IGlobalTalentOwner)services.GetService(typeof(IGlobalTalentOwner));
+        var stageBaseGold50 = stageProgress.BaseGold.Value * 50;
+        var mobGold20 = stageProgress.GetZakoGold(globalTalentOwner) * 20;
+        var bossGold3 = StageProgress.GetBossGold(
+            stageProgress.Round.Value, globalTalentOwner) * 3;
+        var max = new[] { stageBaseGold50, mobGold20, bossGold3 }.Max();
+        logger.LogLazy(() =>
+        {
+            return string.Format(
+                "stageBaseGold50={0}, mobGold20={1}, bossGold3={2}, max={3}",
+                NumberFormatter.ToString(stageBaseGold50),
+                NumberFormatter.ToString(mobGold20),
+                NumberFormatter.ToString(bossGold3),
+                NumberFormatter.ToString(max));
+        });
+        var gold = new Gold(max.AddTalentsAsPercent<IncreaseFairyGold>(globalTalentOwner));
+        var goldWallet = (GoldWallet)services.GetService(typeof(GoldWallet));
+        var reward = new FairyGift(new DropGold(gold, 40, "FAIRY_VIDEO", goldWallet, dropInbox), true);
+        return reward;
+    }
+
+    FairyGift ManaRewardWithVideo()
+    {
+        var statistics = (Statistics)services.GetService(typeof(Statistics));
+        int manaAmount;
+        if (statistics.MaxRound.Value < 300)
+        {
+            manaAmount = 1;
+        }
+        else if (statistics.MaxRound.Value < 500)
+        {
+            manaAmount = 2;
+        }
+        else
+        {
+            manaAmount = 3;
+        }
+        var gold = new Mana(manaAmount);
+        var manaWallet = (ManaWallet)services.GetService(typeof(ManaWallet));
+        var reward = new FairyGift(new Rewards.Mana(gold, manaWallet, "FAIRY"), true);
+        return reward;
+    }
+
+    FairyGift RuneRewardWithVideo()
+    {
+        var rune = new TapMonster.Rune(1);
+        var runeWallet = (TapMonster.RuneWallet)services.GetService(typeof(TapMonster.RuneWallet));
+        var reward = new FairyGift(new Rewards.Rune(rune, runeWallet, "FAIRY"), true);
+        return reward;
+    }
+
+    FairyGift DiamondReward()
+    {
+        var diamondWallet = (DiamondWallet)services.GetService(typeof(DiamondWallet));
+        var reward = new FairyGift(new DropDiamonds(Diamond.CreateFreeDiamonds(1), "FAIRY", diamondWallet, dropInbox), false);
+        return reward;
+    }
+
+    FairyGift DiamondRewardWithVideo()
+    {
+        var diamondWallet = (DiamondWallet)services.GetService(typeof(DiamondWallet));
+        var reward = new FairyGift(new DropDiamonds(
+            Diamond.CreateFreeDiamonds(5), "FAIRY", diamondWallet, dropInbox), true);
+        return reward;
+    }
+
+    FairyGift GlareBloom()
+    {
+        var duration = TimeSpan.FromSeconds(10);
+        var interval = TimeSpan.FromSeconds(0.1);
+        var tapAttacker = (ITapAttacker)services.GetService(typeof(ITapAttacker));
+        var skill = new FairyGift(new FairySkill(new SkillTypes.GlareBloom(duration, tapAttacker.Damage.Value, interval), services), false);
+        return skill;
+    }
+
+    FairyGift DeadlyChop()
+    {
+        var skillDuration = TimeSpan.FromSeconds(10);
+        var hitCount = 5;
+        var skill = new FairyGift(new FairySkill(new SkillTypes.DeadlyChop(skillDuration, hitCount), services), false);
+        return skill;
+    }
+
+    FairyGift SongOfSpirits()
+    {
+        var skillDuration = TimeSpan.FromSeconds(10);
+        var multiplier = 100;
+        var skill = new FairyGift(new FairySkill(new SkillTypes.SongOfSpirits(skillDuration, multiplier), services), false);
+        return skill;
+    }
+
+    FairyGift CureEtoile()
+    {
+        var percentOfHP = 20;
+        var skill = new FairyGift(new FairySkill(new SkillTypes.CureEtoile(percentOfHP), services), false);
+        return skill;
+    }
+
+    FairyGift RagingPower()
+    {
+        var skillDuration = TimeSpan.FromSeconds(10);
+        var percentOfHP = 40;
+        var skill = new FairyGift(new FairySkill(new SkillTypes.RagingPower(skillDuration, percentOfHP), services), false);
+        return skill;
+    }
+
+    FairyGift GoldSteel()
+    {
+        var skillDuration = TimeSpan.FromSeconds(10);
+        var damageReturnRate = 0.1;
+        var skill = new FairyGift(new FairySkill(new SkillTypes.GoldSteel(skillDuration, damageReturnRate), services), false);
+        return skill;
+    }
+}
+
+/// <summary>
+/// 妖精からギフト
+/// </summary>
+public class FairyGiftEvent
+{
+    public static readonly FairyGiftEvent Default = new FairyGiftEvent();
+}
+
+/// <summary>
+/// 妖精を無効にする
+/// </summary>
+public class FairyDisableVote : Vote
+{
+    public FairyDisableVote(object voter, bool agreed) : base(voter, agreed)
+    {
+    }
+}

@@ -1,0 +1,5 @@
+using UnityEngine;
+
+public class WeaponListViewRequest {
+    public readonly static WeaponListViewRequest Default = new WeaponListViewRequest();
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public abstract class AttackEffectView : MonoBehaviour
+{
+	public abstract void PlayAttackEffect (float timeScale);
+}

@@ -1,0 +1,28 @@
+using UnityEngine;
+using UniRx;
+
+public abstract class EggDropView : MonoBehaviour
+{
+	public class Drop
+	{
+		public object key;
+		public string spriteName;
+	}
+
+	public virtual void Add (Drop drop)
+	{
+	}
+
+	public virtual void Collect (object key)
+	{
+	}
+
+	public virtual void Discard (object key)
+	{
+	}
+
+	public virtual IObservable<Drop> ObserveReceived ()
+	{
+		return Observable.Never<Drop>();
+	}
+}

@@ -1,0 +1,21 @@
+using UnityEngine;
+using UniRx;
+
+public abstract class EnemyView : MonoBehaviour
+{
+	public enum EnemyType
+	{
+		Nomal,
+		MediumBoss,
+		Boss,
+	}
+
+	public virtual void Show (string prefabName, EnemyType enemyType, float enemySize, bool noSound = false)
+	{
+	}
+
+	public abstract void Attack ();
+	public abstract void Damage ();
+	public abstract void Death ();
+	public abstract IObservable<Unit> Preload (string prefabName);
+}

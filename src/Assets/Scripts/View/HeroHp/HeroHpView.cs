@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class HeroHpView : MonoBehaviour
+{
+	public virtual void SetHp(float hp)
+	{
+	}
+}

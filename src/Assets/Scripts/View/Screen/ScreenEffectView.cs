@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public abstract class ScreenEffectView : MonoBehaviour
+{
+	public virtual void PlaySkillRefresh ()
+	{
+	}
+}

@@ -1,0 +1,8 @@
+using System;
+
+public class SkillSlotAbortException : Exception
+{
+    public SkillSlotAbortException()
+    {
+    }
+}

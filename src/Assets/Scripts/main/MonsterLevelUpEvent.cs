@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public struct MonsterLevelUpEvent
+{
+  public int LevelUpCount;
+
+  public MonsterLevelUpEvent(int levelUpCount)
+  {
+    LevelUpCount = levelUpCount;
+  }
+}

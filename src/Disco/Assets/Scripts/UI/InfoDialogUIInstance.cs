@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class InfoDialogUIInstance : MonoBehaviour {
+
+	public UILabel title;
+	public UILabel message;
+	public UILabel okButtonText;
+	public GameObject okButton;
+}

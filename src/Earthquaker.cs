@@ -1,0 +1,19 @@
+using System;
+using UnityEngine;
+
+public class Earthquaker : MonoBehaviour
+{
+    private UniRx.SerialDisposable playDisposable;
+
+    public void Play(TimeSpan duration, Vector2 amplitude, double frequency)
+    {
+        playDisposable.Disposable = null;
+        playDisposable.Disposable =
+            transform.PlayEarthquake(duration, amplitude, frequency);
+    }
+
+    void Awake()
+    {
+        playDisposable = new UniRx.SerialDisposable().AddTo (gameObject);
+    }
+}

@@ -1,0 +1,7 @@
+public struct RoundIncrementEvent {
+    public int Round;
+
+    public RoundIncrementEvent(int round) {
+        Round = round;
+    }
+}

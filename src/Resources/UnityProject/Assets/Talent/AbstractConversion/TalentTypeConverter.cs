@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class TalentTypeConverter : DynamicConverterBase<ITalentType, ConvertibleTalentTypeAttribute>
+{
+    public TalentTypeConverter() : base(null) {
+    }
+}

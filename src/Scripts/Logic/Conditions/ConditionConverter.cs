@@ -1,0 +1,6 @@
+public class ConditionConverter : DynamicConverterBase<ICondition, ConvertibleConditionAttribute>
+{
+    public ConditionConverter() : base(null)
+    {
+    }
+}

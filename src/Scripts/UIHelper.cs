@@ -1,0 +1,13 @@
+using UnityEngine;
+
+public static class UIHelper
+{
+    public static Object InstantiatePrefab(Object prefab)
+    {
+        return UnityEngine.Object.Instantiate(prefab);
+    }
+    public static void Destroy(Object obj)
+    {
+        UnityEngine.Object.Destroy(obj);
+    }
+}

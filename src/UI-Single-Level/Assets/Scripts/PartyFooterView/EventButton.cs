@@ -1,0 +1,73 @@
+using System;
+using UniRx;
+using UnityEngine;
+
+public class EventButton: FooterView
+{
+    public UISprite newBar;
+
+    public GameObject light;
+
+    private UISprite self;
+
+    Subject<Unit> clickSubject;
+
+    bool enableButton = true;
+
+    public override void SetNewFlag(bool isNew)
+    {
+        newBar.gameObject.SetActive(isNew);
+    }
+    
+    public override void SetEnable(bool enable)
+    {
+        enableButton = enable;
+
+        self.color = enable ? Color.white : Color.grey;
+    }
+
+    public override IObservable<Unit> ObserveClick()
+    {
+        return clickSubject ?? (clickSubject = new Subject<Unit>().AddTo(gameObject));
+    }
+
+    void Awake() {
+        self = GetComponent<UISprite>();
+    }
+
+    void OnClick()
+    {
+        if(enableButton)
+        {
+            if(clickSubject != null)
+            {
+                SE.Play("se_footer_button");
+                clickSubject.OnNext(Unit.Default);
+            }
+        }
+    }
+
+	void OnPress(bool pressed)
+	{
+        if(pressed) {
+            //押した時
+            OnPressed();
+        } else {
+            //離した時
+            OnReleased();
+        }
+	}
+
+    void OnPressed() {
+        if(enableButton) {
+            light.SetActive(true);
+        } 
+    }
+
+    void OnReleased() {
+        if(enableButton) {
+            light.SetActive(false);
+        }
+    }
+
+}

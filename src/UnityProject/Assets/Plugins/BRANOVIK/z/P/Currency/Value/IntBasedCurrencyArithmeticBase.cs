@@ -1,0 +1,27 @@
+using System;
+using UnityEngine;
+
+
+public abstract class IntBasedCurrencyArithmeticBase<TC, TF> : ICurrencyArithmetic<TC>
+    where TC : ICurrency<int>
+    where TF : ICurrencyFactory<int, TC>, new()
+{
+    private static readonly TF factory = new TF();
+
+    public TC Add(TC x, TC y)
+    {
+        var factory = IntBasedCurrencyArithmeticBase<TC, TF>.factory;
+        return factory.CreateCurrency(x.Value + y.Value);
+    }
+
+    public TC Substract(TC x, TC y)
+    {
+        var factory = IntBasedCurrencyArithmeticBase<TC, TF>.factory;
+        return factory.CreateCurrency(x.Value - y.Value);
+    }
+
+    public int Compare(TC x, TC y)
+    {
+        return x.Value.CompareTo(y.Value);
+    }
+}

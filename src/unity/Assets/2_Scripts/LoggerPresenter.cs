@@ -1,0 +1,9 @@
+using UnityEngine;
+using UniRx;
+using UniRx.Diagnostics;
+
+public class LoggerPresenter : MonoBehaviour
+{
+    public string loggerNameRegex = ".*";
+    public bool logEnabled = true;
+}
