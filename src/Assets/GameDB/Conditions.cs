@@ -8,7 +8,7 @@ public static partial class Conditions
 	{
 		public static readonly AlwaysTrue Default = new AlwaysTrue();
 
-		public UniRx.IObservable<UniRx.Unit> ObserveSatisfy(System.IServiceProvider services)
+		public IObservable<UniRx.Unit> ObserveSatisfy(System.IServiceProvider services)
 		{
 			return UniRx.Observable.Return<UniRx.Unit>(UniRx.Unit.Default);
 		}
@@ -37,7 +37,7 @@ public static partial class Conditions
 			this.heroId = heroId;
 		}
 
-		public UniRx.IObservable<UniRx.Unit> ObserveSatisfy(System.IServiceProvider services)
+		public IObservable<UniRx.Unit> ObserveSatisfy(System.IServiceProvider services)
 		{
 			var heroService = (Conditions.Sources.IOwnHero)services.GetService(typeof(Conditions.Sources.IOwnHero));
 			return heroService.GetValue(heroId)
@@ -77,7 +77,7 @@ public static partial class Conditions
 
 		public int Goal { get { return this.level; } }
 
-		public UniRx.IObservable<UniRx.Unit> ObserveSatisfy(System.IServiceProvider services)
+		public IObservable<UniRx.Unit> ObserveSatisfy(System.IServiceProvider services)
 		{
 			return this.GetProgress(services)
 				.TakeOne(x => (x >= this.level))
@@ -120,7 +120,7 @@ public static partial class Conditions
 			this.achievementId = achievementId;
 		}
 
-		public UniRx.IObservable<UniRx.Unit> ObserveSatisfy(System.IServiceProvider services)
+		public IObservable<UniRx.Unit> ObserveSatisfy(System.IServiceProvider services)
 		{
 			var unlockAchivementService = (Conditions.Sources.IUnlockAchievement)services.GetService(typeof(Conditions.Sources.IUnlockAchievement));
 			return unlockAchivementService.GetValue(achievementId)
@@ -160,7 +160,7 @@ public static partial class Conditions
 
 		public int Goal { get { return this.goal; } }
 
-		public UniRx.IObservable<UniRx.Unit> ObserveSatisfy(System.IServiceProvider services)
+		public IObservable<UniRx.Unit> ObserveSatisfy(System.IServiceProvider services)
 		{
 			return this.GetProgress(services)
 				.TakeOne(x => (x >= this.goal))
@@ -203,7 +203,7 @@ public static partial class Conditions
 
 		public int Goal { get { return this.goal; } }
 
-		public UniRx.IObservable<UniRx.Unit> ObserveSatisfy(System.IServiceProvider services)
+		public IObservable<UniRx.Unit> ObserveSatisfy(System.IServiceProvider services)
 		{
 			return this.GetProgress(services)
 				.TakeOne(x => (x >= this.goal))
@@ -246,7 +246,7 @@ public static partial class Conditions
 
 		public ScottGarland.BigInteger Goal { get { return this.goal; } }
 
-		public UniRx.IObservable<UniRx.Unit> ObserveSatisfy(System.IServiceProvider services)
+		public IObservable<UniRx.Unit> ObserveSatisfy(System.IServiceProvider services)
 		{
 			return this.GetProgress(services)
 				.TakeOne(x => (x >= this.goal))
@@ -289,7 +289,7 @@ public static partial class Conditions
 
 		public int Goal { get { return this.goal; } }
 
-		public UniRx.IObservable<UniRx.Unit> ObserveSatisfy(System.IServiceProvider services)
+		public IObservable<UniRx.Unit> ObserveSatisfy(System.IServiceProvider services)
 		{
 			return this.GetProgress(services)
 				.TakeOne(x => (x >= this.goal))
@@ -332,7 +332,7 @@ public static partial class Conditions
 
 		public int Goal { get { return this.goal; } }
 
-		public UniRx.IObservable<UniRx.Unit> ObserveSatisfy(System.IServiceProvider services)
+		public IObservable<UniRx.Unit> ObserveSatisfy(System.IServiceProvider services)
 		{
 			return this.GetProgress(services)
 				.TakeOne(x => (x >= this.goal))
@@ -375,7 +375,7 @@ public static partial class Conditions
 
 		public int Goal { get { return this.goal; } }
 
-		public UniRx.IObservable<UniRx.Unit> ObserveSatisfy(System.IServiceProvider services)
+		public IObservable<UniRx.Unit> ObserveSatisfy(System.IServiceProvider services)
 		{
 			return this.GetProgress(services)
 				.TakeOne(x => (x >= this.goal))
@@ -418,7 +418,7 @@ public static partial class Conditions
 
 		public ScottGarland.BigInteger Goal { get { return this.goal; } }
 
-		public UniRx.IObservable<UniRx.Unit> ObserveSatisfy(System.IServiceProvider services)
+		public IObservable<UniRx.Unit> ObserveSatisfy(System.IServiceProvider services)
 		{
 			return this.GetProgress(services)
 				.TakeOne(x => (x >= this.goal))
@@ -462,7 +462,7 @@ public static partial class Conditions
 
 		public int Goal { get { return this.goal; } }
 
-		public UniRx.IObservable<UniRx.Unit> ObserveSatisfy(System.IServiceProvider services)
+		public IObservable<UniRx.Unit> ObserveSatisfy(System.IServiceProvider services)
 		{
 			return this.GetProgress(services)
 				.TakeOne(x => (x >= this.goal))
@@ -505,7 +505,7 @@ public static partial class Conditions
 
 		public int Goal { get { return this.goal; } }
 
-		public UniRx.IObservable<UniRx.Unit> ObserveSatisfy(System.IServiceProvider services)
+		public IObservable<UniRx.Unit> ObserveSatisfy(System.IServiceProvider services)
 		{
 			return this.GetProgress(services)
 				.TakeOne(x => (x >= this.goal))
@@ -548,7 +548,7 @@ public static partial class Conditions
 
 		public int Goal { get { return this.goal; } }
 
-		public UniRx.IObservable<UniRx.Unit> ObserveSatisfy(System.IServiceProvider services)
+		public IObservable<UniRx.Unit> ObserveSatisfy(System.IServiceProvider services)
 		{
 			return this.GetProgress(services)
 				.TakeOne(x => (x >= this.goal))
@@ -591,7 +591,7 @@ public static partial class Conditions
 
 		public int Goal { get { return this.goal; } }
 
-		public UniRx.IObservable<UniRx.Unit> ObserveSatisfy(System.IServiceProvider services)
+		public IObservable<UniRx.Unit> ObserveSatisfy(System.IServiceProvider services)
 		{
 			return this.GetProgress(services)
 				.TakeOne(x => (x >= this.goal))
@@ -625,7 +625,7 @@ public static partial class Conditions
 	[ConvertibleCondition("first_egg", typeof(FirstEgg.Converter))]
 	public class FirstEgg : ICondition
 	{
-		public UniRx.IObservable<UniRx.Unit> ObserveSatisfy(System.IServiceProvider services)
+		public IObservable<UniRx.Unit> ObserveSatisfy(System.IServiceProvider services)
 		{
 			var firstEggService = (services.GetService(typeof(Conditions.Sources.IFirstEgg)) as Conditions.Sources.IFirstEgg);
 			return firstEggService.GetValue(UniRx.Unit.Default)

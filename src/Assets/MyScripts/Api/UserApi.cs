@@ -9,9 +9,9 @@ public class UserApi : IUserApi
 	{
 		var apiPostUrl = ApiHelper.ToUrl(@"/setup/user");
 
-		var param = UniRx.Tuple.Create<string, string>("un", userName);
+		var param = Tuple.Create<string, string>("un", userName);
 
-		var parameters = new UniRx.Tuple<string, string>[] { param };
+		var parameters = new Tuple<string, string>[] { param };
 
 		return ApiHelper.PostText(apiPostUrl, parameters);
 	}
@@ -20,9 +20,9 @@ public class UserApi : IUserApi
 	{
 		var apiPostUrl = ApiHelper.ToUrl(@"/setup/login");
 
-		var param = UniRx.Tuple.Create<string, string>("u", userId);
+		var param = Tuple.Create<string, string>("u", userId);
 
-		var parameters = new UniRx.Tuple<string, string>[] { param };
+		var parameters = new Tuple<string, string>[] { param };
 
 		return ApiHelper.PostText(apiPostUrl, parameters);
 	}
@@ -31,10 +31,10 @@ public class UserApi : IUserApi
 	{
 		string output = ApiHelper.ToUrl(@"/user/find");
 
-		var param = new UniRx.Tuple<string, string>[]
+		var param = new Tuple<string, string>[]
 		{
-			UniRx.Tuple.Create<string, string>("u", userId),
-			UniRx.Tuple.Create<string, string>("t", token)
+			Tuple.Create<string, string>("u", userId),
+			Tuple.Create<string, string>("t", token)
 		};
 
 		return ApiHelper.Get(output, param);
@@ -44,11 +44,11 @@ public class UserApi : IUserApi
 	{
 		var apiPostUrl = ApiHelper.ToUrl(@"/user/save/name");
 
-		var param = new UniRx.Tuple<string, string>[]
+		var param = new Tuple<string, string>[]
 		{
-			UniRx.Tuple.Create<string, string>("un", userName),
-			UniRx.Tuple.Create<string, string>("u", userId),
-			UniRx.Tuple.Create<string, string>("t", token)
+			Tuple.Create<string, string>("un", userName),
+			Tuple.Create<string, string>("u", userId),
+			Tuple.Create<string, string>("t", token)
 		};
 
 		return ApiHelper.PostText(apiPostUrl, param);
@@ -58,10 +58,10 @@ public class UserApi : IUserApi
 	{
 		var apiPostUrl = ApiHelper.ToUrl(@"/user/up/data");
 
-		var param = new UniRx.Tuple<string, string>[]
+		var param = new Tuple<string, string>[]
 		{
-			UniRx.Tuple.Create<string, string>("u", userId),
-			UniRx.Tuple.Create<string, string>("t", token)
+			Tuple.Create<string, string>("u", userId),
+			Tuple.Create<string, string>("t", token)
 		};
 
 		return ApiHelper.PostText(apiPostUrl, param, data);
@@ -71,11 +71,11 @@ public class UserApi : IUserApi
 	{
 		var apiPostUrl = ApiHelper.ToUrl(@"/user/dl/data");
 
-		var param = new UniRx.Tuple<string, string>[]
+		var param = new Tuple<string, string>[]
 		{
-			UniRx.Tuple.Create<string, string>("e", exId),
-			UniRx.Tuple.Create<string, string>("u", userId),
-			UniRx.Tuple.Create<string, string>("t", token)
+			Tuple.Create<string, string>("e", exId),
+			Tuple.Create<string, string>("u", userId),
+			Tuple.Create<string, string>("t", token)
 		};
 
 		return ApiHelper.PostText(apiPostUrl, param);
@@ -85,10 +85,10 @@ public class UserApi : IUserApi
 	{
 		var apiPostUrl = ApiHelper.ToUrl(@"/user/ch/excode");
 
-		var param = new UniRx.Tuple<string, string>[]
+		var param = new Tuple<string, string>[]
 		{
-			UniRx.Tuple.Create<string, string>("u", userId),
-			UniRx.Tuple.Create<string, string>("t", token)
+			Tuple.Create<string, string>("u", userId),
+			Tuple.Create<string, string>("t", token)
 		};
 
 		return ApiHelper.PostText(apiPostUrl, param);

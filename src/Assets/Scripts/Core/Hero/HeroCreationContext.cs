@@ -4,7 +4,7 @@ using UnityEngine;
 
 public class HeroCreationContext
 {
-    public UniRx.IObservable<TimeSpan> Ticks { get; set; }
+    public IObservable<TimeSpan> Ticks { get; set; }
     public IScheduler AttackScheduler { get; set; }
     public IScheduler RegenerationScheduler { get; set; }
     public GoldWallet GoldWallet { get; set; }

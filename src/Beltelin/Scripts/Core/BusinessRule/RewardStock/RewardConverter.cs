@@ -1,5 +1,4 @@
 using UnityEngine;
-using System.Runtime.Remoting.Messaging;
 using System;
 
 public class RewardConverter : DynamicConverterBase<IReward, ConvertibleRewardAttribute>{

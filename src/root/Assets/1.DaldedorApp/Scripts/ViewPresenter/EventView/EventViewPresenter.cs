@@ -5,7 +5,7 @@ using ApiExtensions;
 using BackEnd;
 using UniRx;
 using UnityEngine;
-using Tuple = UniRx.Tuple;
+using Tuple = System.Tuple;
 
 public class EventViewPresenter : GameModelPresenterBase
 {

@@ -1,0 +1,7 @@
+// Shared BigInteger values.
+using ScottGarland;
+
+public static class BigIntegerConstants
+{
+    public static readonly BigInteger Zero = new BigInteger(0);
+}

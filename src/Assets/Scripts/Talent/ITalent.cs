@@ -1,0 +1,32 @@
+// The talent contracts: every Talents.* class is an ITalent; models and inventories own them.
+using UniRx;
+
+public interface ITalent
+{
+    IObservable<Unit> ObserveChanges();
+}
+
+public interface IScalarTalent<T> : ITalent
+{
+    T Value { get; }
+}
+
+public interface ITalentOwner
+{
+    IReadOnlyReactiveCollection<ITalent> Talents { get; }
+}
+
+/// <summary>Every talent in the game (the GameModel owns them all).</summary>
+public interface IGlobalTalentOwner : ITalentOwner
+{
+}
+
+public interface ITalentType
+{
+    ITalent CreateInstance(IServiceProvider services);
+}
+
+public interface ILevelOwner
+{
+    IReadOnlyReactiveProperty<int> Level { get; }
+}

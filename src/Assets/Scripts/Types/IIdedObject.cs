@@ -1,0 +1,25 @@
+// The contracts of the master-data types (HeroType, MonsterType, ...) and of the containers and inventories that hold them.
+using System.Collections.Generic;
+
+public interface IIdedObject
+{
+    string Id { get; }
+}
+
+public interface IIdedObjectProvider<T> where T : IIdedObject
+{
+    IEnumerable<string> AllIds();
+    bool Contains(string id);
+    T Get(string id);
+}
+
+public interface IInventoryItem<T> where T : IIdedObject
+{
+    T ItemType { get; }
+}
+
+public interface ILazy<T>
+{
+    T Value { get; }
+    bool HasValue { get; }
+}

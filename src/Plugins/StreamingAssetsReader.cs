@@ -1,0 +1,9 @@
+// The file part of StreamingAssetsReader: the streaming assets are plain files beside the build.
+using System.Collections.Generic;
+using System.IO;
+
+public static partial class StreamingAssetsReader {
+    public static IEnumerable<string> ReadLines(string path) {
+        return File.ReadAllLines(ToFullPath(path));
+    }
+}

@@ -1,0 +1,14 @@
+// The views of one dictionary entry that ValueAsReactivePropertyExtensions hand out.
+using UniRx;
+
+public interface IValueAsReadOnlyReactiveProperty<T> : IReadOnlyReactiveProperty<T>, IDisposable
+{
+}
+
+public interface IValueAsReactiveProperty<T> : IReactiveProperty<T>, IDisposable
+{
+}
+
+public interface IContainsKeyAsReactiveProperty : IReadOnlyReactiveProperty<bool>, IDisposable
+{
+}
