@@ -8,7 +8,7 @@ public abstract class DynamicConverterBase<TBase, TAttribute> : IValueConverter<
 {
 	private Dictionary<string, object> dict;
 
-	public DynamicConverterBase(object[] converterArguments)
+	public DynamicConverterBase(params object[] converterArguments)
 	{
 		this.dict = new Dictionary<string, object>();
 		foreach (var type in Assembly.GetExecutingAssembly().GetTypes()) {

@@ -54,7 +54,7 @@ public class EnemyModel : DisposableBase
 			.SelectReactiveProperty(EnemySpawnInfo.Converter.Default);
 
 		IReactiveProperty<BigInteger> initialHealth = this.source.ValueAsReactiveProperty("health", "0" as object)
-			.SelectReactiveProperty(MyValueConverterProvider.Default);
+			.SelectReactiveProperty<object, BigInteger>(MyValueConverterProvider.Default);
 		ReadOnlyReactivePropertySafe<BigInteger> maxHealth = spawnInfo
 			.Select(info => info == null ? BigIntegerConstants.Zero : info.MaxHealth)
 			.ToReadOnlyReactivePropertySafe()

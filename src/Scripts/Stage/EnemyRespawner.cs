@@ -53,7 +53,7 @@ public class EnemyRespawner : DisposableBase
 		var convertedSource = source.ToReactiveDictionary();
 
 		this.bossSeed = convertedSource.ValueAsReactiveProperty("boss_seed", (object)0)
-			.SelectReactiveProperty(MyValueConverterProvider.Default);
+			.SelectReactiveProperty<object, uint>(MyValueConverterProvider.Default);
 		this.enabled = new ReactiveProperty<bool>(false).AddTo(Disposables);
 		this.respawnDisposable = new SerialDisposable().AddTo(Disposables);
 

@@ -18,17 +18,17 @@ public static class MiniJsonHelper
 
 	// Dictionary
 
-	public static Dictionary<string, object> GetDictionary(Dictionary<string, object> dict, string key)
+	public static Dictionary<string, object> GetDictionary(this Dictionary<string, object> dict, string key)
 	{
 		return dict.GetValueOrDefault(key) as Dictionary<string, object>;
 	}
 
-	public static List<object> GetList(Dictionary<string, object> dict, string key)
+	public static List<object> GetList(this Dictionary<string, object> dict, string key)
 	{
 		return dict.GetValueOrDefault(key) as List<object>;
 	}
 
-	public static List<T> GetObjectList<T>(Dictionary<string, object> dict, string key, Func<Dictionary<string, object>, T> selector)
+	public static List<T> GetObjectList<T>(this Dictionary<string, object> dict, string key, Func<Dictionary<string, object>, T> selector)
 	{
 		var list = (dict.GetValueOrDefault(key) as List<object>);
 		if (list == null)
@@ -48,12 +48,12 @@ public static class MiniJsonHelper
 		return results;
 	}
 
-	public static string GetString(Dictionary<string, object> dict, string key)
+	public static string GetString(this Dictionary<string, object> dict, string key)
 	{
 		return dict.GetValueOrDefault(key, null) as string;
 	}
 
-	public static long? GetLong(Dictionary<string, object> dict, string key)
+	public static long? GetLong(this Dictionary<string, object> dict, string key)
 	{
 		var value = dict.GetValueOrDefault(key, null);
 		if (value is long)
@@ -67,7 +67,7 @@ public static class MiniJsonHelper
 		return null;
 	}
 
-	public static int? GetInt(Dictionary<string, object> dict, string key)
+	public static int? GetInt(this Dictionary<string, object> dict, string key)
 	{
 		var value = dict.GetValueOrDefault(key, null);
 		if (value is long)
@@ -88,7 +88,7 @@ public static class MiniJsonHelper
 		return null;
 	}
 
-	public static double? GetDouble(Dictionary<string, object> dict, string key)
+	public static double? GetDouble(this Dictionary<string, object> dict, string key)
 	{
 		var value = dict.GetValueOrDefault(key, null);
 		if (value is double)
@@ -110,7 +110,7 @@ public static class MiniJsonHelper
 		return null;
 	}
 
-	public static float? GetFloat(Dictionary<string, object> dict, string key)
+	public static float? GetFloat(this Dictionary<string, object> dict, string key)
 	{
 		var value = dict.GetValueOrDefault(key, null);
 		if (value is double)
@@ -132,7 +132,7 @@ public static class MiniJsonHelper
 		return null;
 	}
 
-	public static bool? GetBool(Dictionary<string, object> dict, string key)
+	public static bool? GetBool(this Dictionary<string, object> dict, string key)
 	{
 		var value = dict.GetValueOrDefault(key, null);
 		if (value is bool)
@@ -142,7 +142,7 @@ public static class MiniJsonHelper
 		return null;
 	}
 
-	public static DateTimeOffset? GetTimestamp(Dictionary<string, object> dict, string key)
+	public static DateTimeOffset? GetTimestamp(this Dictionary<string, object> dict, string key)
 	{
 		var x = GetLong(dict, key);
 		if (x != null)
@@ -152,7 +152,7 @@ public static class MiniJsonHelper
 		return null;
 	}
 
-	public static DateTimeOffset? GetTimestampLocal(Dictionary<string, object> dict, string key)
+	public static DateTimeOffset? GetTimestampLocal(this Dictionary<string, object> dict, string key)
 	{
 		var x = GetLong(dict, key);
 		if (x != null)

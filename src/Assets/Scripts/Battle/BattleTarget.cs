@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using UniRx;
 using ScottGarland;
-using Talents;
+using static Talents;
 
 public class BattleTarget : DisposableBase {
     private ReactiveDictionary<string, object> source;

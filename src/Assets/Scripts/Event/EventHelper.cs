@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Rewards;
+using static Rewards;
 
 public static class EventHelper
 {

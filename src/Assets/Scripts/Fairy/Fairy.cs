@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Rewards;
-using Talents;
+using static Rewards;
+using static Talents;
 using UniRx;
 using UniRx.Diagnostics;
 using UnityEngine;

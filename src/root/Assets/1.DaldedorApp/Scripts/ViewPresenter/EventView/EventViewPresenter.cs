@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ApiExtensions;
+using static ApiExtensions;
 using BackEnd;
 using UniRx;
 using UnityEngine;
