@@ -1,0 +1,156 @@
+// The game's own contracts between its models, skills, rewards and presenters (each implemented in the tree).
+using UniRx;
+using ScottGarland;
+
+public interface ISkill
+{
+    IReadOnlyReactiveProperty<bool> CanActivate { get; }
+    ISkillInstance Activate(IServiceProvider services);
+}
+
+public interface ISkillType
+{
+    ISkill CreateInstance(IServiceProvider services);
+}
+
+public interface ISkillInstance : IDisposable
+{
+    IReadOnlyReactiveProperty<TimeSpan> TimeRemaining { get; }
+    IReadOnlyReactiveProperty<object> Result { get; }
+}
+
+public interface ISkillSlotActivateContext : IServiceProvider, IObserver<Unit>
+{
+}
+
+public interface IPerkConsumeContext : IObserver<Unit>
+{
+    string Receipt { get; }
+}
+
+public interface IReceiptProvider
+{
+    string Receipt { get; }
+}
+
+public interface IHealth
+{
+    IReactiveProperty<BigInteger> Current { get; }
+    IReadOnlyReactiveProperty<BigInteger> Max { get; }
+}
+
+public interface IHeroPower : IDisposable
+{
+    SkillSlot Slot { get; }
+    string Name { get; }
+    IReadOnlyReactiveProperty<string> Description { get; }
+    string DescriptionForGrade(int grade);
+}
+
+public interface IHeroAliveness
+{
+    IReadOnlyReactiveProperty<bool> IsAlive(string heroId);
+}
+
+public interface IHeroSelector
+{
+    IReadOnlyReactiveProperty<string> HeroId { get; }
+}
+
+public interface ICustomHeroNameProvider
+{
+    /// <summary>The name the player gave the hero, or null for the master name.</summary>
+    IReadOnlyReactiveProperty<string> GetName(HeroModel hero);
+}
+
+public interface IReward
+{
+    void Apply();
+}
+
+public interface IFairyGift : IReward
+{
+    IReward InnerReward { get; }
+    bool Video { get; }
+}
+
+public class MonsterEggPair
+{
+    public string MonsterSpriteName { get; set; }
+    public string EggSpriteName { get; set; }
+    public bool Mana { get; set; }
+}
+
+public class TapAttackEvent
+{
+    public bool IsCriticalHit { get; set; }
+    public BigInteger Damage { get; set; }
+}
+
+public interface ITapAttacker
+{
+    IReadOnlyReactiveProperty<BigInteger> Damage { get; }
+    IObservable<TapAttackEvent> ObserveAttack();
+}
+
+public interface IAutoAttacker
+{
+    bool IsRunning { get; set; }
+    IObservable<Unit> ObserveAttack();
+}
+
+public interface IConfirmDialogRequest
+{
+    string Message { get; }
+    ConfirmDialogView.DialogBtnType DialogButtonType { get; }
+    string YesButtonName { get; }
+    string NoButtonName { get; }
+    IDisposable Response(IObservable<bool> result);
+}
+
+public interface IPrestigeResultDialogRequest
+{
+    MonsterEggPair[] MonsterEggPairs { get; }
+    string ManaFromEggs { get; }
+    string ManaFromPrestige { get; }
+    string TotalMana { get; }
+    IDisposable Response(IObservable<Unit> close);
+}
+
+public interface IPartyDialogRequest
+{
+    PartyDialogModel Model { get; }
+    IDisposable Response(IObservable<Unit> close, IObservable<string> name);
+}
+
+public interface ITutorialButton
+{
+    IObservable<Unit> ObserveClick();
+}
+
+public interface IVideo
+{
+    bool IsValid { get; }
+    IObservable<bool> PlayAsync();
+}
+
+public interface IClock
+{
+    /// <summary>The current time; null until fetched.</summary>
+    IReadOnlyReactiveProperty<DateTimeOffset?> CurrentTime { get; }
+    void Fetch();
+    void Revoke();
+}
+
+/// <summary>Server, Local, Offline in that order: the DebugMenu indexes them.</summary>
+public enum ClockType { Server, Local, Offline }
+
+public interface IGameTicker : IObservable<TimeSpan>
+{
+    bool Enabled { get; set; }
+}
+
+public interface ISavable
+{
+    void Save();
+}
