@@ -206,7 +206,7 @@ public class Fairy : DisposableBase
         var gold = new Gold((stageProgress.BaseGold.Value * 10)
             .AddTalentsAsPercent<IncreaseFairyGold>(globalTalentOwner));
         var goldWallet = (GoldWallet)services.GetService(typeof(GoldWallet));
-        var reward = new FairyGift(new DropGold(gold, 20, "FAIRY", goldWallet, dropInbox), false);
+        var reward = new FairyGift(new Rewards.DropGold(gold, 20, "FAIRY", goldWallet, dropInbox), false);
         return reward;
     }
 
@@ -230,7 +230,7 @@ public class Fairy : DisposableBase
         });
         var gold = new Gold(max.AddTalentsAsPercent<IncreaseFairyGold>(globalTalentOwner));
         var goldWallet = (GoldWallet)services.GetService(typeof(GoldWallet));
-        var reward = new FairyGift(new DropGold(gold, 40, "FAIRY_VIDEO", goldWallet, dropInbox), true);
+        var reward = new FairyGift(new Rewards.DropGold(gold, 40, "FAIRY_VIDEO", goldWallet, dropInbox), true);
         return reward;
     }
 
