@@ -57,7 +57,7 @@ public static class ApiHelper
     /// <returns>リクエスト生成</returns>
     /// <param name="url">リクエストURL.</param>
     /// <param name="text">リクエストBody.</param>
-    public static IObservable<string> PostText(string url, IEnumerable<Tuple<string, string>> fields, string text)
+    public static IObservable<string> PostText(string url, IEnumerable<Tuple<string, string>> fields, string text = null)
     {
         var query = GetQuery(url, fields);
 

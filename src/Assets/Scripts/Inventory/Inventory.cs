@@ -67,7 +67,7 @@ public class Inventory<T, TD> : DisposableBase
 
     public IReadOnlyReactiveProperty<T> GetAsReactiveProperty(string id)
     {
-        return this.dict.ValueAsReadOnlyReactiveProperty(id, null);
+        return this.dict.ValueAsReadOnlyReactiveProperty(id, default(T));
     }
 
     public bool TryAdd(T item)

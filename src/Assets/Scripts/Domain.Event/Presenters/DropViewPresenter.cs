@@ -55,7 +55,7 @@ public class DropViewPresenter : GameModelPresenterBase {
 
 					eggView.Add (new EggDropView.Drop {
 						key = eggReward,
-						spriteName = eggReward.EggType.UserInfo.GetValueOrDefault ("thumbnail", string.Empty),
+						spriteName = (string)eggReward.EggType.UserInfo.GetValueOrDefault ("thumbnail", string.Empty),
 					});
 
 					return Disposable.Create (() => eggView.Discard (eggReward));

@@ -8,6 +8,7 @@ public abstract class ConfirmDialogView : MonoBehaviour
 	public enum DialogBtnType
 	{
 		Confirm,
+		YesNo = Confirm,
 		Message,
 	}
 

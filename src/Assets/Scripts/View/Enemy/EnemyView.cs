@@ -6,6 +6,7 @@ public abstract class EnemyView : MonoBehaviour
 	public enum EnemyType
 	{
 		Nomal,
+		Normal = Nomal,
 		MediumBoss,
 		Boss,
 	}

@@ -20,6 +20,7 @@ public abstract class EventView : MonoBehaviour
 
 	public abstract void SetHeader (ScrollHeaderType headerType, string num, string name);
 	public abstract void SetList (EventListModel[] models);
+	public void SetList () { SetList (new EventListModel[0]); }
 
 	public abstract void ChangeModel (int index, EventListModel model);
 	public abstract void AddModel (EventListModel model);

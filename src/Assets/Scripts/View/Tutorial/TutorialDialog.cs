@@ -6,6 +6,7 @@ public abstract class TutorialDialog : MonoBehaviour
 	public enum FairyEmotion
 	{
 		Normal,
+		None = Normal,
 		Smiley,
 		Sad,
 		Surprised,
