@@ -102,7 +102,7 @@ namespace UnityEngine
             if (obj is GameObject go)
             {
                 foreach (var child in go.transform.children.ToArray()) DestroyNow(child.gameObject);
-                foreach (var c in go.components.ToArray()) DestroyNow(c);
+                foreach (var c in go.components.ToArray()) if (!(c is Transform)) DestroyNow(c);
                 go.destroyed = true;
                 go.RaiseDestroyed();
                 go.transform.SetParent(null, false);
