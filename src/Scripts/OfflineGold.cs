@@ -1,4 +1,5 @@
 using UnityEngine;
+using Random = UnityEngine.Random;
 
 public class OfflineGold : MonoBehaviour {
     const string __tag = "header_coin";

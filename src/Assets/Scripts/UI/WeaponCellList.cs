@@ -33,7 +33,7 @@ public class WeaponCellList : ResizableArray<WeaponCell>
 
 	protected override WeaponCell CreateItem()
 	{
-		var cell = Object.Instantiate(cellPrefab);
+		var cell = UnityEngine.Object.Instantiate(cellPrefab);
 		cell.transform.SetParent(grid.transform, false);
 		return cell;
 	}
@@ -42,7 +42,7 @@ public class WeaponCellList : ResizableArray<WeaponCell>
 	{
 		if (item)
 		{
-			Object.Destroy(item.gameObject);
+			UnityEngine.Object.Destroy(item.gameObject);
 		}
 	}
 }

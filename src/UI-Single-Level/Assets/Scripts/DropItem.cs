@@ -1,4 +1,5 @@
 using UnityEngine;
+using Random = UnityEngine.Random;
 
 /// <summary>
 /// A dropped item on the field. Tapped (OnClick) or collected, it flies for a second, like OfflineGold, and then
