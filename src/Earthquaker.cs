@@ -3,7 +3,7 @@ using UnityEngine;
 
 public class Earthquaker : MonoBehaviour
 {
-    private UniRx.SerialDisposable playDisposable;
+    private SerialDisposable playDisposable;
 
     public void Play(TimeSpan duration, Vector2 amplitude, double frequency)
     {
@@ -14,6 +14,6 @@ public class Earthquaker : MonoBehaviour
 
     void Awake()
     {
-        playDisposable = new UniRx.SerialDisposable().AddTo (gameObject);
+        playDisposable = new SerialDisposable().AddTo (gameObject);
     }
 }

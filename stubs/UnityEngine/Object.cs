@@ -275,6 +275,7 @@ namespace UnityEngine
                 bool moved;
                 try { moved = top.MoveNext(); }
                 catch (Exception e) { Stop(); Debug.LogException(e); return; }
+                if (IsDone) return;
                 if (!moved) { stack.Pop(); if (stack.Count == 0) { Stop(); return; } continue; }
                 var y = top.Current;
                 if (y is IEnumerator nested) { stack.Push(nested); continue; }

@@ -48,7 +48,7 @@ public class LoginStatus : DisposableBase
 		ReactiveDictionary<string, object> source2 = source.ToReactiveDictionary<string, object>();
 		this.logoutAt = source2.ValueAsReactiveProperty("logout_at", null).SelectReactiveProperty<object, DateTimeOffset?>(MyValueConverterProvider.Default);
 		this.isLoggedIn = new ReactiveProperty<bool>(false).AddTo(this.Disposables);
-		this.unplayedTime = new ReactiveProperty<TimeSpan?>(null).AddTo(this.Disposables);
+		this.unplayedTime = new ReactiveProperty<TimeSpan?>((TimeSpan?)null).AddTo(this.Disposables);
 		this.loginDisposable = new SerialDisposable().AddTo(this.Disposables);
 	}
 

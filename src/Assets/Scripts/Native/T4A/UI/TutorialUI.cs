@@ -36,10 +36,10 @@ public class TutorialUI : TutorialDialog {
     Subject<string> initName;
 
     ReactiveProperty<int> messageIndex = new ReactiveProperty<int>(0);
-    ReactiveProperty<string> messageText = new ReactiveProperty<string>(null);
+    ReactiveProperty<string> messageText = new ReactiveProperty<string>((string)null);
     float nextInterval;
 
-    ReactiveProperty<string> handTargetTag = new ReactiveProperty<string>(null);
+    ReactiveProperty<string> handTargetTag = new ReactiveProperty<string>((string)null);
     bool isUpsideDown = false;
     bool showNext = true;
 
