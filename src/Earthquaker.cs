@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using UniRx;
 
 public class Earthquaker : MonoBehaviour
 {

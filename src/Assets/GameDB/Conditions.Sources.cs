@@ -1,4 +1,4 @@
-// The sources that Conditions.* read through the game's services (the GameModel serves them).
+// The sources that Conditions.* read through the game's services.
 using UniRx;
 using ScottGarland;
 

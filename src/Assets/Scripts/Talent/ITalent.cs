@@ -16,7 +16,7 @@ public interface ITalentOwner
     IReadOnlyReactiveCollection<ITalent> Talents { get; }
 }
 
-/// <summary>Every talent in the game (the GameModel owns them all).</summary>
+/// <summary>Every talent in the game.</summary>
 public interface IGlobalTalentOwner : ITalentOwner
 {
 }

@@ -39,14 +39,6 @@ public interface IHealth
     IReadOnlyReactiveProperty<BigInteger> Max { get; }
 }
 
-public interface IHeroPower : IDisposable
-{
-    SkillSlot Slot { get; }
-    string Name { get; }
-    IReadOnlyReactiveProperty<string> Description { get; }
-    string DescriptionForGrade(int grade);
-}
-
 public interface IHeroAliveness
 {
     IReadOnlyReactiveProperty<bool> IsAlive(string heroId);
@@ -55,12 +47,6 @@ public interface IHeroAliveness
 public interface IHeroSelector
 {
     IReadOnlyReactiveProperty<string> HeroId { get; }
-}
-
-public interface ICustomHeroNameProvider
-{
-    /// <summary>The name the player gave the hero, or null for the master name.</summary>
-    IReadOnlyReactiveProperty<string> GetName(HeroModel hero);
 }
 
 public interface IReward
@@ -97,30 +83,6 @@ public interface IAutoAttacker
 {
     bool IsRunning { get; set; }
     IObservable<Unit> ObserveAttack();
-}
-
-public interface IConfirmDialogRequest
-{
-    string Message { get; }
-    ConfirmDialogView.DialogBtnType DialogButtonType { get; }
-    string YesButtonName { get; }
-    string NoButtonName { get; }
-    IDisposable Response(IObservable<bool> result);
-}
-
-public interface IPrestigeResultDialogRequest
-{
-    MonsterEggPair[] MonsterEggPairs { get; }
-    string ManaFromEggs { get; }
-    string ManaFromPrestige { get; }
-    string TotalMana { get; }
-    IDisposable Response(IObservable<Unit> close);
-}
-
-public interface IPartyDialogRequest
-{
-    PartyDialogModel Model { get; }
-    IDisposable Response(IObservable<Unit> close, IObservable<string> name);
 }
 
 public interface ITutorialButton

@@ -83,10 +83,10 @@ namespace UniRx
             return list.Count == 0 ? Return(valueIfEmpty) : list.CombineLatest().Select(selector);
         }
 
-        /// <summary>Subscribes to each source after the previous one completed; emits the last value once all are done.</summary>
+        /// <summary>Subscribes to each source after the last value of the previous one; emits the last value once all are done.</summary>
         public static IObservable<T> Chain<T>(IEnumerable<IObservable<T>> sources)
         {
-            return sources.Concat().TakeLast(1);
+            return sources.Aggregate(Return(default(T)), (chain, next) => chain.ContinueWith(_ => next));
         }
 
         /// <summary>A dictionary of the collection's items by key, kept in step with the collection.</summary>

@@ -10,7 +10,7 @@ public static class RenderQueueHelper
 		return SetRenderQueue(new[] { target }, renderQueue, useSharedMaterial);
 	}
 
-	public static IDisposable SetRenderQueue(Renderer[] targets, int renderQueue, bool useSharedMaterial = false)
+	public static IDisposable SetRenderQueue(this Renderer[] targets, int renderQueue, bool useSharedMaterial = false)
 	{
 		if (useSharedMaterial) {
 			foreach(var renderer in targets) {

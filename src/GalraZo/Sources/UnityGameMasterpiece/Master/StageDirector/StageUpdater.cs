@@ -1,6 +1,5 @@
 using System;
 using UniRx;
-using UnityGameMasterpiece;
 public class StageUpdater : DisposableBase {
     private Subject<WaveChangedEvent> waveChanged;
 

@@ -1,0 +1,8 @@
+// The name the player gave a hero.
+using UniRx;
+
+public interface ICustomHeroNameProvider
+{
+    /// <summary>The name the player gave the hero, or null for the master name.</summary>
+    IReadOnlyReactiveProperty<string> GetName(HeroModel hero);
+}
