@@ -6,25 +6,20 @@ public static partial class Conditions
 {
 	public static class Sources
 	{
-		public interface ISource<TKey, TValue>
-		{
-			TValue GetValue(TKey key);
-		}
-
-		public interface IOwnHero : ISource<string, IObservable<HeroModel>> { }
-		public interface IHeroLevel : ISource<string, IReadOnlyReactiveProperty<int>> { }
-		public interface IUnlockAchievement : ISource<string, IObservable<AchievementModel>> { }
-		public interface IEnemyKillCount : ISource<Unit, IReadOnlyReactiveProperty<int>> { }
-		public interface IBossKillCount : ISource<Unit, IReadOnlyReactiveProperty<int>> { }
-		public interface ITotalGold : ISource<Unit, IReadOnlyReactiveProperty<BigInteger>> { }
-		public interface IRound : ISource<Unit, IReadOnlyReactiveProperty<int>> { }
-		public interface ITapCount : ISource<Unit, IReadOnlyReactiveProperty<int>> { }
-		public interface IMaxMonsterCount : ISource<Unit, IReadOnlyReactiveProperty<int>> { }
-		public interface IMaxDps : ISource<Unit, IReadOnlyReactiveProperty<BigInteger>> { }
-		public interface IPrestigeCount : ISource<Unit, IReadOnlyReactiveProperty<int>> { }
-		public interface IFairyGiftCount : ISource<Unit, IReadOnlyReactiveProperty<int>> { }
-		public interface ITotalHeroLevelUp : ISource<Unit, IReadOnlyReactiveProperty<int>> { }
-		public interface ITotalMonsterLevelUp : ISource<Unit, IReadOnlyReactiveProperty<int>> { }
-		public interface IFirstEgg : ISource<Unit, IObservable<bool>> { }
+		public interface IOwnHero { IObservable<HeroModel> GetValue(string id); }
+		public interface IHeroLevel { IReadOnlyReactiveProperty<int> GetValue(string id); }
+		public interface IUnlockAchievement { IObservable<AchievementModel> GetValue(string id); }
+		public interface IEnemyKillCount { IReadOnlyReactiveProperty<int> GetValue(Unit key); }
+		public interface IBossKillCount { IReadOnlyReactiveProperty<int> GetValue(Unit key); }
+		public interface ITotalGold { IReadOnlyReactiveProperty<BigInteger> GetValue(Unit key); }
+		public interface IRound { IReadOnlyReactiveProperty<int> GetValue(Unit key); }
+		public interface ITapCount { IReadOnlyReactiveProperty<int> GetValue(Unit key); }
+		public interface IMaxMonsterCount { IReadOnlyReactiveProperty<int> GetValue(Unit key); }
+		public interface IMaxDps { IReadOnlyReactiveProperty<BigInteger> GetValue(Unit key); }
+		public interface IPrestigeCount { IReadOnlyReactiveProperty<int> GetValue(Unit key); }
+		public interface IFairyGiftCount { IReadOnlyReactiveProperty<int> GetValue(Unit key); }
+		public interface ITotalHeroLevelUp { IReadOnlyReactiveProperty<int> GetValue(Unit key); }
+		public interface ITotalMonsterLevelUp { IReadOnlyReactiveProperty<int> GetValue(Unit key); }
+		public interface IFirstEgg { IObservable<bool> GetValue(Unit key); }
 	}
 }

@@ -11,9 +11,9 @@ public class BadgeModel : DisposableBase {
     private IReactiveCollection<string> readHeroes;
     private IReactiveCollection<string> readMonsters;
     private IReactiveCollection<string> readAchievements;
-    private Dictionary<string, ReadOnlyReactiveProperty<bool>> heroNewDict;
-    private Dictionary<string, ReadOnlyReactiveProperty<bool>> monsterNewDict;
-    private Dictionary<string, ReadOnlyReactiveProperty<bool>> achievementNewDict;
+    private Dictionary<string, ReadOnlyReactivePropertySafe<bool>> heroNewDict;
+    private Dictionary<string, ReadOnlyReactivePropertySafe<bool>> monsterNewDict;
+    private Dictionary<string, ReadOnlyReactivePropertySafe<bool>> achievementNewDict;
     private ReadOnlyReactiveProperty<bool> anyHeroNew;
     private ReadOnlyReactiveProperty<bool> anyMonsterNew;
     private ReadOnlyReactiveProperty<bool> anyAchievementNew;

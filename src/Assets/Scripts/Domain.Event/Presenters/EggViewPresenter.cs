@@ -59,7 +59,7 @@ public class EggViewPresenter : PresenterBase<IReadOnlyReactiveProperty<GameMode
 
 				var items = model.EggInventory.Items
 					.Select (egg => new EggViewItem {
-						spriteName = egg.ItemType.UserInfo.GetValueOrDefault("thumbnail", string.Empty),
+						spriteName = (string)egg.ItemType.UserInfo.GetValueOrDefault("thumbnail", string.Empty),
 						count = string.Format("x{0}", egg.Count.Value.ToString()),
 					})
 					.ToArray ();				

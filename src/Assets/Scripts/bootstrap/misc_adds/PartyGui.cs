@@ -264,6 +264,6 @@ public class PartyGui : PartyView
 
     HeroModel ModelById(string id)
     {
-        return gameModel.HeroInventory.ItemsForIds.GetValueOrDefault(id);
+        return ((IDictionary<string, HeroModel>)gameModel.HeroInventory.ItemsForIds).GetValueOrDefault(id);
     }
 }

@@ -480,17 +480,17 @@ public class HeroModel : InventoryItem<HeroType>, IServiceProvider, ILevelOwner,
         rawLevelUpCostByTen = new ReactiveProperty<BigInteger>(BigIntegerConstants.Zero).AddTo(Disposables);
         rawLevelUpCostByHundred = new ReactiveProperty<BigInteger>(BigIntegerConstants.Zero).AddTo(Disposables);
         levelUpCost = rawLevelUpCost
-            .SubstractTalentsAsPercent<Talents.DecreaseAllHeroCost>(context.GlobalTalentOwner)
+            .SubstractTalentsAsPercent<Talents.DecreaseAllHeroCost>(context.GlobalTalentOwner, 1)
             .Select(x => new Gold(x))
             .ToReadOnlyReactivePropertySafe()
             .AddTo(Disposables);
         levelUpCostByTen = rawLevelUpCostByTen
-            .SubstractTalentsAsPercent<Talents.DecreaseAllHeroCost>(context.GlobalTalentOwner)
+            .SubstractTalentsAsPercent<Talents.DecreaseAllHeroCost>(context.GlobalTalentOwner, 1)
             .Select(x => new Gold(x))
             .ToReadOnlyReactivePropertySafe()
             .AddTo(Disposables);
         levelUpCostByHundred = rawLevelUpCostByHundred
-            .SubstractTalentsAsPercent<Talents.DecreaseAllHeroCost>(context.GlobalTalentOwner)
+            .SubstractTalentsAsPercent<Talents.DecreaseAllHeroCost>(context.GlobalTalentOwner, 1)
             .Select(x => new Gold(x))
             .ToReadOnlyReactivePropertySafe()
             .AddTo(Disposables);
@@ -610,8 +610,8 @@ public class HeroModel : InventoryItem<HeroType>, IServiceProvider, ILevelOwner,
                 if (!alive)
                 {
                     var time = TimeSpan.FromHours(1)
-                        .SubstractTalentsAsPercent<Talents.DecreaseAllHeroRespawnTime>(context.GlobalTalentOwner)
-                        .SubstractTalentsAsPercent<Talents.DecreaseHeroRespawnTime>(context.GlobalTalentOwner, x => x.HeroId == ItemType.Id);
+                        .SubstractTalentsAsPercent<Talents.DecreaseAllHeroRespawnTime>(context.GlobalTalentOwner, 1)
+                        .SubstractTalentsAsPercent<Talents.DecreaseHeroRespawnTime>(context.GlobalTalentOwner, 1, x => x.HeroId == ItemType.Id);
 
                     ScheduleRespawn(time);
                 }

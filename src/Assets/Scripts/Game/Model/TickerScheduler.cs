@@ -1,0 +1,71 @@
+using System;
+using System.Collections.Generic;
+using UniRx;
+
+/// <summary>
+/// A scheduler on game time: its clock advances by each tick of the game's ticker (so it stands still while the ticker is
+/// disabled), and due work runs on the tick, in due order.
+/// </summary>
+public class TickerScheduler : IScheduler, IDisposable
+{
+    class Item
+    {
+        public DateTimeOffset Due;
+        public Action Action;
+        public bool Cancelled;
+    }
+
+    readonly List<Item> queue = new List<Item>();
+    readonly IDisposable connection;
+    DateTimeOffset now = DateTimeOffset.UtcNow;
+
+    public TickerScheduler(IObservable<TimeSpan> ticks)
+    {
+        connection = ticks.Subscribe(Advance);
+    }
+
+    public DateTimeOffset Now { get { return now; } }
+
+    void Advance(TimeSpan delta)
+    {
+        now += delta;
+        while (true)
+        {
+            var next = queue.Find(x => x.Due <= now);
+            if (next == null) return;
+            queue.Remove(next);
+            if (!next.Cancelled) next.Action();
+        }
+    }
+
+    IDisposable Enqueue(DateTimeOffset due, Action action)
+    {
+        var item = new Item { Due = due, Action = action };
+        var index = queue.FindIndex(x => x.Due > due);
+        queue.Insert(index < 0 ? queue.Count : index, item);
+        return Disposable.Create(() => item.Cancelled = true);
+    }
+
+    public IDisposable Schedule<TState>(TState state, Func<IScheduler, TState, IDisposable> action)
+    {
+        return Schedule(state, TimeSpan.Zero, action);
+    }
+
+    public IDisposable Schedule<TState>(TState state, TimeSpan dueTime, Func<IScheduler, TState, IDisposable> action)
+    {
+        return Schedule(state, now + dueTime, action);
+    }
+
+    public IDisposable Schedule<TState>(TState state, DateTimeOffset dueTime, Func<IScheduler, TState, IDisposable> action)
+    {
+        var inner = new SerialDisposable();
+        var cancel = Enqueue(dueTime, () => inner.Disposable = action(this, state));
+        return StableCompositeDisposable.Create(cancel, inner);
+    }
+
+    public void Dispose()
+    {
+        connection.Dispose();
+        queue.Clear();
+    }
+}
