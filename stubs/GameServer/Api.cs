@@ -16,7 +16,10 @@ namespace TapMonster.GameServer
                 case "/setup/user": return CreateUser(Name(q), now);
                 case "/setup/login": return Login(Required(q, "u"));
                 case "/user/find": return Common(Auth(q));
-                case "/user/save/name": return ChangeName(Auth(q), Name(q), now);
+                case "/user/save/name":
+                    var named = Auth(q);
+                    (named.UserName, named.UpdateTime) = (Name(q), now);
+                    return Saved(Common(named));
                 case "/user/up/data": return Upload(Auth(q), body, now);
                 case "/user/dl/data": return Download(Auth(q), Required(q, "e"));
                 case "/user/ch/excode": return RenewExId(Auth(q));
@@ -38,12 +41,8 @@ namespace TapMonster.GameServer
 
         // users
 
-        static string Name(NameValueCollection q)
-        {
-            var name = Required(q, "un");
-            if (name.Length > MaxNameLength) throw new ApiError(ApiError.BadRequest, $"un is longer than {MaxNameLength}");
-            return name;
-        }
+        static string Name(NameValueCollection q) => Required(q, "un") is var name && name.Length <= MaxNameLength
+            ? name : throw new ApiError(ApiError.BadRequest, $"un is longer than {MaxNameLength}");
 
         User Auth(NameValueCollection q)
         {
@@ -59,8 +58,7 @@ namespace TapMonster.GameServer
         {
             var user = new User { UserId = Guid.NewGuid().ToString("N"), DisplayUserId = state.NextDisplayUserId++, UserName = name, CreationTime = now, UpdateTime = now };
             state.Users.Add(user.UserId, user);
-            Save();
-            return Common(user);
+            return Saved(Common(user));
         }
 
         /// <summary>One token per user, issued at the first login and handed out again: the client logs in on every
@@ -68,19 +66,8 @@ namespace TapMonster.GameServer
         object Login(string userId)
         {
             if (!state.Users.TryGetValue(userId, out var user)) throw new ApiError(ApiError.NotFound, "unknown user");
-            if (user.Token == null)
-            {
-                user.Token = Convert.ToHexString(RandomNumberGenerator.GetBytes(16)).ToLowerInvariant();
-                Save();
-            }
-            return user.Token;
-        }
-
-        object ChangeName(User user, string name, long now)
-        {
-            (user.UserName, user.UpdateTime) = (name, now);
-            Save();
-            return Common(user);
+            user.Token ??= Convert.ToHexString(RandomNumberGenerator.GetBytes(16)).ToLowerInvariant();
+            return Saved(user.Token);
         }
 
         /// <summary>The body is the save file's text; the download hands its bytes back in base64 (SplashViewPresenter).</summary>
@@ -88,8 +75,7 @@ namespace TapMonster.GameServer
         {
             if (body.Length == 0) throw new ApiError(ApiError.BadRequest, "no save data");
             (user.Data, user.ExId, user.UploadTime) = (body, NewExId(), now);
-            Save();
-            return new { exId = user.ExId, uploadTime = user.UploadTime };
+            return Saved(new { exId = user.ExId, uploadTime = user.UploadTime });
         }
 
         object Download(User user, string exId)
@@ -101,9 +87,7 @@ namespace TapMonster.GameServer
         object RenewExId(User user)
         {
             if (user.Data == null) throw new ApiError(ApiError.NotFound, "no uploaded data");
-            user.ExId = NewExId();
-            Save();
-            return user.ExId;
+            return Saved(user.ExId = NewExId());
         }
 
         /// <summary>A code a player can type: 10 letters and digits, no look-alikes (0/O, 1/I).</summary>
@@ -118,23 +102,21 @@ namespace TapMonster.GameServer
 
         // diamonds
 
+        static int Positive(int num) => num > 0 ? num : throw new ApiError(ApiError.BadRequest, "num must be positive");
+
         /// <summary>Spending reported after the fact; the balance may go below zero (the client clamps it,
         /// DiamondSynchronizer.cs:61), refusing would block the client's queue of records for good.</summary>
         object SubtractPurchased(User user, int num, long now)
         {
-            if (num <= 0) throw new ApiError(ApiError.BadRequest, "num must be positive");
-            (user.PayDiamond, user.UpdateTime) = (user.PayDiamond - num, now);
-            Save();
-            return Common(user);
+            (user.PayDiamond, user.UpdateTime) = (user.PayDiamond - Positive(num), now);
+            return Saved(Common(user));
         }
 
         object AcknowledgeFree(User user, int num, long now)
         {
-            if (num <= 0) throw new ApiError(ApiError.BadRequest, "num must be positive");
-            if (num > user.FreeDiamond) throw new ApiError(ApiError.Conflict, "more free diamonds than granted");
+            if (Positive(num) > user.FreeDiamond) throw new ApiError(ApiError.Conflict, "more free diamonds than granted");
             (user.FreeDiamond, user.UpdateTime) = (user.FreeDiamond - num, now);
-            Save();
-            return Common(user);
+            return Saved(Common(user));
         }
     }
 }

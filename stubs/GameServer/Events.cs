@@ -16,8 +16,8 @@ namespace TapMonster.GameServer
         static long EndOf(int id) => StartOf(id) + Period;
         static long ScoreDeadlineOf(int id) => EndOf(id) + ScoreGrace;
         static long RewardDeadlineOf(int id) => EndOf(id) + Period;
-        static long OpenOf(int id) => StartOf(id) - Period;
-        static long CloseOf(int id) => RewardDeadlineOf(id);
+        static long OpenOf(int id) => StartOf(id) - Period;  // listed (as not started) from here ...
+        static long CloseOf(int id) => RewardDeadlineOf(id); // ... to the end of the reward period
 
         object FindEvents(User user, long now)
         {
@@ -49,8 +49,7 @@ namespace TapMonster.GameServer
             if (!scores.TryGetValue(user.UserId, out var score)) scores[user.UserId] = score = new Score { Value = value, CreationTime = now };
             score.Value = Math.Max(score.Value, value);
             score.UpdateTime = now;
-            Save();
-            return ScoreOf(id, user.UserId);
+            return Saved(ScoreOf(id, user.UserId));
         }
 
         /// <summary>ranking: 1 + the number of better scores; rankingRate: the share of players ranked above, 0 ≤ rate &lt; 1,

@@ -10,7 +10,6 @@ namespace TapMonster.GameServer
             var server = new Server(args.Length > 1 ? args[1] : null) { Log = Console.Out };
             server.Start(port);
             Console.WriteLine($"listening on http://127.0.0.1:{port}/");
-
             var done = new ManualResetEventSlim();
             Console.CancelKeyPress += (s, e) => { e.Cancel = true; done.Set(); };
             new Thread(() => { while (Console.In.ReadLine() != null) { } done.Set(); }) { IsBackground = true }.Start();

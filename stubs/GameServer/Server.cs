@@ -65,7 +65,7 @@ namespace TapMonster.GameServer
             {
                 var u = state.Users[userId];
                 (u.PayDiamond, u.FreeDiamond, u.UpdateTime) = (u.PayDiamond + pay, u.FreeDiamond + free, Now().ToUnixTimeSeconds());
-                Save();
+                Saved();
             }
         }
 
@@ -86,38 +86,37 @@ namespace TapMonster.GameServer
             var query = HttpUtility.ParseQueryString(request.Url.Query, Encoding.UTF8);
             var buffer = new MemoryStream();
             request.InputStream.CopyTo(buffer);
-
             int status = 200;
             object reply;
+            ApiError error = null;
             try
             {
-                object item;
-                lock (gate) item = Handle(request.Url.AbsolutePath, query, buffer.ToArray());
-                reply = new { item, error = (object)null };
+                lock (gate) reply = new { item = Handle(request.Url.AbsolutePath, query, buffer.ToArray()), error = (object)null };
             }
             catch (Exception e)
             {
-                var error = e as ApiError ?? new ApiError(500, e.Message) { Status = 500 };
+                error = e as ApiError ?? new ApiError(500, e.Message) { Status = 500 };
                 status = error.Status;
                 reply = new { item = (object)null, error = new { code = error.Code, message = error.Message } };
             }
-            var json = JsonSerializer.Serialize(reply, JsonOptions);
-            Log?.WriteLine($"{request.HttpMethod} {request.Url.PathAndQuery} -> {status} {json.Length} bytes{(json.Contains("\"error\":null") ? "" : " " + json)}");
+            Log?.WriteLine($"{request.HttpMethod} {request.Url.AbsolutePath} -> {status}{(error == null ? "" : $" error {error.Code} {error.Message}")}");
 
             try
             {
                 context.Response.StatusCode = status;
                 context.Response.ContentType = "application/json; charset=utf-8";
-                context.Response.Close(Encoding.UTF8.GetBytes(json), false);
+                context.Response.Close(JsonSerializer.SerializeToUtf8Bytes(reply, JsonOptions), false);
             }
             catch (Exception e) when (e is HttpListenerException || e is ObjectDisposedException || e is IOException) { }
         }
 
-        void Save()
+        /// <summary>Writes the state file (when there is one) after a change and returns the reply's item.</summary>
+        object Saved(object item = null)
         {
-            if (stateFile == null) return;
+            if (stateFile == null) return item;
             File.WriteAllText(stateFile + ".tmp", JsonSerializer.Serialize(state, JsonOptions));
             File.Move(stateFile + ".tmp", stateFile, true);
+            return item;
         }
 
         static string Required(NameValueCollection q, string key) => q[key] ?? throw new ApiError(ApiError.BadRequest, "missing parameter: " + key);

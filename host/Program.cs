@@ -1,0 +1,83 @@
+// The start: plays the Unity editor's part in Play mode. It loads a scene by name, runs the frame loop in real time
+// (about 30 frames a second) and hands each input line to the engine stand-in; end of input quits as Unity quits.
+// Input: "N" clicks IMGUI control N, "N text" types into text field N, "wait S" lets S seconds of frames run,
+// an empty line redraws. After each line the host prints the last frame's screen.
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+static class Program
+{
+    const float FrameSeconds = 1f / 30;
+    static readonly Stopwatch clock = Stopwatch.StartNew();
+    static double lastFrame;
+
+    static int Main(string[] args)
+    {
+        Engine.IsEditor = true;
+        Engine.SceneLoader = Scenes.Load;
+        SceneManager.LoadScene(args.Length > 0 ? args[0] : "DebugMenu");
+
+        var lines = new BlockingCollection<string>();
+        new Thread(() =>
+        {
+            string line;
+            while ((line = Console.In.ReadLine()) != null) lines.Add(line);
+            lines.CompleteAdding();
+        }) { IsBackground = true }.Start();
+
+        RunFrames(2);
+        Print();
+        while (!lines.IsCompleted)
+        {
+            if (lines.TryTake(out var line, (int)(FrameSeconds * 1000)))
+            {
+                Handle(line.Trim());
+                Print();
+            }
+            else RunFrames(1);
+        }
+        Engine.Quit();
+        return 0;
+    }
+
+    static void Handle(string line)
+    {
+        var parts = line.Split(' ', 2);
+        if (line.Length == 0) return;
+        if (parts[0] == "wait" && parts.Length == 2 && float.TryParse(parts[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var seconds))
+        {
+            RunFrames((int)Math.Ceiling(seconds / FrameSeconds));
+            return;
+        }
+        if (int.TryParse(parts[0], out var number))
+        {
+            if (parts.Length == 2) ImGuiText.Type(number, parts[1]);
+            else ImGuiText.Click(number);
+            RunFrames(2);
+            return;
+        }
+        Console.WriteLine("? input is: N | N text | wait S | (empty line)");
+    }
+
+    /// <summary>Runs frames in real time, each with the time that passed since the last one.</summary>
+    static void RunFrames(int count)
+    {
+        for (int i = 0; i < count; i++)
+        {
+            var wait = lastFrame + FrameSeconds - clock.Elapsed.TotalSeconds;
+            if (wait > 0) Thread.Sleep(TimeSpan.FromSeconds(wait));
+            var now = clock.Elapsed.TotalSeconds;
+            Engine.Tick((float)Math.Min(now - lastFrame, 0.25));
+            lastFrame = now;
+        }
+    }
+
+    static void Print()
+    {
+        Console.WriteLine("---- " + Engine.ActiveScene + (Engine.Paused ? " (paused by Debug.Break)" : ""));
+        Console.WriteLine(ImGuiText.Render());
+    }
+}
