@@ -15,7 +15,7 @@ public static class ApiHelper
     /// </summary>
     public static string BaseUrl
     {
-        get { return BASE_URL_PRODUCTION; }
+        get { return Environment.GetEnvironmentVariable("TAPMONSTER_API_URL") ?? BASE_URL_PRODUCTION; }
     }
 
     /// <summary>

@@ -236,11 +236,11 @@ public partial class GameModel : DisposableBase, IGlobalTalentOwner, ISavable
 		SaveImmediate();
 	}
 
-	/// <summary>The takeover upload: the save file's bytes, in Base64, as the splash's download writes them back.</summary>
+	/// <summary>The takeover upload: the save file's text (the server hands it back in Base64, which the splash writes as the file).</summary>
 	string CreateUploadData()
 	{
 		SaveImmediate();
-		return Convert.ToBase64String(File.ReadAllBytes(json.Path));
+		return File.ReadAllText(json.Path);
 	}
 
 	/// <summary>Statistics counts what the parts publish and what they reach.</summary>
