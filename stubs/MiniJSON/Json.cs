@@ -74,6 +74,11 @@ namespace MiniJSON
                     foreach (DictionaryEntry entry in dict) { w.WritePropertyName(entry.Key.ToString()); Write(w, entry.Value); }
                     w.WriteEndObject();
                     break;
+                case IEnumerable<KeyValuePair<string, object>> pairs: // UniRx's ReactiveDictionary, a dictionary too
+                    w.WriteStartObject();
+                    foreach (var pair in pairs) { w.WritePropertyName(pair.Key); Write(w, pair.Value); }
+                    w.WriteEndObject();
+                    break;
                 case IEnumerable items:
                     w.WriteStartArray();
                     foreach (var item in items) Write(w, item);
