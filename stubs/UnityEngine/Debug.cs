@@ -15,7 +15,7 @@ namespace UnityEngine
 
         static void Write(LogType type, string message, string stackTrace)
         {
-            Console.Error.WriteLine("[" + type + "] " + message);
+            Console.Error.WriteLine("[" + type + "] " + message + (type == LogType.Exception ? "\n" + stackTrace : ""));
             Application.RaiseLog(message, stackTrace, type);
         }
     }

@@ -149,7 +149,7 @@ public class PartyGui : PartyView
             }
         }
 
-        foreach (var item in list)
+        foreach (var item in list.ToArray())
         {
             DrawHero(item, currentOption );
         }
