@@ -179,7 +179,7 @@ public class DebugMenu : MonoBehaviour
 					gameModelContainer.CreateModel();
 				}
 
-				var dataFilePath = Path.Combine(Application.persistentDataPath, "game_model.json");
+				var dataFilePath = Path.Combine(Application.persistentDataPath, "game_model");
 				using (GuiScope.Enabled(File.Exists(dataFilePath)))
 				{
 					switch (dataResetProgress)
