@@ -101,6 +101,25 @@ public class DebugMenuTests
     }
 
     [Fact]
+    public void PrestigeResetsTheHeroesForManaOnceTheMainHeroIsStrong()
+    {
+        using var game = new DebugMenuScene();
+        game.Click("転生 >");
+        Assert.Contains("[15] 転生する (off)", game.Screen);
+        game.Click("< 戻る");
+        game.Click("+1ZZ");
+        game.Click("ヒーロー >");
+        for (int i = 0; i < 3; i++) game.Click("タクト", "+100");
+        game.Click("< 戻る");
+        game.Click("転生 >");
+        game.Click("転生する");
+        game.Click("すべて受け取る");
+        Assert.Equal(3, game.Model.MoneyInventory.ManaWallet.Amount.Value);
+        Assert.Equal(1, game.Model.HeroInventory.ItemsForIds["hero_takuto"].Level.Value);
+        Assert.Equal(1, game.Model.Statistics.PrestigeCount.Value);
+    }
+
+    [Fact]
     public void DropsAndGiftsAreReceivedIntoTheWallets()
     {
         using var game = new DebugMenuScene();

@@ -1,0 +1,44 @@
+using System.IO;
+using System.Linq;
+using ScottGarland;
+using UnityEngine;
+
+public class GameModelTests
+{
+    [Fact]
+    public void AKilledEnemyDropsItsGoldAndIsCounted()
+    {
+        using var game = new DebugMenuScene();
+        game.Click("チュートリアル >");
+        game.Click("すべてのチュートリアルを完了する");
+        game.Click("再生");
+        var model = game.Model;
+        for (int i = 0; i < 100 && !model.BattleTarget.IsAlive.Value; i++) game.Frames(1, 0.5f);
+        Assert.Equal("zako", model.Enemy.SpawnInfo.Value.Tag);
+
+        for (int i = 0; i < 200 && model.Statistics.EnemyKillCount.Value == 0; i++)
+        {
+            model.TapAttacker.OnTap();
+            game.Frames(1);
+        }
+        Assert.Equal(1, model.Statistics.EnemyKillCount.Value);
+        Assert.True(model.Statistics.TapCount.Value > 0);
+        var gold = model.DropInbox.Rewards.OfType<Rewards.Gold>().Single();
+        Assert.Equal(model.StageProgress.GetZakoGold(model), gold.Amount.Value);
+    }
+
+    [Fact]
+    public void ACorruptSaveIsSetAsideAndTheBackupLoaded()
+    {
+        using var game = new DebugMenuScene();
+        game.Click("+1AA");
+        Engine.Quit();
+        game.Start();
+        Engine.Quit();
+        File.WriteAllText(Path.Combine(game.DataPath, "game_model"), "{ not json");
+
+        game.Start();
+        Assert.True(File.Exists(Path.Combine(game.DataPath, "game_model_crashed")));
+        Assert.Equal(new BigInteger(1000), game.Model.MoneyInventory.GoldWallet.Amount.Value);
+    }
+}
