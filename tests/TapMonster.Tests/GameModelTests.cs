@@ -6,7 +6,7 @@ using UnityEngine;
 public class GameModelTests
 {
     [Fact]
-    public void AKilledEnemyDropsItsGoldAndIsCounted()
+    public void AKilledEnemyDropsItsGoldAndIsCountedTowardsConditions()
     {
         using var game = new DebugMenuScene();
         game.Click("チュートリアル >");
@@ -15,6 +15,8 @@ public class GameModelTests
         var model = game.Model;
         for (int i = 0; i < 100 && !model.BattleTarget.IsAlive.Value; i++) game.Frames(1, 0.5f);
         Assert.Equal("zako", model.Enemy.SpawnInfo.Value.Tag);
+        var taps = (Conditions.TapCount)new ConditionConverter().Convert(MiniJSON.Json.Deserialize("{\"class\":\"tap_count\",\"goal\":3}"));
+        var tapsSatisfied = taps.IsSatisfiedReactive(model.GameServices);
 
         for (int i = 0; i < 200 && model.Statistics.EnemyKillCount.Value == 0; i++)
         {
@@ -22,7 +24,8 @@ public class GameModelTests
             game.Frames(1);
         }
         Assert.Equal(1, model.Statistics.EnemyKillCount.Value);
-        Assert.True(model.Statistics.TapCount.Value > 0);
+        Assert.Equal(model.Statistics.TapCount.Value, taps.GetProgress(model.GameServices).Value);
+        Assert.Equal(model.Statistics.TapCount.Value >= 3, tapsSatisfied.Value);
         var gold = model.DropInbox.Rewards.OfType<Rewards.Gold>().Single();
         Assert.Equal(model.StageProgress.GetZakoGold(model), gold.Amount.Value);
     }
