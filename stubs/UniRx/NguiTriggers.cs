@@ -16,16 +16,9 @@ namespace NguiTriggers
         }
     }
 
-    sealed class ObservableClickTrigger : MonoBehaviour
+    sealed class ObservableClickTrigger : UniRx.Triggers.ObservableMessageTrigger
     {
-        Subject<Unit> click;
-        void OnClick() { click?.OnNext(Unit.Default); }
-        internal IObservable<Unit> OnClickAsObservable()
-        {
-            if (click != null) return click;
-            click = new Subject<Unit>();
-            gameObject.Destroyed += () => click.OnCompleted();
-            return click;
-        }
+        void OnClick() { Fire(); }
+        internal IObservable<Unit> OnClickAsObservable() { return Observe(); }
     }
 }

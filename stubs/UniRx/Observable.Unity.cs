@@ -235,16 +235,23 @@ namespace UniRx.Triggers
         }
     }
 
-    sealed class ObservableUpdateTrigger : MonoBehaviour
+    sealed class ObservableUpdateTrigger : ObservableMessageTrigger
     {
-        Subject<Unit> update;
-        void Update() { update?.OnNext(Unit.Default); }
-        internal IObservable<Unit> UpdateAsObservable()
+        void Update() { Fire(); }
+        internal IObservable<Unit> UpdateAsObservable() { return Observe(); }
+    }
+
+    /// <summary>A hidden component that turns one Unity message into a stream, completed when its GameObject is destroyed.</summary>
+    internal abstract class ObservableMessageTrigger : MonoBehaviour
+    {
+        Subject<Unit> messages;
+        protected void Fire() { messages?.OnNext(Unit.Default); }
+        protected IObservable<Unit> Observe()
         {
-            if (update != null) return update;
-            update = new Subject<Unit>();
-            gameObject.Destroyed += () => update.OnCompleted();
-            return update;
+            if (messages != null) return messages;
+            messages = new Subject<Unit>();
+            gameObject.Destroyed += () => messages.OnCompleted();
+            return messages;
         }
     }
 }
