@@ -8,8 +8,10 @@ namespace UniRx
 {
     public static partial class Observable
     {
-        static IDisposable EveryFrame(Action action, bool late = false)
+        /// <summary>Runs action once a frame; what it throws is logged and the frame goes on, as UniRx's MainThreadDispatcher does.</summary>
+        static IDisposable EveryFrame(Action work, bool late = false)
         {
+            Action action = () => { try { work(); } catch (Exception e) { Debug.LogException(e); } };
             if (late) Engine.LateUpdating += action; else Engine.Updating += action;
             return Disposable.Create(() => { if (late) Engine.LateUpdating -= action; else Engine.Updating -= action; });
         }

@@ -33,6 +33,11 @@ namespace UnityEngine
         }
 
         public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
+        public static T[] FindObjectsOfType<T>() where T : Object
+        {
+            return Engine.Objects.ToArray().Where(go => go.activeInHierarchy)
+                .SelectMany(go => go is T g ? new[] { g } : go.components.OfType<T>().Where(x => x).ToArray()).ToArray();
+        }
         public static Object FindObjectOfType(Type type)
         {
             foreach (var go in Engine.Objects.ToArray())
@@ -170,6 +175,8 @@ namespace UnityEngine
         }
         void Attach(Component c) { c.owner = this; components.Add(c); }
 
+        /// <summary>Calls the method on every component of the object that has it, as Unity's SendMessage does.</summary>
+        public void SendMessage(string methodName) { foreach (var c in components.ToArray()) if (!c.destroyed) Engine.Invoke(c, methodName); }
         public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
         public Component GetComponent(Type type) { return components.FirstOrDefault(c => type.IsInstanceOfType(c) && !c.destroyed); }
         public T[] GetComponents<T>() { return components.Where(c => !c.destroyed).OfType<T>().ToArray(); }
@@ -197,7 +204,9 @@ namespace UnityEngine
             return default(T);
         }
 
-        public static GameObject Find(string name) { return Engine.Objects.FirstOrDefault(o => o.name == name && o.activeInHierarchy); }
+        /// <summary>By name, or by a path of names ("parent/child"), as Unity's Find.</summary>
+        public static GameObject Find(string name) { return Engine.Objects.FirstOrDefault(o => o.activeInHierarchy && (o.name == name || name.Contains('/') && ("/" + o.Path).EndsWith("/" + name.TrimStart('/')))); }
+        string Path { get { return transform.parent == null ? name : transform.parent.gameObject.Path + "/" + name; } }
         public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
         public static GameObject FindGameObjectWithTag(string tag) { return Engine.Objects.FirstOrDefault(o => o.tag == tag && o.activeInHierarchy); }
         public static GameObject[] FindGameObjectsWithTag(string tag) { return Engine.Objects.Where(o => o.tag == tag && o.activeInHierarchy).ToArray(); }
