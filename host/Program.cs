@@ -1,7 +1,10 @@
 // The start: plays the Unity editor's part in Play mode. It loads a scene by name, runs the frame loop in real time
 // (about 30 frames a second) and hands each input line to the engine stand-in; end of input quits as Unity quits.
-// Input: "N" clicks IMGUI control N, "N text" types into text field N, "wait S" lets S seconds of frames run,
-// an empty line redraws. After each line the host prints the last frame's screen.
+// Input: "N" clicks IMGUI control N, "N text" types into text field N, "tap" is one mouse click on the screen's middle,
+// "click NAME" clicks the active object NAME or path a/b (NGUI's OnClick), "click NAME METHOD" sends METHOD instead (the
+// NGUI event binding that the scene file would hold), "resume" unpauses after Debug.Break, "wait S" lets S seconds of
+// frames run, an empty line redraws. After each line the host prints the last frame's IMGUI screen and the active NGUI
+// labels that show text.
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Threading;
@@ -52,6 +55,22 @@ static class Program
             RunFrames((int)Math.Ceiling(seconds / FrameSeconds));
             return;
         }
+        if (line == "resume") { Engine.Paused = false; RunFrames(2); return; } // the editor's pause button, after Debug.Break
+        if (line == "tap")
+        {
+            Input.Click(new Vector3(Screen.width / 2f, Screen.height / 2f, 0f));
+            RunFrames(2);
+            return;
+        }
+        if (parts[0] == "click" && parts.Length == 2)
+        {
+            var names = parts[1].Split(' ');
+            var target = GameObject.Find(names[0]);
+            if (target) target.SendMessage(names.Length > 1 ? names[1] : "OnClick");
+            else Console.WriteLine("? no active object '" + names[0] + "'");
+            RunFrames(2);
+            return;
+        }
         if (int.TryParse(parts[0], out var number))
         {
             if (parts.Length == 2) ImGuiText.Type(number, parts[1]);
@@ -59,7 +78,7 @@ static class Program
             RunFrames(2);
             return;
         }
-        Console.WriteLine("? input is: N | N text | wait S | (empty line)");
+        Console.WriteLine("? input is: N | N text | tap | click NAME [METHOD] | resume | wait S | (empty line)");
     }
 
     /// <summary>Runs frames in real time, each with the time that passed since the last one.</summary>
@@ -78,6 +97,9 @@ static class Program
     static void Print()
     {
         Console.WriteLine("---- " + Engine.ActiveScene + (Engine.Paused ? " (paused by Debug.Break)" : ""));
-        Console.WriteLine(ImGuiText.Render());
+        var imgui = ImGuiText.Render();
+        if (imgui.Length > 0) Console.WriteLine(imgui);
+        foreach (var label in UnityEngine.Object.FindObjectsOfType<UILabel>())
+            if (label.enabled && !string.IsNullOrEmpty(label.text)) Console.WriteLine(label.name + ": " + label.text);
     }
 }
