@@ -11,14 +11,20 @@ public sealed class DebugMenuScene : IDisposable
 {
     public readonly string DataPath = Path.Combine(Path.GetTempPath(), "tapmonster-" + Guid.NewGuid().ToString("N"));
 
+    string lastException;
+    readonly Application.LogCallback onLog;
+
     public DebugMenuScene(string scene = "DebugMenu")
     {
         Environment.SetEnvironmentVariable("TAPMONSTER_DATA", DataPath);
+        Application.logMessageReceived += onLog = (message, stackTrace, type) => { if (type == LogType.Exception) lastException = stackTrace; };
         Start(scene);
     }
 
+    /// <summary>A new play session (the game's statics fresh, as the editor's domain reload makes them) on the scene.</summary>
     public void Start(string scene = "DebugMenu")
     {
+        KillAppOnException.Disable();
         Engine.Reset();
         Engine.SceneLoader = Scenes.Load;
         SceneManager.LoadScene(scene);
@@ -26,6 +32,16 @@ public sealed class DebugMenuScene : IDisposable
     }
 
     public GameModel Model { get { return GameModelContainer.FindWithTag().Model.Value; } }
+    /// <summary>The text of the active NGUI label at this path ("headerViewPresenter/view/coin").</summary>
+    public string Label(string path) { return GameObject.Find(path).GetComponent<UILabel>().text; }
+    /// <summary>Sends an NGUI message (a click, or the event binding the scene file would hold) to the active object at this path.</summary>
+    public void Send(string path, string message = "OnClick")
+    {
+        var target = GameObject.Find(path);
+        Assert.True(target, "no active object " + path);
+        target.SendMessage(message);
+        Frames(2);
+    }
     public string Screen { get { return ImGuiText.Render(); } }
 
     public void Frames(int count, float seconds = 1f / 30)
@@ -50,8 +66,17 @@ public sealed class DebugMenuScene : IDisposable
         Frames(2);
     }
 
+    /// <summary>After a stop for missing scene or art (Debug.Break): asserts where it stopped and resumes, as the editor's pause button does.</summary>
+    public void Resume(string at)
+    {
+        Assert.True(Engine.Paused, "the game did not stop");
+        Assert.Contains(at, lastException);
+        Engine.Paused = false;
+    }
+
     public void Dispose()
     {
+        Application.logMessageReceived -= onLog;
         Engine.Quit();
         Assert.False(Engine.Paused, "an exception paused the game");
         Directory.Delete(DataPath, true);

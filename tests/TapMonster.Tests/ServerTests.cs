@@ -12,16 +12,18 @@ public sealed class ServerGame : IDisposable
 {
     public readonly Server Server = new Server();
     public readonly DebugMenuScene Game;
+    public readonly int Port;
 
-    public ServerGame()
+    /// <summary>The scene against the server; serverUp false: the server is not started yet (Server.Start(Port) does it).</summary>
+    public ServerGame(string scene = "DebugMenu", bool serverUp = true)
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        var port = Port = ((IPEndPoint)listener.LocalEndpoint).Port;
         listener.Stop();
-        Server.Start(port);
+        if (serverUp) Server.Start(port);
         Environment.SetEnvironmentVariable("TAPMONSTER_API_URL", "http://127.0.0.1:" + port);
-        Game = new DebugMenuScene();
+        Game = new DebugMenuScene(scene);
     }
 
     public GameModel Model { get { return Game.Model; } }
@@ -38,12 +40,12 @@ public sealed class ServerGame : IDisposable
         return result;
     }
 
-    public void WaitUntil(Func<bool> condition)
+    public void WaitUntil(Func<bool> condition, float frameSeconds = 1f / 30)
     {
         for (int i = 0; i < 500 && !condition(); i++)
         {
             Thread.Sleep(10);
-            Game.Frames(1);
+            Game.Frames(1, frameSeconds);
         }
         Assert.True(condition(), "timed out");
     }
