@@ -79,6 +79,6 @@ public sealed class DebugMenuScene : IDisposable
         Application.logMessageReceived -= onLog;
         Engine.Quit();
         Assert.False(Engine.Paused, "an exception paused the game");
-        Directory.Delete(DataPath, true);
+        // the data folder stays: the 10 s autosave may still be writing into it on the thread pool
     }
 }
