@@ -26,15 +26,15 @@ public class TickerScheduler : IScheduler, IDisposable
 
     public DateTimeOffset Now { get { return now; } }
 
+    /// <summary>Runs what is due; work that it schedules waits for the next tick.</summary>
     void Advance(TimeSpan delta)
     {
         now += delta;
-        while (true)
+        var due = queue.FindAll(x => x.Due <= now);
+        queue.RemoveAll(x => x.Due <= now);
+        foreach (var item in due)
         {
-            var next = queue.Find(x => x.Due <= now);
-            if (next == null) return;
-            queue.Remove(next);
-            if (!next.Cancelled) next.Action();
+            if (!item.Cancelled) item.Action();
         }
     }
 
