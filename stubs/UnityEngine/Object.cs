@@ -60,6 +60,7 @@ namespace UnityEngine
         }
         public static Object Instantiate(Object original)
         {
+            if (!original) throw new ArgumentException("The Object you want to instantiate is null.");
             if (original is GameObject go) return go.Clone();
             if (original is Component c) { var map = new Dictionary<Object, Object>(); c.gameObject.Clone(map); return map[c]; }
             var copy = (Object)original.MemberwiseClone();
