@@ -168,9 +168,12 @@ public class DebugMenuTests
     }
 
     [Fact]
-    public void TheGameIsSavedOnQuitAndLoadedOnTheNextStart()
+    public void ANewGameStartsWithTheDefaultHeroAndIsSavedOnQuitAndLoadedOnTheNextStart()
     {
         using var game = new DebugMenuScene();
+        Assert.Equal(new[] { "hero_takuto" }, game.Model.HeroInventory.Items.Select(h => h.ItemType.Id));
+        Assert.Equal(new BigInteger(0), game.Model.MoneyInventory.GoldWallet.Amount.Value);
+        Assert.Equal(0, game.Model.MoneyInventory.DiamondWallet.Amount.Value);
         game.Click("+1AA");
         game.Click("ヒーロー >");
         game.Click("+1 (G5)");

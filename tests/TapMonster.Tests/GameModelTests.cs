@@ -6,7 +6,7 @@ using UnityEngine;
 public class GameModelTests
 {
     [Fact]
-    public void AKilledEnemyDropsItsGoldAndIsCountedTowardsConditions()
+    public void AKilledEnemyAdvancesTheWaveDropsItsGoldAndIsCountedTowardsConditions()
     {
         using var game = new DebugMenuScene();
         game.Click("チュートリアル >");
@@ -24,6 +24,7 @@ public class GameModelTests
             game.Frames(1);
         }
         Assert.Equal(1, model.Statistics.EnemyKillCount.Value);
+        Assert.Equal(2, model.StageProgress.Wave.Value);
         Assert.Equal(model.Statistics.TapCount.Value, taps.GetProgress(model.GameServices).Value);
         Assert.Equal(model.Statistics.TapCount.Value >= 3, tapsSatisfied.Value);
         var gold = model.DropInbox.Rewards.OfType<Rewards.Gold>().Single();
