@@ -99,6 +99,18 @@ public class ServerTests
     }
 
     [Fact]
+    public void EggsHatchIntoMonstersOnceTheServerHasCreatedTheUser()
+    {
+        using var s = new ServerGame();
+        s.CreateUser();
+        s.Game.Click("卵 >");
+        s.Game.Click("+");
+        s.Game.Click("Hatch");
+        Assert.Contains("E_1 x0", s.Game.Screen);
+        Assert.NotEmpty(s.Model.MonsterInventory.Items);
+    }
+
+    [Fact]
     public void TheServerClockTellsTheServerTime()
     {
         using var s = new ServerGame();
