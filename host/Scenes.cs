@@ -93,8 +93,25 @@ public static class Scenes
 
         var store = Root("MyStore");
         store.AddComponent<MyStore>().simulator = store.AddComponent<StoreSimulator>();
+        Ads();
 
         Wake();
+    }
+
+    /// <summary>The ad objects that code finds by name and tag (the debug menu's ad buttons, VideoAdHelper, InterstitialAdPresenter).</summary>
+    static void Ads()
+    {
+        var applovin = Root("Applovin", "Applovin");
+        foreach (var type in new[] { typeof(ApplovinInterstitial), typeof(ApplovinVideo) })
+        {
+            var child = new GameObject(type.Name);
+            child.transform.SetParent(applovin.transform, false);
+            Fill(child.AddComponent(type), 0, new HashSet<Type>());
+        }
+        var interstitial = Root("AdfurikunUtility", "AdfurikunUtility");
+        interstitial.AddComponent<AdfurikunUtility>();
+        interstitial.AddComponent<AdfurikunUtilityUser>();
+        Fill(Root("AdfurikunMovieRewardUtilityUser", "AdfurikunMovieRewardUtility").AddComponent<AdfurikunMovieRewardUtilityUser>(), 0, new HashSet<Type>());
     }
 
     /// <summary>The main scene: MockPresenter and every child presenter, each serialized field filled with a blank (Fill).</summary>
@@ -108,6 +125,7 @@ public static class Scenes
         Root("Main Camera", "MainCamera").AddComponent<Camera>();
         var store = Root("MyStore");
         store.AddComponent<MyStore>().simulator = store.AddComponent<StoreSimulator>();
+        Ads();
         Wake();
     }
 
