@@ -10,21 +10,12 @@ public partial class GameModel
 	readonly ReactiveProperty<HeroInventory> heroInventory = new ReactiveProperty<HeroInventory>();
 	readonly ReactiveProperty<AchievementInventory> achievementInventory = new ReactiveProperty<AchievementInventory>();
 
-	void RegisterSkillContexts(System.ComponentModel.Design.ServiceContainer services)
+	/// <summary>Registers the object as each interface that it implements.</summary>
+	static void RegisterAsItsInterfaces(ServiceContainer services, object implementation)
 	{
-		var contexts = new SkillContexts(this);
-		foreach (var type in typeof(SkillContexts).GetInterfaces())
+		foreach (var type in implementation.GetType().GetInterfaces())
 		{
-			services.AddService(type, contexts);
-		}
-	}
-
-	void RegisterConditionSources(System.ComponentModel.Design.ServiceContainer services)
-	{
-		var sources = new ConditionSources(this);
-		foreach (var type in typeof(ConditionSources).GetInterfaces())
-		{
-			services.AddService(type, sources);
+			services.AddService(type, implementation);
 		}
 	}
 

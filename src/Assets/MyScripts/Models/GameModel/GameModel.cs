@@ -47,8 +47,8 @@ public partial class GameModel : DisposableBase, IGlobalTalentOwner, ISavable
 		talents.Add(DefaultTalentOwner.Default);
 		talents.Add(TalentContainer);
 		services.AddService(typeof(IGlobalTalentOwner), this);
-		RegisterSkillContexts(services);
-		RegisterConditionSources(services);
+		RegisterAsItsInterfaces(services, new SkillContexts(this));
+		RegisterAsItsInterfaces(services, new ConditionSources(this));
 
 		MoneyInventory = new MoneyInventory(root.SetDefaultDicitonary("money")).AddTo(Disposables);
 		services.AddService(typeof(GoldWallet), MoneyInventory.GoldWallet);
