@@ -10,7 +10,6 @@ namespace UnityEngine
         public static Vector3 mousePosition { get; private set; }
         public static Touch[] touches { get { return new Touch[0]; } }
         public static bool GetMouseButtonDown(int button) { return button == 0 && mouseDown; }
-        public static bool GetMouseButton(int button) { return button == 0 && mouseDown; }
 
         /// <summary>One click of the editor's mouse at a screen position, seen by the next frame.</summary>
         public static void Click(Vector3 position) { mousePosition = position; mouseDown = true; }

@@ -100,7 +100,6 @@ namespace UnityEngine
             get { return isEnabled; }
             set { if (isEnabled == value) return; isEnabled = value; if (!value && owner != null && owner.activeInHierarchy) Engine.Invoke(this, "OnDisable"); }
         }
-        public bool isActiveAndEnabled { get { return enabled && owner != null && owner.activeInHierarchy; } }
     }
 
     public class MonoBehaviour : Behaviour
@@ -125,7 +124,6 @@ namespace UnityEngine
         }
         public void StopCoroutine(Coroutine routine) { routine?.Stop(); }
         public void StopAllCoroutines() { foreach (var co in coroutines.ToArray()) co.Stop(); }
-        public static void print(object message) { Debug.Log(message); }
     }
 
     public sealed class GameObject : Object
@@ -271,7 +269,6 @@ namespace UnityEngine
                 case WaitForEndOfFrame _: return !endOfFrame;
                 case Coroutine co: return !co.IsDone;
                 case AsyncOperation op: return !op.isDone;
-                case CustomYieldInstruction y: return y.keepWaiting;
                 default: return endOfFrame;
             }
         }
@@ -299,13 +296,6 @@ namespace UnityEngine
     public class YieldInstruction { }
     public sealed class WaitForSeconds : YieldInstruction { internal readonly float seconds; public WaitForSeconds(float seconds) { this.seconds = seconds; } }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current { get { return null; } }
-        public bool MoveNext() { return keepWaiting; }
-        public void Reset() { }
-    }
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; } = true;

@@ -6,7 +6,6 @@ namespace UnityEngine
         public static float deltaTime { get; private set; }
         public static float unscaledDeltaTime { get { return deltaTime; } }
         public static float time { get; private set; }
-        public static float realtimeSinceStartup { get { return time; } }
         public static float timeSinceLevelLoad { get { return time - levelLoadedAt; } }
         public static int frameCount { get; private set; }
         static float levelLoadedAt;

@@ -12,7 +12,6 @@ namespace UnityEngine
         public Vector3 localPosition { get; set; }
         public Vector3 localScale { get; set; } = Vector3.one;
         public Quaternion rotation { get; set; } = Quaternion.identity;
-        public Quaternion localRotation { get { return rotation; } set { rotation = value; } }
         public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
         public Vector3 position
         {
@@ -38,7 +37,6 @@ namespace UnityEngine
         }
 
         public Vector3 InverseTransformPoint(Vector3 point) { return point - position; }
-        public Vector3 TransformPoint(Vector3 point) { return point + position; }
         public void LookAt(Vector3 worldPosition) { }
         public void Rotate(Vector3 eulers) { eulerAngles += eulers; }
         public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
