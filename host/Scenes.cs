@@ -10,6 +10,8 @@ public static class Scenes
 {
     public static bool Load(string name)
     {
+        Engine.BlankClass = (go, type) => ViewClass(type, type.Name, go);
+        Engine.FillBlank = c => Fill(c, 0, new HashSet<Type>());
         switch (name)
         {
             case "DebugMenu": DebugMenuScene(); return true;
@@ -114,7 +116,7 @@ public static class Scenes
         Fill(Root("AdfurikunMovieRewardUtilityUser", "AdfurikunMovieRewardUtility").AddComponent<AdfurikunMovieRewardUtilityUser>(), 0, new HashSet<Type>());
     }
 
-    /// <summary>The main scene: MockPresenter and every child presenter, each serialized field filled with a blank (Fill).</summary>
+    /// <summary>The main scene, a blank scene: MockPresenter and every child presenter, each serialized field filled with a blank (Fill).</summary>
     static void TapMonScene()
     {
         Resources.UnloadUnusedAssets(); // fresh blank prefabs for this load
@@ -126,6 +128,7 @@ public static class Scenes
         var store = Root("MyStore");
         store.AddComponent<MyStore>().simulator = store.AddComponent<StoreSimulator>();
         Ads();
+        foreach (var go in loading) go.isBlank = true;
         Wake();
     }
 
@@ -141,96 +144,107 @@ public static class Scenes
         ["heroes"] = "PartyButton", ["monsters"] = "MonsterButton", ["weapons"] = "WeaponButton", ["perks"] = "ShopButton",
         ["achievements"] = "AchievButton", ["events"] = "EventButton",
     };
-    /// <summary>Tags of the scene objects that code finds by tag (by component, or by "Component.field").</summary>
+    /// <summary>The hero each hero view of the scene shows (MockPresenter's slots), and the attack effect the scene holds for each job.</summary>
+    static readonly Dictionary<string, HeroJobType> Jobs = new Dictionary<string, HeroJobType>
+    {
+        ["mainHero"] = HeroJobType.Main, ["hero1"] = HeroJobType.Mage, ["hero2"] = HeroJobType.Axeman, ["hero3"] = HeroJobType.Archer,
+        ["hero4"] = HeroJobType.Healer, ["hero5"] = HeroJobType.Monk, ["hero6"] = HeroJobType.Thief,
+    };
+    static readonly Dictionary<HeroJobType, Type> Effects = new Dictionary<HeroJobType, Type>
+    {
+        [HeroJobType.Main] = typeof(MainAttackEffect), [HeroJobType.Mage] = typeof(MageAttackEffect), [HeroJobType.Healer] = typeof(MageAttackEffect),
+        [HeroJobType.Archer] = typeof(MageAttackEffect), [HeroJobType.Axeman] = typeof(MonkAttackEffect), [HeroJobType.Monk] = typeof(MonkAttackEffect),
+        [HeroJobType.Thief] = typeof(ThiefAttackEffect),
+    };
+    /// <summary>Fields whose object sits in a panel of its own, which the code shows and hides (transform.parent).</summary>
+    static readonly HashSet<string> Panels = new HashSet<string> { "PartyCell.resurrection_time", "CommonHeroUI.pearMonster" };
+    /// <summary>Fields whose object the scene holds hidden until the code shows it.</summary>
+    static readonly HashSet<string> Hidden = new HashSet<string> { "TutorialUI.nameDialog" };
+    /// <summary>Tags of the scene objects that code finds by tag (by component, by "Component.field", or by "object/field").</summary>
     static readonly Dictionary<string, string> Tags = new Dictionary<string, string>
     {
-        ["HeaderUI"] = "header", ["HeaderUI.coinIcon"] = "header_coin", ["SplashManager"] = "splash",
+        ["HeaderUI"] = "header", ["HeaderUI.coinIcon"] = "header_coin", ["SplashManager"] = "splash", ["mainHero/view"] = "main_hero",
+        ["ability1/view"] = "main_hero_skill_btn", ["OfflineGoldUI"] = "offline_gold_btn",
     };
 
     static readonly Type[] GameTypes = typeof(MockPresenter).Assembly.GetTypes();
-    /// <summary>The class the scene holds for a field of this type: from the table, else the type's only subclass, else the type.</summary>
-    static Type ViewClass(Type type, string field)
+    /// <summary>The class the scene holds for a field of this type on this object: from the tables, else the type's only subclass, else the type.</summary>
+    static Type ViewClass(Type type, string field, GameObject on)
     {
+        for (var p = on.transform; type == typeof(AttackEffectView) && p != null; p = p.parent)
+            if (p.GetComponent(typeof(CommonHeroUI)) is CommonHeroUI hero) return Effects[hero.jobType];
         var all = GameTypes.Where(t => t != type && !t.IsAbstract && type.IsAssignableFrom(t)).ToList();
         return all.FirstOrDefault(t => Views.TryGetValue(type == typeof(FooterView) ? field : type.Name, out var n) && t.Name == n)
             ?? (all.Count == 1 ? all[0] : type.IsAbstract ? null : type);
     }
 
     /// <summary>
-    /// As the scene file would hold them: c's object gets the components c's code takes from it (Scan), and each null
-    /// serialized field of c a blank of its declared type: a component (the concrete view of an abstract one), a GameObject
-    /// or a Transform on a child object named after the field, a blank prefab out of the scene for a field the code
-    /// instantiates, a blank asset, an array of one blank asset (else empty); then the same for each component made, never
-    /// a type twice in a line.
+    /// As the scene file would hold them: each null serialized field of c a blank of its declared type (Blank), an array one
+    /// blank element; then the same for each component made, never a type twice in a line. What c's code takes from its own
+    /// object the blank object gives when asked (GameObject.isBlank).
     /// </summary>
     static readonly HashSet<FieldInfo> reported = new HashSet<FieldInfo>();
     static void Fill(Component c, int depth, HashSet<Type> line)
     {
         if (depth > 6 || !line.Add(c.GetType())) return;
-        var (own, prefabs) = Scan(c.GetType());
-        foreach (var type in own) if (!c.GetComponent(type)) c.gameObject.AddComponent(type);
+        var prefabs = Prefabs(c.GetType());
         for (var t = c.GetType(); t != typeof(MonoBehaviour) && t != typeof(Component) && t != null; t = t.BaseType)
             foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
             {
                 if (!(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.IsInitOnly || f.IsNotSerialized || f.GetValue(c) != null) continue;
-                var type = f.FieldType;
-                if (type.IsArray)
-                {
-                    var art = typeof(UnityEngine.Object).IsAssignableFrom(type.GetElementType()) && !typeof(Component).IsAssignableFrom(type.GetElementType());
-                    var array = Array.CreateInstance(type.GetElementType(), art ? 1 : 0);
-                    if (art) array.SetValue(Activator.CreateInstance(type.GetElementType(), true), 0);
-                    f.SetValue(c, array);
-                    continue;
-                }
-                if (type == typeof(GameObject) || type == typeof(Transform) || typeof(Component).IsAssignableFrom(type))
-                {
-                    var view = ViewClass(type, f.Name);
-                    if (view == null) { if (reported.Add(f)) Console.Error.WriteLine("[scene] " + t.Name + "." + f.Name + ": the tree has no " + type.Name + ", left null"); continue; }
-                    if (prefabs.Contains(f) || f.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0)
-                    {
-                        var prefab = Resources.Load(t.Name + "/" + f.Name, view);
-                        f.SetValue(c, prefab);
-                        if (prefab is Component p) Fill(p, depth + 1, line);
-                        continue;
-                    }
-                    var go = new GameObject(f.Name);
-                    go.transform.SetParent(c.transform, false);
-                    if (Tags.TryGetValue(t.Name + "." + f.Name, out var fieldTag) || Tags.TryGetValue(view.Name, out fieldTag)) go.tag = fieldTag;
-                    if (view == typeof(GameObject)) f.SetValue(c, go);
-                    else if (view == typeof(Transform)) f.SetValue(c, go.transform);
-                    else { var made = go.AddComponent(view); f.SetValue(c, made); Fill(made, depth + 1, line); }
-                }
-                else if (typeof(UnityEngine.Object).IsAssignableFrom(type) && !type.IsAbstract)
-                    f.SetValue(c, Activator.CreateInstance(type, true));
+                var type = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType;
+                var blank = Blank(c, t, f, type, prefabs.Contains(f), depth, line);
+                if (!f.FieldType.IsArray) { if (blank != null) f.SetValue(c, blank); continue; }
+                var array = Array.CreateInstance(type, blank != null ? 1 : 0);
+                if (blank != null) array.SetValue(blank, 0);
+                f.SetValue(c, array);
             }
         line.Remove(c.GetType());
     }
 
     /// <summary>
-    /// Reads a class's IL for what the scene must hold for it: the components its code takes from its own object
-    /// (ldarg.0; call GetComponent&lt;T&gt;) and the fields it instantiates (ldarg.0; ldfld F; call Instantiate), which are prefabs.
+    /// A blank of a field's type: a component (the concrete view of an abstract one), a GameObject or a Transform on a blank
+    /// child object named after the field, a blank prefab out of the scene for a field the code instantiates, a blank asset, "".
     /// </summary>
-    static readonly Dictionary<Type, (List<Type>, List<FieldInfo>)> scanned = new Dictionary<Type, (List<Type>, List<FieldInfo>)>();
-    static (List<Type>, List<FieldInfo>) Scan(Type type)
+    static object Blank(Component c, Type t, FieldInfo f, Type type, bool prefab, int depth, HashSet<Type> line)
+    {
+        if (type == typeof(string)) return "";
+        if (type == typeof(GameObject) || type == typeof(Transform) || typeof(Component).IsAssignableFrom(type))
+        {
+            var view = ViewClass(type, f.Name, c.gameObject);
+            if (view == null) { if (reported.Add(f)) Console.Error.WriteLine("[scene] " + t.Name + "." + f.Name + ": the tree has no " + type.Name + ", left null"); return null; }
+            if (prefab || f.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0) return Resources.Load(t.Name + "/" + f.Name, view);
+            var go = new GameObject(f.Name) { isBlank = true };
+            var parent = c.transform;
+            if (Panels.Contains(t.Name + "." + f.Name)) { parent = new GameObject(f.Name + "_panel") { isBlank = true }.transform; parent.SetParent(c.transform, false); }
+            go.transform.SetParent(parent, false);
+            if (Hidden.Contains(t.Name + "." + f.Name)) go.SetActive(false);
+            if (Tags.TryGetValue(t.Name + "." + f.Name, out var fieldTag) || Tags.TryGetValue(c.name + "/" + f.Name, out fieldTag) || Tags.TryGetValue(view.Name, out fieldTag)) go.tag = fieldTag;
+            if (view == typeof(GameObject)) return go;
+            if (view == typeof(Transform)) return go.transform;
+            var made = go.AddComponent(view);
+            if (made is CommonHeroUI hero && Jobs.TryGetValue(c.name, out var job)) hero.jobType = job;
+            Fill(made, depth + 1, line);
+            return made;
+        }
+        return typeof(UnityEngine.Object).IsAssignableFrom(type) && !type.IsAbstract ? Activator.CreateInstance(type, true) : null;
+    }
+
+    /// <summary>The fields a class instantiates (ldarg.0; ldfld F; call Instantiate), read from its IL: the scene holds prefabs there.</summary>
+    static readonly Dictionary<Type, List<FieldInfo>> scanned = new Dictionary<Type, List<FieldInfo>>();
+    static List<FieldInfo> Prefabs(Type type)
     {
         if (scanned.TryGetValue(type, out var known)) return known;
-        var own = new List<Type>();
         var prefabs = new List<FieldInfo>();
         for (var t = type; t.Assembly == typeof(MockPresenter).Assembly; t = t.BaseType)
             foreach (var m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
             {
                 var il = m.GetMethodBody()?.GetILAsByteArray() ?? new byte[0];
-                for (int i = 1; i + 4 < il.Length; i++)
-                {
-                    if (il[i - 1] != 0x02) continue; // ldarg.0
-                    if ((il[i] == 0x28 || il[i] == 0x6F) && Resolve(t, il, i + 1) is MethodInfo g && g.Name == "GetComponent" && g.IsGenericMethod
-                        && g.DeclaringType == typeof(Component) && !g.GetGenericArguments()[0].IsAbstract && typeof(Component).IsAssignableFrom(g.GetGenericArguments()[0]))
-                        own.Add(g.GetGenericArguments()[0]);
-                    if (il[i] == 0x7B && i + 9 < il.Length && il[i + 5] == 0x28 && Resolve(t, il, i + 6) is MethodInfo n && n.Name == "Instantiate")
+                for (int i = 1; i + 9 < il.Length; i++)
+                    if (il[i - 1] == 0x02 && il[i] == 0x7B && il[i + 5] == 0x28 && Resolve(t, il, i + 6) is MethodInfo n && n.Name == "Instantiate") // ldarg.0; ldfld F; call Instantiate
                         try { prefabs.Add(t.Module.ResolveField(BitConverter.ToInt32(il, i + 1))); } catch (Exception) { }
-                }
             }
-        return scanned[type] = (own, prefabs);
+        return scanned[type] = prefabs;
     }
 
     static MethodBase Resolve(Type t, byte[] il, int at)

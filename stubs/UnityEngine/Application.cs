@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine's static services: Application, PlayerPrefs (a JSON file), Screen, SystemInfo, WWW, Physics, Physics2D.
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text.Encodings.Web;
 using System.Text.Json;
@@ -103,9 +104,13 @@ namespace UnityEngine
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask) { hitInfo = default(RaycastHit); return false; }
     }
 
-    /// <summary>No 2D collider is simulated: nothing overlaps.</summary>
+    /// <summary>The 2D colliders are circles: a point overlaps the enabled, active one whose radius (times scale) holds it.</summary>
     public static class Physics2D
     {
-        public static Collider2D OverlapPoint(Vector2 point) { return null; }
+        public static Collider2D OverlapPoint(Vector2 point)
+        {
+            return Object.FindObjectsOfType<CircleCollider2D>().FirstOrDefault(c => c.enabled
+                && ((Vector3)(Vector2)(c.transform.position - (Vector3)point)).magnitude <= c.radius * Math.Max(Math.Abs(c.transform.lossyScale.x), Math.Abs(c.transform.lossyScale.y)));
+        }
     }
 }

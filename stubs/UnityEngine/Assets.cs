@@ -1,6 +1,9 @@
 // Stand-in for UnityEngine's assets (Material, Texture, Texture2D, TextAsset) and Resources: no art ships, so a load gives a blank placeholder of the asked type.
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 
 namespace UnityEngine
 {
@@ -58,9 +61,10 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// Holds what the host puts in (Add, as the project's Resources folder would hold it) and else makes blanks:
-    /// Load(path, type) gives a blank of that type (a GameObject or component on a blank prefab kept out of the scene), the same one
-    /// for the same path until UnloadUnusedAssets; Load(path) without a type gives what was added there, else null (a missing asset).
+    /// Holds what the host puts in (Add, as the project's Resources folder would hold it) and else makes blanks (missing art is a
+    /// blank placeholder): Load(path, type) gives a blank of that type (a GameObject or component on a blank prefab kept out of the
+    /// scene), the same one for the same path until UnloadUnusedAssets; Load(path) a blank of the type its caller casts the result
+    /// to, else a blank prefab.
     /// </summary>
     public static class Resources
     {
@@ -69,7 +73,11 @@ namespace UnityEngine
         static GameObject shelf;
 
         public static void Add(string path, Object asset) { added[path] = asset; }
-        public static Object Load(string path) { return added.TryGetValue(path, out var a) && a ? a : null; }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static Object Load(string path)
+        {
+            return added.TryGetValue(path, out var a) && a ? a : Load(path, CastType(new StackFrame(1).GetMethod()) ?? typeof(GameObject));
+        }
         public static Object Load(string path, Type type)
         {
             if (added.TryGetValue(path, out var a) && a)
@@ -89,18 +97,35 @@ namespace UnityEngine
             if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
             {
                 var go = Prefab(name);
-                return type == typeof(GameObject) ? go : go.AddComponent(type);
+                return type == typeof(GameObject) ? go : go.GetComponent(type) ?? go.AddBlank(type);
             }
             var asset = (Object)Activator.CreateInstance(type, true);
             asset.name = name;
             return asset;
         }
 
+        /// <summary>The type that the calling method casts Load(path)'s result to (castclass right after the call), read from its IL.</summary>
+        static Type CastType(MethodBase caller)
+        {
+            var il = caller?.GetMethodBody()?.GetILAsByteArray() ?? new byte[0];
+            for (int i = 0; i + 10 <= il.Length; i++)
+            {
+                if (il[i] != 0x28 || il[i + 5] != 0x74) continue; // call Load; castclass T
+                try
+                {
+                    if (caller.Module.ResolveMethod(BitConverter.ToInt32(il, i + 1)) is MethodInfo m && m.DeclaringType == typeof(Resources) && m.Name == "Load" && m.GetParameters().Length == 1)
+                        return caller.Module.ResolveType(BitConverter.ToInt32(il, i + 6));
+                }
+                catch (ArgumentException) { }
+            }
+            return null;
+        }
+
         /// <summary>A blank prefab: a GameObject kept under an inactive holder outside the scene, so it never wakes and is never found; Instantiate gives live copies.</summary>
         internal static GameObject Prefab(string name)
         {
             if (!shelf) { shelf = new GameObject("Resources"); Engine.Objects.Remove(shelf); shelf.SetActive(false); }
-            var go = new GameObject(name);
+            var go = new GameObject(name) { isBlank = true };
             Engine.Objects.Remove(go);
             go.transform.SetParent(shelf.transform, false);
             return go;

@@ -117,7 +117,10 @@ namespace UnityEngine
         [field: SerializeField] public Vector3 size { get; set; } = Vector3.one;
     }
     public class Collider2D : Behaviour { }
-    public class CircleCollider2D : Collider2D { }
+    public class CircleCollider2D : Collider2D
+    {
+        [field: SerializeField] public float radius { get; set; } = 0.5f;
+    }
 
     /// <summary>`material` is the renderer's own copy of sharedMaterial, made on first use, as in Unity.</summary>
     public class Renderer : Component

@@ -23,6 +23,10 @@ namespace UnityEngine
         /// <summary>True while Debug.Break() has paused the loop, as the editor pauses.</summary>
         public static bool Paused;
         public static bool IsEditor = true;
+        /// <summary>Set by the host: the class its scene holds for a type that code takes from a blank object (null: the type itself).</summary>
+        public static Func<GameObject, Type, Type> BlankClass;
+        /// <summary>Set by the host: fills a component made on a blank object as its scene builder fills serialized fields.</summary>
+        public static Action<Component> FillBlank;
 
         /// <summary>Runs one frame of deltaTime seconds.</summary>
         public static void Tick(float deltaTime)
@@ -150,6 +154,13 @@ namespace UnityEngine
             for (var t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(Component); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsInitOnly && !f.IsNotSerialized) yield return f;
+        }
+
+        /// <summary>Serialized string fields are "", never null, as Unity deserializes them.</summary>
+        internal static void BlankStrings(Component c)
+        {
+            if (c is MonoBehaviour)
+                foreach (var f in SerializedFields(c.GetType())) if (f.FieldType == typeof(string) && f.GetValue(c) == null) f.SetValue(c, "");
         }
 
         /// <summary>Instantiate's copy: a new component with the original's serialized fields, as Unity copies them.</summary>

@@ -130,6 +130,8 @@ namespace UnityEngine
     {
         internal readonly List<Component> components = new List<Component>();
         internal bool dontDestroyOnLoad;
+        /// <summary>A blank object (a blank prefab, its copies and their children, the host's blank scene): it holds, blank, the components and children that code takes from it.</summary>
+        public bool isBlank { get; set; }
         /// <summary>Called once when the object is destroyed (UniRx's AddTo(GameObject) disposes on it).</summary>
         internal event Action Destroyed;
         internal void RaiseDestroyed() { var d = Destroyed; Destroyed = null; d?.Invoke(); }
@@ -169,6 +171,21 @@ namespace UnityEngine
             if (type == typeof(Transform)) return transform;
             var c = (Component)Activator.CreateInstance(type, true);
             Attach(c);
+            Engine.BlankStrings(c);
+            if (activeInHierarchy) Engine.Awake(c);
+            return c;
+        }
+
+        /// <summary>On a blank object, the component of this type that code takes and does not find: the class the scene holds for it, filled as the scene builder fills fields, then woken.</summary>
+        internal Component AddBlank(Type type)
+        {
+            if (!isBlank || !typeof(Component).IsAssignableFrom(type)) return null;
+            type = Engine.BlankClass?.Invoke(this, type) ?? type;
+            if (type == null || type.IsAbstract) return null;
+            var c = (Component)Activator.CreateInstance(type, true);
+            Attach(c);
+            Engine.BlankStrings(c);
+            Engine.FillBlank?.Invoke(c);
             if (activeInHierarchy) Engine.Awake(c);
             return c;
         }
@@ -176,31 +193,32 @@ namespace UnityEngine
 
         /// <summary>Calls the method on every component of the object that has it, as Unity's SendMessage does.</summary>
         public void SendMessage(string methodName) { foreach (var c in components.ToArray()) if (!c.destroyed) Engine.Invoke(c, methodName); }
-        public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
+        public T GetComponent<T>() { return (T)(object)(GetComponent(typeof(T)) ?? AddBlank(typeof(T))); }
         public Component GetComponent(Type type) { return components.FirstOrDefault(c => type.IsInstanceOfType(c) && !c.destroyed); }
         public T[] GetComponents<T>() { return components.Where(c => !c.destroyed).OfType<T>().ToArray(); }
-        public T GetComponentInChildren<T>() { return GetComponentsInChildren<T>().FirstOrDefault(); }
+        public T GetComponentInChildren<T>() { var found = GetComponentsInChildren<T>(); return found.Length > 0 ? found[0] : (T)(object)AddBlank(typeof(T)); }
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
             var found = new List<T>();
-            Collect(found, includeInactive);
+            Collect(found, includeInactive, true);
             return found.ToArray();
         }
-        void Collect<T>(List<T> found, bool includeInactive)
+        /// <summary>The object it is called on is searched even when inactive, as in Unity; below it, active children only unless includeInactive.</summary>
+        void Collect<T>(List<T> found, bool includeInactive, bool top)
         {
-            if (!includeInactive && !activeInHierarchy) return;
+            if (!top && !includeInactive && !activeSelf) return;
             found.AddRange(GetComponents<T>());
-            foreach (var child in transform.children) child.gameObject.Collect(found, includeInactive);
+            foreach (var child in transform.children) child.gameObject.Collect(found, includeInactive, false);
         }
         public T GetComponentInParent<T>()
         {
             for (var t = transform; t != null; t = t.parent)
             {
-                var c = t.gameObject.GetComponent<T>();
-                if (c != null) return c;
+                var c = t.gameObject.GetComponent(typeof(T));
+                if (c != null) return (T)(object)c;
             }
-            return default(T);
+            return (T)(object)AddBlank(typeof(T));
         }
 
         /// <summary>By name, or by a path of names ("parent/child"), as Unity's Find.</summary>
@@ -228,7 +246,7 @@ namespace UnityEngine
         }
         GameObject CloneTree(Dictionary<Object, Object> map, Transform parent)
         {
-            var clone = new GameObject(name) { tag = tag, layer = layer, activeSelfValue = activeSelfValue };
+            var clone = new GameObject(name) { tag = tag, layer = layer, activeSelfValue = activeSelfValue, isBlank = isBlank };
             map[this] = clone;
             map[transform] = clone.transform;
             clone.transform.SetParent(parent, false);

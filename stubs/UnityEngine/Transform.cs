@@ -43,7 +43,10 @@ namespace UnityEngine
         public Transform Find(string name)
         {
             foreach (var c in children) if (c.name == name) return c;
-            return null;
+            if (!gameObject.isBlank) return null;
+            var blank = new GameObject(name) { isBlank = true }; // a blank object holds the child that code looks for
+            blank.transform.SetParent(this, false);
+            return blank.transform;
         }
 
         internal void CopyFrom(Transform other) { localPosition = other.localPosition; localScale = other.localScale; rotation = other.rotation; }

@@ -11,13 +11,10 @@ public sealed class DebugMenuScene : IDisposable
 {
     public readonly string DataPath = Path.Combine(Path.GetTempPath(), "tapmonster-" + Guid.NewGuid().ToString("N"));
 
-    string lastException;
-    readonly Application.LogCallback onLog;
 
     public DebugMenuScene(string scene = "DebugMenu")
     {
         Environment.SetEnvironmentVariable("TAPMONSTER_DATA", DataPath);
-        Application.logMessageReceived += onLog = (message, stackTrace, type) => { if (type == LogType.Exception) lastException = stackTrace; };
         Start(scene);
     }
 
@@ -66,17 +63,8 @@ public sealed class DebugMenuScene : IDisposable
         Frames(2);
     }
 
-    /// <summary>After a stop for missing scene or art (Debug.Break): asserts where it stopped and resumes, as the editor's pause button does.</summary>
-    public void Resume(string at)
-    {
-        Assert.True(Engine.Paused, "the game did not stop");
-        Assert.Contains(at, lastException);
-        Engine.Paused = false;
-    }
-
     public void Dispose()
     {
-        Application.logMessageReceived -= onLog;
         Engine.Quit();
         Assert.False(Engine.Paused, "an exception paused the game");
         // the data folder stays: the 10 s autosave may still be writing into it on the thread pool

@@ -60,7 +60,6 @@ public class TapMonTests
         s.WaitUntil(() => s.Model.User.UserId.Value != null);
         s.Game.Send("splashViewPresenter/view", "OnTapScreen");
         s.Game.Frames(4, 0.5f);
-        s.Game.Resume("TutorialUILoader.cs"); // the tutorial's dialog prefab (Resources/Dialogs/Dialog_tutorial) is missing
         s.Model.DropInbox.Add(new Rewards.Gold(new Gold(new BigInteger(50)), "ENEMY", s.Model.MoneyInventory.GoldWallet)); // as a kill drops it
         s.Game.Send("dropViewPresenter/goldView/dropGoldPrefab(Clone)");
         s.Game.Frames(8, 0.5f);
