@@ -1,4 +1,4 @@
-// Stand-in for TapMonster's game server: the 15 endpoints the client calls (UserApi, TimeApi, EventApi, the diamond APIs).
+// Stand-in for TapMonster's game server: the 14 endpoints the client calls (UserApi, TimeApi, EventApi, the diamond APIs).
 using System.Collections.Specialized;
 using System.Security.Cryptography;
 

@@ -19,9 +19,11 @@ namespace TapMonster.GameServer
         public int Status { get; set; } = 200;
     }
 
-    /// <summary>The game's server for the client's 15 calls (ApiHelper: all parameters in the query, GET or POST).</summary>
+    /// <summary>The game's server for the client's 14 API calls (ApiHelper: all parameters in the query, GET or POST) and the weapon images.</summary>
     public partial class Server
     {
+        /// <summary>The weapon images (GET /weapons/NAME.png) are blank placeholders: one transparent pixel (the art is missing).</summary>
+        static readonly byte[] BlankPng = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAAC0lEQVR4nGNgAAIAAAUAAXpeqz8AAAAASUVORK5CYII=");
         static readonly JsonSerializerOptions JsonOptions = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 
         readonly string stateFile;
@@ -83,6 +85,13 @@ namespace TapMonster.GameServer
         void Reply(HttpListenerContext context)
         {
             var request = context.Request;
+            if (request.Url.AbsolutePath.StartsWith("/weapons/") && request.Url.AbsolutePath.EndsWith(".png"))
+            {
+                Log?.WriteLine($"{request.HttpMethod} {request.Url.AbsolutePath} -> 200");
+                context.Response.ContentType = "image/png";
+                context.Response.Close(BlankPng, false);
+                return;
+            }
             var query = HttpUtility.ParseQueryString(request.Url.Query, Encoding.UTF8);
             var buffer = new MemoryStream();
             request.InputStream.CopyTo(buffer);

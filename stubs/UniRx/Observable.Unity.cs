@@ -110,10 +110,18 @@ namespace UniRx
         {
             return Rx.Create<Unit>(o => CoroutineRunner.Run(new ObservedRoutine(coroutine(), o.OnError, () => { o.OnNext(Unit.Default); o.OnCompleted(); })));
         }
-        /// <summary>Runs the coroutine on the frame loop; the coroutine itself notifies the observer.</summary>
+        /// <summary>
+        /// Runs the coroutine on the frame loop; the coroutine itself notifies the observer. What a subscriber throws from
+        /// OnNext ends the coroutine and is logged, as Unity logs a coroutine's exception; what the coroutine throws is OnError.
+        /// </summary>
         public static IObservable<T> FromCoroutine<T>(Func<IObserver<T>, IEnumerator> coroutine)
         {
-            return Rx.Create<T>(o => CoroutineRunner.Run(new ObservedRoutine(coroutine(o), o.OnError, null)));
+            return Rx.Create<T>(o =>
+            {
+                Exception thrown = null;
+                var observer = System.Reactive.Observer.Create<T>(x => { try { o.OnNext(x); } catch (Exception e) { thrown = e; throw; } }, o.OnError, o.OnCompleted);
+                return CoroutineRunner.Run(new ObservedRoutine(coroutine(observer), e => { if (e == thrown) Debug.LogException(e); else o.OnError(e); }, null));
+            });
         }
         public static IObservable<T> FromMicroCoroutine<T>(Func<IObserver<T>, IEnumerator> coroutine) { return FromCoroutine(coroutine); }
         public static IObservable<Unit> ToObservable(this IEnumerator coroutine) { return FromCoroutine(() => coroutine); }

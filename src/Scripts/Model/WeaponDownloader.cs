@@ -39,7 +39,7 @@ public sealed class WeaponDownloader : IDisposable
 
     public static string ToUrl(string path)
     {
-        return "https://downloads.example/weapons/" + path;
+        return (Environment.GetEnvironmentVariable("TAPMONSTER_WEAPONS_URL") ?? "https://downloads.example/weapons/") + path;
     }
 
     public static string GetWeaponsDirectory()

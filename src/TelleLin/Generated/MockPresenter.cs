@@ -62,6 +62,7 @@ public class MockPresenter : PresenterBase
     public EventRewardDialogPresenter eventRewardDialogPresenter;
     public InfoDialogPresenter infoDialogPreseter;
     public WeaponGachaViewPresenter weaponGachaViewPresenter;
+    public ScreenEffectViewPresenter screenEffectViewPresenter;
 	
     public MockPresenter()
     {
@@ -126,7 +127,8 @@ public class MockPresenter : PresenterBase
                 eventResultDialogPresenter,
 				eventRewardDialogPresenter,
 				infoDialogPreseter,
-			    weaponGachaViewPresenter
+			    weaponGachaViewPresenter,
+			    screenEffectViewPresenter
         	};
     	}
     }
@@ -187,6 +189,7 @@ public class MockPresenter : PresenterBase
         eventResultDialogPresenter.PropagateArgument(gameModelContainer.Model);
         infoDialogPreseter.PropagateArgument(gameModelContainer.Model);
         weaponGachaViewPresenter.PropagateArgument(gameModelContainer.Model);
+        screenEffectViewPresenter.PropagateArgument(gameModelContainer.Model);
 	}
 	
     protected override void Initialize()
