@@ -158,6 +158,8 @@ public static class Scenes
     };
     /// <summary>Fields whose object sits in a panel of its own, which the code shows and hides (transform.parent).</summary>
     static readonly HashSet<string> Panels = new HashSet<string> { "PartyCell.resurrection_time", "CommonHeroUI.pearMonster" };
+    /// <summary>Names of the field objects that code finds by name (GameObject.Find).</summary>
+    static readonly Dictionary<string, string> Names = new Dictionary<string, string> { ["FairyController.box"] = "Box" };
     /// <summary>Fields whose object the scene holds hidden until the code shows it.</summary>
     static readonly HashSet<string> Hidden = new HashSet<string> { "TutorialUI.nameDialog" };
     /// <summary>Tags of the scene objects that code finds by tag (by component, by "Component.field", or by "object/field").</summary>
@@ -214,7 +216,7 @@ public static class Scenes
             var view = ViewClass(type, f.Name, c.gameObject);
             if (view == null) { if (reported.Add(f)) Console.Error.WriteLine("[scene] " + t.Name + "." + f.Name + ": the tree has no " + type.Name + ", left null"); return null; }
             if (prefab || f.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0) return Resources.Load(t.Name + "/" + f.Name, view);
-            var go = new GameObject(f.Name) { isBlank = true };
+            var go = new GameObject(Names.TryGetValue(t.Name + "." + f.Name, out var name) ? name : f.Name) { isBlank = true };
             var parent = c.transform;
             if (Panels.Contains(t.Name + "." + f.Name)) { parent = new GameObject(f.Name + "_panel") { isBlank = true }.transform; parent.SetParent(c.transform, false); }
             go.transform.SetParent(parent, false);

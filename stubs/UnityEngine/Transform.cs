@@ -40,15 +40,6 @@ namespace UnityEngine
         public void LookAt(Vector3 worldPosition) { }
         public void Rotate(Vector3 eulers) { eulerAngles += eulers; }
         public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
-        public Transform Find(string name)
-        {
-            foreach (var c in children) if (c.name == name) return c;
-            if (!gameObject.isBlank) return null;
-            var blank = new GameObject(name) { isBlank = true }; // a blank object holds the child that code looks for
-            blank.transform.SetParent(this, false);
-            return blank.transform;
-        }
-
         internal void CopyFrom(Transform other) { localPosition = other.localPosition; localScale = other.localScale; rotation = other.rotation; }
         public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
     }
