@@ -53,7 +53,7 @@ public static class MiniJsonHelper
 		return dict.GetValueOrDefault(key, null) as string;
 	}
 
-	public static long? GetLong(this Dictionary<string, object> dict, string key)
+	public static long? GetLong(Dictionary<string, object> dict, string key)
 	{
 		var value = dict.GetValueOrDefault(key, null);
 		if (value is long)
@@ -110,7 +110,7 @@ public static class MiniJsonHelper
 		return null;
 	}
 
-	public static float? GetFloat(this Dictionary<string, object> dict, string key)
+	public static float? GetFloat(Dictionary<string, object> dict, string key)
 	{
 		var value = dict.GetValueOrDefault(key, null);
 		if (value is double)
@@ -132,7 +132,7 @@ public static class MiniJsonHelper
 		return null;
 	}
 
-	public static bool? GetBool(this Dictionary<string, object> dict, string key)
+	public static bool? GetBool(Dictionary<string, object> dict, string key)
 	{
 		var value = dict.GetValueOrDefault(key, null);
 		if (value is bool)
@@ -142,7 +142,7 @@ public static class MiniJsonHelper
 		return null;
 	}
 
-	public static DateTimeOffset? GetTimestamp(this Dictionary<string, object> dict, string key)
+	public static DateTimeOffset? GetTimestamp(Dictionary<string, object> dict, string key)
 	{
 		var x = GetLong(dict, key);
 		if (x != null)

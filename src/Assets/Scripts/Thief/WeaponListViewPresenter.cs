@@ -143,7 +143,7 @@ public class WeaponListViewPresenter : GameModelPresenterBase {
                 view.ObserveItemLevelUp()
                     .Subscribe(item => {
                         var weapon = (WeaponModel)item.State;
-                        weapon.LevelUpCommand.Execute(Unit.Default);
+                        weapon.LevelUpCommand.Execute();
                     })
                     .AddTo(disposable);
 		            view.ObserveItemAttach()

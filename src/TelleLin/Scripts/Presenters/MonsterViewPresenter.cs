@@ -79,7 +79,7 @@ public class MonsterViewPresenter : GameModelPresenterBase
 		    {
 		    	MonsterModel monster;
                 if(model.MonsterInventory.ItemsForIds.TryGetValue(item.id, out monster)) {
-	                monster.LevelUpCommand.Execute(Unit.Default);
+	                monster.LevelUpCommand.Execute();
 	            }
 		    })
 		    .AddTo(group);
