@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Runtime.Remoting.Messaging;
 using System;
 
 public class RewardConverter : DynamicConverterBase<IReward, ConvertibleRewardAttribute>{

@@ -1,7 +1,10 @@
 using System;
 using UniRx;
 using ScottGarland;
+using Thing.Normal2D.Talent;
+using Thing.Normal2D.Talent.UnityGameMasterpiece;
 using UnityEngine;
+using Common;
 public class CompositeTalentOwner : ReactiveCollection<ITalentOwner>, IDisposable, ITalentOwner {
     private ReactiveCollection<ITalent> talents;
     private IDisposable forEachConnection;

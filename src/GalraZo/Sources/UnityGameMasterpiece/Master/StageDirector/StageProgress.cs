@@ -3,6 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using UniRx;
 using ScottGarland;
+using Common.MyValueConverters;
+using Common.Utilities;
+using Common;
+using Thing.Normal2D.Talent.SimpleCalcurators;
+using UnityGameMasterpiece.Thing.Normal2D.Talent;
+using Thing.Normal2D.Talent.UnityGameMasterpiece;
 public class StageProgress : DisposableBase {
     private const int MAX_ROUND = 2000;
     private const int MAX_WAVE = 10;

@@ -1,4 +1,8 @@
 using UniRx;
+using Thing.Normal2D.Talent;
+using Thing.Normal2D.Talent.SimpleCalcurators;
+using UnityGameMasterpiece.Thing.Normal2D.Talent;
+using Thing.Normal2D.Talent.UnityGameMasterpiece;
 public class StageStatus : DisposableBase {
     private const int MIN_ROUND = 5;
     private const int MAX_ROUND = 10;

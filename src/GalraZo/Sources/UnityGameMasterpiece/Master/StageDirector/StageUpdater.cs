@@ -1,5 +1,6 @@
 using System;
 using UniRx;
+using UnityGameMasterpiece;
 public class StageUpdater : DisposableBase {
     private Subject<WaveChangedEvent> waveChanged;
 

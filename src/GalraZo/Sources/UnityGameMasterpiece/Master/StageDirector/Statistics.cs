@@ -1,6 +1,13 @@
 using System.Collections.Generic;
 using UniRx;
 using ScottGarland;
+using Common.MyValueConverters;
+using Common.Utilities;
+using Common;
+using Thing.Normal2D.Talent.SimpleCalcurators;
+using UnityGameMasterpiece.Thing.Normal2D.Talent;
+using Thing.Normal2D.Talent.UnityGameMasterpiece;
+using Thing.Normal2D.Talent;
 public class Statistics : DisposableBase {
     private IReactiveProperty<int> enemyKillCount;
     private IReactiveProperty<int> bossKillCount;
