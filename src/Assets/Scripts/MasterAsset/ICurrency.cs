@@ -21,7 +21,6 @@ public interface ICurrencyArithmetic<T>
 public interface IWallet<T> : IReadOnlyReactiveProperty<T>
 {
     T Amount { get; }
-    IObservable<WalletAmountChangedEvent<T>> ObserveAmountChanged();
     void SetAmount(T value, object tag = null);
     void Add(T value, object tag = null);
     bool Spend(T value, object tag = null, bool dryRun = false);

@@ -30,7 +30,6 @@ public interface IPerkConsumeContext : IObserver<Unit>
 
 public interface IReceiptProvider
 {
-    string Receipt { get; }
 }
 
 public interface IHealth
@@ -56,8 +55,6 @@ public interface IReward
 
 public interface IFairyGift : IReward
 {
-    IReward InnerReward { get; }
-    bool Video { get; }
 }
 
 public class MonsterEggPair
@@ -81,8 +78,6 @@ public interface ITapAttacker
 
 public interface IAutoAttacker
 {
-    bool IsRunning { get; set; }
-    IObservable<Unit> ObserveAttack();
 }
 
 public interface ITutorialButton
@@ -109,7 +104,6 @@ public enum ClockType { Server, Local, Offline }
 
 public interface IGameTicker : IObservable<TimeSpan>
 {
-    bool Enabled { get; set; }
 }
 
 public interface ISavable

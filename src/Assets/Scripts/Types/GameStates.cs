@@ -14,7 +14,7 @@ public enum ContinuePayActivateState { MainHeroAlive, NotEnoughDiamonds, Availab
 public enum ContinueFreeActivateState { MainHeroAlive, Available }
 /// <summary>Running is the same state as Activating: a skill instance is alive.</summary>
 public enum SkillSlotActivateState { Activating, CooldownRemaining, Available, Unavailable, Running = Activating }
-public enum SkillId { Enryuzan, GlareBloom, DeadlyChop, SongOfSpirits, CureEtoile, RagingPower, GoldSteel }
+public enum SkillId { GlareBloom, DeadlyChop, SongOfSpirits, CureEtoile, RagingPower, GoldSteel }
 public enum ViewHeroId { None, Main, Mage, Axeman, Archer, Healer, Monk, Thief }
 /// <summary>Remove is None: the monster views send None to unpair, the presenter tests Remove.</summary>
 public enum HeroJobType { None, Main, Mage, Axeman, Archer, Healer, Monk, Thief, Remove = None }

@@ -9,7 +9,6 @@ public interface IIdedObject
 public interface IIdedObjectProvider<T> where T : IIdedObject
 {
     IEnumerable<string> AllIds();
-    bool Contains(string id);
     T Get(string id);
 }
 
@@ -21,5 +20,4 @@ public interface IInventoryItem<T> where T : IIdedObject
 public interface ILazy<T>
 {
     T Value { get; }
-    bool HasValue { get; }
 }

@@ -13,7 +13,6 @@ using Random = UnityEngine.Random;
 public partial class GameModel : DisposableBase, IGlobalTalentOwner, ISavable
 {
 	const string MainHeroId = "hero_takuto";
-	static readonly UniRx.Diagnostics.Logger logger = new UniRx.Diagnostics.Logger("GameModel");
 
 	readonly PersistentJson json;
 	readonly CompositeTalentOwner talents;
