@@ -1,4 +1,3 @@
-// The file part of StreamingAssetsReader: the streaming assets are plain files beside the build.
 using System.Collections.Generic;
 using System.IO;
 

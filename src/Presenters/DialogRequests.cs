@@ -1,26 +1,25 @@
-// The requests that presenters publish to open a dialog and take its answer.
 using UniRx;
 
 public interface IConfirmDialogRequest
 {
-    string Message { get; }
-    ConfirmDialogView.DialogBtnType DialogButtonType { get; }
-    string YesButtonName { get; }
-    string NoButtonName { get; }
-    IDisposable Response(IObservable<bool> result);
+	string Message { get; }
+	ConfirmDialogView.DialogBtnType DialogButtonType { get; }
+	string YesButtonName { get; }
+	string NoButtonName { get; }
+	IDisposable Response(IObservable<bool> result);
 }
 
 public interface IPrestigeResultDialogRequest
 {
-    MonsterEggPair[] MonsterEggPairs { get; }
-    string ManaFromEggs { get; }
-    string ManaFromPrestige { get; }
-    string TotalMana { get; }
-    IDisposable Response(IObservable<Unit> close);
+	MonsterEggPair[] MonsterEggPairs { get; }
+	string ManaFromEggs { get; }
+	string ManaFromPrestige { get; }
+	string TotalMana { get; }
+	IDisposable Response(IObservable<Unit> close);
 }
 
 public interface IPartyDialogRequest
 {
-    PartyDialogModel Model { get; }
-    IDisposable Response(IObservable<Unit> close, IObservable<string> name);
+	PartyDialogModel Model { get; }
+	IDisposable Response(IObservable<Unit> close, IObservable<string> name);
 }

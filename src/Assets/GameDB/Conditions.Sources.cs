@@ -1,4 +1,3 @@
-// The sources that Conditions.* read through the game's services.
 using UniRx;
 using ScottGarland;
 

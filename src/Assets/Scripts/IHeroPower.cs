@@ -1,4 +1,3 @@
-// A hero's power: its skill slot and the texts that describe it (HeroPowers.* implement it).
 using UniRx;
 
 public interface IHeroPower : IDisposable

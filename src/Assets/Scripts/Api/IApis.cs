@@ -1,4 +1,3 @@
-// The server APIs the game calls: each has its one implementer (UserApi, EventApi, DiamondConsumeApi, DiamondPurchaseApi*).
 public interface IUserApi
 {
     IObservable<string> CreateUserAsync(string userName);

@@ -1,4 +1,3 @@
-// The currency and wallet contracts that WalletBase, the *CurrencyArithmetic classes and the currencies implement.
 using UniRx;
 
 public interface ICurrency<T>

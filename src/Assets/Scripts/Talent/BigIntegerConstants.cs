@@ -1,4 +1,3 @@
-// Shared BigInteger values.
 using ScottGarland;
 
 public static class BigIntegerConstants

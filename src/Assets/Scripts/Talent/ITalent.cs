@@ -1,4 +1,3 @@
-// The talent contracts: every Talents.* class is an ITalent; models and inventories own them.
 using UniRx;
 
 public interface ITalent

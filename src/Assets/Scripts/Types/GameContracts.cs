@@ -1,4 +1,3 @@
-// The game's own contracts between its models, skills, rewards and presenters (each implemented in the tree).
 using UniRx;
 using ScottGarland;
 

@@ -1,4 +1,3 @@
-// The states that the game's models compute for their commands and views.
 public enum HeroState { Owned, Locked, NotEnoughMoneyToBuy, CanBuy }
 public enum HeroLevelUpState { MaxLevel, Available, NotEnoughGold }
 public enum HeroFirstAidState { HeroAlive, Available, NotEnoughDiamonds }

@@ -1,4 +1,3 @@
-// The contracts of the master-data types (HeroType, MonsterType, ...) and of the containers and inventories that hold them.
 using System.Collections.Generic;
 
 public interface IIdedObject

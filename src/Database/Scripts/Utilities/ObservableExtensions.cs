@@ -1,4 +1,3 @@
-// The game's own reactive helpers, kept as another part of UniRx's Observable (the game calls some as Observable.X).
 using System.Collections.Generic;
 using System.Linq;
 

@@ -1,4 +1,3 @@
-// Like UniRx's StableCompositeDisposable, but disposes its members last-first (subscriptions before what they depend on).
 using System.Collections.Generic;
 using System.Linq;
 using UniRx;

@@ -1,4 +1,3 @@
-// The contracts of Conditions.*: ObserveSatisfy emits once the condition is met; incremental ones show their progress.
 using UniRx;
 
 public interface ICondition

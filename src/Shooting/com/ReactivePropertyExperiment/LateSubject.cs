@@ -1,4 +1,3 @@
-// A subject whose "late" observers (GetLateObservable) are notified after all of its ordinary observers.
 using System.Reactive.Subjects;
 
 public class LateSubject<T> : ISubject<T>, IDisposable

@@ -1,4 +1,3 @@
-// A reactive property whose value stays within [MinValue, MaxValue]: a level, a round or wave, a chance in percent.
 using System.Collections.Generic;
 using UniRx;
 

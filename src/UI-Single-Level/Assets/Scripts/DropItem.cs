@@ -2,8 +2,7 @@ using UnityEngine;
 using Random = UnityEngine.Random;
 
 /// <summary>
-/// A dropped item on the field. Tapped (OnClick) or collected, it flies for a second, like OfflineGold, and then
-/// hands itself to its drop UI, which reports it received.
+/// フィールドに落ちたアイテム（タップか回収で1秒飛んでから、ドロップUIに受け取りを渡す）
 /// </summary>
 public abstract class DropItem<TDrop> : MonoBehaviour where TDrop : class {
     TDrop drop;

@@ -1,4 +1,3 @@
-// The name the player gave a hero.
 using UniRx;
 
 public interface ICustomHeroNameProvider

@@ -5,8 +5,8 @@ using MiniJSON;
 using UniRx;
 
 /// <summary>
-/// A JSON file kept as one dictionary. The parts of the game read and write the dictionary in place; saving writes it whole.
-/// A missing file loads as an empty root; a file that is not a JSON object throws.
+/// 一つの辞書として保持するJSONファイル（保存時は全体を書き込む）
+/// ファイルが無ければ空の辞書、JSONオブジェクトでなければ例外
 /// </summary>
 public class PersistentJson : IDisposable
 {
@@ -39,7 +39,9 @@ public class PersistentJson : IDisposable
         Root = root;
     }
 
-    /// <summary>Fires on the calling thread before each save serializes the root.</summary>
+    /// <summary>
+    /// 保存でシリアライズする直前に呼び出し元のスレッドで通知
+    /// </summary>
     public IObservable<Unit> ObserveSaving()
     {
         return saving ?? (saving = new Subject<Unit>());
@@ -50,7 +52,9 @@ public class PersistentJson : IDisposable
         Write(Serialize());
     }
 
-    /// <summary>Serializes now; writes the file on the scheduler.</summary>
+    /// <summary>
+    /// すぐにシリアライズし、ファイルへの書き込みはスケジューラ上で行う
+    /// </summary>
     public void Save(IScheduler scheduler)
     {
         var text = Serialize();

@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using UniRx;
 
 /// <summary>
-/// A scheduler on game time: its clock advances by each tick of the game's ticker (so it stands still while the ticker is
-/// disabled), and due work runs on the tick, in due order.
+/// ゲーム時間のスケジューラ（ティッカーのティックごとに時計が進み、期限の来た処理を期限順に実行）
 /// </summary>
 public class TickerScheduler : IScheduler, IDisposable
 {
@@ -26,7 +25,9 @@ public class TickerScheduler : IScheduler, IDisposable
 
     public DateTimeOffset Now { get { return now; } }
 
-    /// <summary>Runs what is due; work that it schedules waits for the next tick.</summary>
+    /// <summary>
+    /// 期限の来た処理を実行（その中で予約された処理は次のティックまで待つ）
+    /// </summary>
     void Advance(TimeSpan delta)
     {
         now += delta;

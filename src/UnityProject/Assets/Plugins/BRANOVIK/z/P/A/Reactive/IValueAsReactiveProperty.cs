@@ -1,4 +1,3 @@
-// The views of one dictionary entry that ValueAsReactivePropertyExtensions hand out.
 using UniRx;
 
 public interface IValueAsReadOnlyReactiveProperty<T> : IReadOnlyReactiveProperty<T>, IDisposable

@@ -1,4 +1,3 @@
-// The two-way value converter contract, and the factory that MyValueConverterProvider and the reactive selectors use.
 public interface IValueConverter<T, TR>
 {
     TR Convert(T value);
