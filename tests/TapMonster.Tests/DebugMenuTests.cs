@@ -142,10 +142,16 @@ public class DebugMenuTests
         game.Click("すべてのチュートリアルを完了する");
         Assert.All(game.Model.TutorialInventory.Items, t => Assert.True(t.IsCompleted.Value));
         Assert.True(game.Model.EnemyRespawner.Enabled.Value);
+        var ev = game.Model.EventInventory.GetOrAddEvent("1");
+        ev.RetryCount.Value = 2;
+        ev.IsSubmitted.Value = true;
+        ev.IsCompleted.Value = true;
         game.Click("< 戻る");
         game.Click("イベント >");
         game.Click("すべてのイベントをリセット");
-        Assert.Contains("すべてのイベントをリセット", game.Screen);
+        Assert.Equal(0, ev.RetryCount.Value);
+        Assert.False(ev.IsSubmitted.Value);
+        Assert.False(ev.IsCompleted.Value);
     }
 
     [Fact]
