@@ -147,8 +147,16 @@ public class ServerTests
         var running = s.Await(s.Model.EventApi.FindAsyncParsed(user.UserId, user.Token))
             .Single(e => e.StartTime <= e.CurrentTime && e.CurrentTime < e.EndTime);
         var score = s.Await(s.Model.EventApi.SaveAsyncParsed(user.UserId, user.Token, running.EventId.Value, 42));
-        Assert.Equal(1, score.Ranking.Value);
-        var rewards = s.Await(s.Model.EventApi.GetRewardsAsyncParsed(running.EventId.Value));
-        Assert.NotEmpty(rewards);
+        var tiers = s.Await(s.Model.EventApi.GetRewardsAsyncParsed(running.EventId.Value));
+        var tier = EventHelper.ForRank(tiers, score.RankingRate.Value);
+        Assert.Same(tiers.First(), tier);
+        foreach (var item in tier.RewardItems) EventHelper.ToReward(item, s.Model.GameServices)?.Apply();
+        Assert.Equal(tier.RewardItems.Where(i => i.ItemId == 1).Sum(i => i.ItemNum.Value), s.Model.MoneyInventory.DiamondWallet.Amount.Value);
+        Assert.Equal(tier.RewardItems.Where(i => i.ItemId == 2).Sum(i => i.ItemNum.Value), s.Model.MoneyInventory.ManaWallet.Amount.Value);
+
+        var other = s.Await(s.Model.UserApi.CreateUserAsyncParsed("B")).UserId;
+        s.Await(s.Model.EventApi.SaveAsyncParsed(other, s.Await(s.Model.UserApi.LoginAsyncParsed(other)), running.EventId.Value, 100));
+        var second = s.Await(s.Model.EventApi.SaveAsyncParsed(user.UserId, user.Token, running.EventId.Value, 42));
+        Assert.NotSame(tier, EventHelper.ForRank(tiers, second.RankingRate.Value));
     }
 }
