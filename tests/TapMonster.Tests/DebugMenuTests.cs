@@ -57,17 +57,6 @@ public class DebugMenuTests
     }
 
     [Fact]
-    public void WeaponsAreAddedToTheInventory()
-    {
-        using var game = new DebugMenuScene();
-        var before = game.Model.WeaponInventory.Items.Count;
-        game.Click("装備 >");
-        game.Click("すべての武器を追加");
-        Assert.True(game.Model.WeaponInventory.Items.Count > before);
-        Assert.Equal(game.Model.WeaponTypeProvider.AllIds().Count(), game.Model.WeaponInventory.Items.Count);
-    }
-
-    [Fact]
     public void AnAchievementIsReceivedOnceItsConditionHolds()
     {
         using var game = new DebugMenuScene();

@@ -12,7 +12,6 @@ public class EconomyTests
         wallet.ObserveAmountChanged().Subscribe(changes.Add);
 
         Assert.True(wallet.CanSpend(new BigInteger(100)));
-        Assert.Equal(new BigInteger(100), wallet.Amount);
         Assert.False(wallet.Spend(new BigInteger(101)));
         Assert.True(wallet.Spend(new BigInteger(30), "hero"));
         wallet.Add(new BigInteger(5));

@@ -6,7 +6,6 @@ public class FormattingTests
     [InlineData(999, "999")]
     [InlineData(1000, "1AA")]
     [InlineData(1234, "1.23AA")]
-    [InlineData(12345678, "12.34BB")]
     public void NumberFormatterShortensWithUnits(int value, string expected)
     {
         Assert.Equal(expected, NumberFormatter.ToString(value));

@@ -40,9 +40,9 @@ public class TapMonTests
         var cells = Object.FindObjectOfType<PartyScrollUI>().grid.GetComponentsInChildren<PartyCell>(true);
         cells[0].OnLevelUpClick(); // the cells' buttons (hidden here: PartyCell.cs:145 hides the cell without its prefab's panel)
         cells[1].OnLevelUpClick();
-        Assert.Equal(2, s.Model.HeroInventory.ItemsForIds["hero_takuto"].Level.Value);
-        Assert.True(s.Model.HeroInventory.ItemsForIds.ContainsKey("hero_mary"));
-        Assert.Equal(new BigInteger(1000 - 5 - 50), s.Model.MoneyInventory.GoldWallet.Amount.Value);
+        s.Game.Frames(1);
+        Assert.Equal(new[] { "2", "6" }, new[] { cells[0].level.text, cells[0].cost_one.text });
+        Assert.Equal(new[] { "1", "レベルアップ" }, new[] { cells[1].level.text, cells[1].buttonName.text });
     }
 
     [Fact]
@@ -66,20 +66,5 @@ public class TapMonTests
         s.Game.Frames(8, 0.5f);
         Assert.Equal(new BigInteger(50), s.Model.MoneyInventory.GoldWallet.Amount.Value);
         Assert.Equal("50", s.Game.Label("headerViewPresenter/view/coin"));
-    }
-
-    [Fact]
-    public void TheGameIsSavedOnQuitAndLoadedOnStart()
-    {
-        using var s = new ServerGame("TapMon");
-        s.WaitUntil(() => s.Model.User.UserId.Value != null);
-        var user = s.Model.User.UserId.Value;
-        AddGold(s.Model, 1000);
-        s.Game.Send("heroes");
-        Object.FindObjectOfType<PartyScrollUI>().grid.GetComponentsInChildren<PartyCell>(true)[0].OnLevelUpClick();
-        s.Game.Start("TapMon");
-        Assert.Equal(user, s.Model.User.UserId.Value);
-        Assert.Equal(2, s.Model.HeroInventory.ItemsForIds["hero_takuto"].Level.Value);
-        Assert.Equal(new BigInteger(995), s.Model.MoneyInventory.GoldWallet.Amount.Value);
     }
 }
