@@ -1,4 +1,3 @@
-// The currency and wallet contracts that WalletBase, the *CurrencyArithmetic classes and the currencies implement.
 using UniRx;
 
 public interface ICurrency<T>
@@ -21,7 +20,6 @@ public interface ICurrencyArithmetic<T>
 public interface IWallet<T> : IReadOnlyReactiveProperty<T>
 {
     T Amount { get; }
-    IObservable<WalletAmountChangedEvent<T>> ObserveAmountChanged();
     void SetAmount(T value, object tag = null);
     void Add(T value, object tag = null);
     bool Spend(T value, object tag = null, bool dryRun = false);

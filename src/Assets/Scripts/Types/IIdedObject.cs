@@ -1,4 +1,3 @@
-// The contracts of the master-data types (HeroType, MonsterType, ...) and of the containers and inventories that hold them.
 using System.Collections.Generic;
 
 public interface IIdedObject
@@ -9,7 +8,6 @@ public interface IIdedObject
 public interface IIdedObjectProvider<T> where T : IIdedObject
 {
     IEnumerable<string> AllIds();
-    bool Contains(string id);
     T Get(string id);
 }
 
@@ -21,5 +19,4 @@ public interface IInventoryItem<T> where T : IIdedObject
 public interface ILazy<T>
 {
     T Value { get; }
-    bool HasValue { get; }
 }
