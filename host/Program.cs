@@ -1,8 +1,8 @@
 // The start: plays the Unity editor's part in Play mode. It loads a scene by name, runs the frame loop in real time
 // (about 30 frames a second) and hands each input line to the engine stand-in; end of input quits as Unity quits.
 // Input: "N" clicks IMGUI control N, "N text" types into text field N, "tap" is one mouse click on the screen's middle,
-// "click NAME" clicks the active object NAME or path a/b (NGUI's OnClick), "click NAME METHOD" sends METHOD instead (the
-// NGUI event binding that the scene file would hold), "resume" unpauses after Debug.Break, "wait S" lets S seconds of
+// "click NAME" clicks the active object NAME or path a/b (NGUI's OnClick), "click NAME METHOD" also sends METHOD to it and
+// up its parents (the NGUI event binding that the scene file would hold), "resume" unpauses after Debug.Break, "wait S" lets S seconds of
 // frames run, an empty line redraws. After each line the host prints the last frame's IMGUI screen and the active NGUI
 // labels that show text.
 using System.Collections.Concurrent;
@@ -66,7 +66,7 @@ static class Program
         {
             var names = parts[1].Split(' ');
             var target = GameObject.Find(names[0]);
-            if (target) target.SendMessage(names.Length > 1 ? names[1] : "OnClick");
+            if (target) { target.SendMessage("OnClick"); if (names.Length > 1) target.transform.SendMessageUpwards(names[1], null); }
             else Console.WriteLine("? no active object '" + names[0] + "'");
             RunFrames(2);
             return;
