@@ -2,7 +2,8 @@
 // (about 30 frames a second) and hands each input line to the engine stand-in; end of input quits as Unity quits.
 // Input: "N" clicks IMGUI control N, "N text" types into text field N, "tap" is one mouse click on the screen's middle,
 // "click NAME" clicks the active object NAME or path a/b (NGUI's OnClick), "click NAME METHOD" sends METHOD instead (the
-// NGUI event binding that the scene file would hold), "resume" unpauses after Debug.Break, "wait S" lets S seconds of
+// NGUI event binding that the scene file would hold), "type NAME text" sets the text of the NGUI input or label NAME,
+// "pause"/"unpause" send OnApplicationPause(true/false) as a phone does leaving/returning to the screen, "resume" unpauses after Debug.Break, "wait S" lets S seconds of
 // frames run, an empty line redraws. After each line the host prints the last frame's IMGUI screen and the active NGUI
 // labels that show text.
 using System.Collections.Concurrent;
@@ -56,6 +57,18 @@ static class Program
             return;
         }
         if (line == "resume") { Engine.Paused = false; RunFrames(2); return; } // the editor's pause button, after Debug.Break
+        if (line == "pause" || line == "unpause") { Engine.Pause(line == "pause"); RunFrames(2); return; } // the phone leaves / returns to the screen
+        if (parts[0] == "type" && parts.Length == 2)
+        {
+            var at = parts[1].Split(' ', 2);
+            var target = GameObject.Find(at[0]);
+            var text = at.Length > 1 ? at[1] : "";
+            if (target && target.GetComponent<UIInput>()) target.GetComponent<UIInput>().value = text;
+            else if (target && target.GetComponent<UILabel>()) target.GetComponent<UILabel>().text = text;
+            else Console.WriteLine("? no active NGUI input or label '" + at[0] + "'");
+            RunFrames(2);
+            return;
+        }
         if (line == "tap")
         {
             Input.Click(new Vector3(Screen.width / 2f, Screen.height / 2f, 0f));
@@ -78,7 +91,7 @@ static class Program
             RunFrames(2);
             return;
         }
-        Console.WriteLine("? input is: N | N text | tap | click NAME [METHOD] | resume | wait S | (empty line)");
+        Console.WriteLine("? input is: N | N text | tap | click NAME [METHOD] | type NAME text | pause | unpause | resume | wait S | (empty line)");
     }
 
     /// <summary>Runs frames in real time, each with the time that passed since the last one.</summary>

@@ -82,11 +82,23 @@ public class AndroidNotificationBuilder
     public int Time { get; private set; }
 }
 
-/// <summary>Keeps the scheduled notifications (nothing is posted to a device).</summary>
+/// <summary>Keeps the scheduled notifications and the cancelled ones, and logs both (nothing is posted to a device).</summary>
 public class AndroidNotificationManager : SA_Singleton<AndroidNotificationManager>
 {
     readonly List<AndroidNotificationBuilder> scheduled = new List<AndroidNotificationBuilder>();
+    readonly List<AndroidNotificationBuilder> cancelled = new List<AndroidNotificationBuilder>();
     public IList<AndroidNotificationBuilder> Scheduled { get { return scheduled.AsReadOnly(); } }
-    public int ScheduleLocalNotification(AndroidNotificationBuilder notification) { scheduled.Add(notification); return notification.Id; }
-    public void CancelAllLocalNotifications() { scheduled.Clear(); }
+    public IList<AndroidNotificationBuilder> Cancelled { get { return cancelled.AsReadOnly(); } }
+    public int ScheduleLocalNotification(AndroidNotificationBuilder notification)
+    {
+        scheduled.Add(notification);
+        Debug.Log("[notification] scheduled #" + notification.Id + " in " + notification.Time + " s: " + notification.Message);
+        return notification.Id;
+    }
+    public void CancelAllLocalNotifications()
+    {
+        Debug.Log("[notification] cancelled " + scheduled.Count);
+        cancelled.AddRange(scheduled);
+        scheduled.Clear();
+    }
 }

@@ -54,6 +54,9 @@ namespace UnityEngine
             pendingDestroy.Clear();
         }
 
+        /// <summary>The phone's pause: OnApplicationPause(paused) on the live components, as the app leaves (true) or returns to (false) the screen.</summary>
+        public static void Pause(bool paused) { foreach (var c in LiveBehaviours()) if (Live(c)) Invoke(c, "OnApplicationPause", paused); }
+
         /// <summary>Clears the scene without quitting (tests start from an empty world).</summary>
         public static void Reset()
         {

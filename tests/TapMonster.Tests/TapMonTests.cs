@@ -82,4 +82,27 @@ public class TapMonTests
         Assert.Equal(2, s.Model.HeroInventory.ItemsForIds["hero_takuto"].Level.Value);
         Assert.Equal(new BigInteger(995), s.Model.MoneyInventory.GoldWallet.Amount.Value);
     }
+
+    [Fact]
+    public void ThePhonesPauseSchedulesNotificationsAndLogsOutAndItsReturnCancelsThemAndRefetchesTheServerClock()
+    {
+        using var s = new ServerGame("TapMon");
+        Assert.IsType<ServerClock>(s.Model.Clock);
+        s.WaitUntil(() => s.Model.LoginStatus.IsLoggedIn.Value); // after GET /app/time
+        AddGold(s.Model, 1000);
+        s.Game.Send("heroes");
+        var cells = Object.FindObjectOfType<PartyScrollUI>().grid.GetComponentsInChildren<PartyCell>(true);
+        cells[0].OnLevelUpClick();
+        cells[1].OnLevelUpClick(); // a hired hero kills while the phone is away: the kill notifications
+        Engine.Pause(true);
+        var scheduled = AndroidNotificationManager.Instance.Scheduled.ToList();
+        Assert.NotEmpty(scheduled);
+        Assert.False(s.Model.LoginStatus.IsLoggedIn.Value);
+        Assert.NotNull(s.Model.LoginStatus.LogoutAt.Value);
+        Engine.Pause(false);
+        Assert.Empty(AndroidNotificationManager.Instance.Scheduled);
+        Assert.Equal(scheduled, AndroidNotificationManager.Instance.Cancelled);
+        s.WaitUntil(() => s.Model.LoginStatus.IsLoggedIn.Value);
+        Assert.Null(s.Model.LoginStatus.LogoutAt.Value);
+    }
 }
