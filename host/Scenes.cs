@@ -92,10 +92,18 @@ public static class Scenes
         root.prestigeViewPresenter.view = menu.prestigeGui;
 
         var store = Root("MyStore");
-        store.AddComponent<MyStore>().simulator = store.AddComponent<StoreSimulator>();
+        store.AddComponent<MyStore>().simulator = Unpaid(store.AddComponent<StoreSimulator>());
         Ads();
 
         Wake();
+    }
+
+    /// <summary>Billing answers unpaid: the game's own simulator declines every purchase (a test's own call may set it to pay).</summary>
+    static StoreSimulator Unpaid(StoreSimulator simulator)
+    {
+        simulator.simulateFailure = true;
+        simulator.failureReason = UnityEngine.Purchasing.PurchaseFailureReason.PaymentDeclined;
+        return simulator;
     }
 
     /// <summary>The ad objects that code finds by name and tag (the debug menu's ad buttons, VideoAdHelper, InterstitialAdPresenter).</summary>
@@ -118,13 +126,13 @@ public static class Scenes
     static void TapMonScene()
     {
         Resources.UnloadUnusedAssets(); // fresh blank prefabs for this load
-        var container = Container(ClockType.Local);
+        var container = Container(ClockType.Server); // the shipped game's clock: GET /app/time
         var root = Root("MockPresenter").AddComponent<MockPresenter>();
         root.gameModelContainer = container;
         Fill(root, 0, new HashSet<Type>());
         Root("Main Camera", "MainCamera").AddComponent<Camera>();
         var store = Root("MyStore");
-        store.AddComponent<MyStore>().simulator = store.AddComponent<StoreSimulator>();
+        store.AddComponent<MyStore>().simulator = Unpaid(store.AddComponent<StoreSimulator>());
         Ads();
         Wake();
     }

@@ -151,4 +151,19 @@ public class ServerTests
         var rewards = s.Await(s.Model.EventApi.GetRewardsAsyncParsed(running.EventId.Value));
         Assert.NotEmpty(rewards);
     }
+
+    [Fact]
+    public void ABuyIsDeclinedLeavingTheDiamondsAndTheProductBuyableAgain()
+    {
+        using var s = new ServerGame();
+        s.CreateUser();
+        s.Game.Frames(2, 1f); // the store lists its products after a second
+        s.Game.Click("パーク >");
+        s.Game.Click("Buy (D$123.45)");
+        var product = MyStore.Current.GetProduct("com.tortelio.tapmonster.products.diamond_1");
+        s.WaitUntil(() => product.BuyState.Value == MyProductBuyState.Buying);
+        s.WaitUntil(() => product.BuyState.Value == MyProductBuyState.Available, 0.25f);
+        Assert.Contains("Buy (D$123.45)\n", s.Game.Screen + "\n");
+        Assert.Equal(0, s.Model.MoneyInventory.DiamondWallet.Amount.Value);
+    }
 }
