@@ -184,4 +184,18 @@ public class DebugMenuTests
         Assert.Equal(2, game.Model.HeroInventory.ItemsForIds["hero_takuto"].Level.Value);
         Assert.Equal(new BigInteger(995), game.Model.MoneyInventory.GoldWallet.Amount.Value);
     }
+
+    [Fact]
+    public void TheGiftChosenInTheDebugMenuIsTheFairysNext()
+    {
+        using var game = new DebugMenuScene();
+        game.Click("その他 >");
+        game.Click("ダイアモンド (動画あり)");
+        game.Click("< 戻る");
+        game.Click("再生");
+        game.Frames(181, 1f); // the fairy comes every 180 s of game time
+        var gift = Assert.IsType<Rewards.FairyGift>(Assert.Single(game.Model.GiftInbox.Rewards));
+        Assert.IsType<Rewards.DropDiamonds>(gift.InnerReward);
+        Assert.True(gift.Video);
+    }
 }

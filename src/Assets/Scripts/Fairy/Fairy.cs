@@ -100,6 +100,13 @@ public class Fairy : DisposableBase
 
     IReward GetRandomReward()
     {
+        var chosen = PlayerPrefs.GetString("fairy_gift") switch // DebugMenu.fairyGiftTypes
+        {
+            "gold" => GoldReward(), "gold_with_video" => GoldRewardWithVideo(), "diamonds" => DiamondReward(), "diamonds_with_video" => DiamondRewardWithVideo(),
+            "mana_with_video" => ManaRewardWithVideo(), "runes_with_video" => RuneRewardWithVideo(), "skill_glare_bloom" => GlareBloom(), "skill_deadly_chop" => DeadlyChop(),
+            "skill_song_of_spirits" => SongOfSpirits(), "skill_cure_etoile" => CureEtoile(), "skill_raging_power" => RagingPower(), "skill_gold_steel" => GoldSteel(), _ => null
+        };
+        if (chosen != null) return chosen;
         int goldRange, videoToGoldRange, diamondRange, videoToDiamondRange, videoToManaRange, videoToRuneRange, skillRange;
         var statistics = (Statistics)services.GetService(typeof(Statistics));
         var stageProgress = (StageProgress)services.GetService(typeof(StageProgress));
