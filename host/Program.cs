@@ -3,9 +3,9 @@
 // Input: "N" clicks IMGUI control N, "N text" types into text field N, "tap" is one mouse click on the screen's middle,
 // "click NAME" clicks the active object NAME or path a/b (NGUI's OnClick), "click NAME METHOD" sends METHOD instead (the
 // NGUI event binding that the scene file would hold), "type NAME text" sets the text of the NGUI input or label NAME,
-// "pause"/"unpause" send OnApplicationPause(true/false) as a phone does leaving/returning to the screen, "resume" unpauses after Debug.Break, "wait S" lets S seconds of
-// frames run, an empty line redraws. After each line the host prints the last frame's IMGUI screen and the active NGUI
-// labels that show text.
+// "pause"/"unpause" send OnApplicationPause(true/false) as a phone leaving/returning to the screen, "resume" unpauses
+// after Debug.Break, "wait S" lets S seconds of frames run, an empty line redraws. After each line the host prints the
+// last frame's IMGUI screen and the active NGUI labels that show text.
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Threading;
