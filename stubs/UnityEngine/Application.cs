@@ -8,7 +8,7 @@ using System.Text.Json;
 
 namespace UnityEngine
 {
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+    public enum NetworkReachability { NotReachable, ReachableViaLocalAreaNetwork }
 
     public static class Application
     {
@@ -39,8 +39,6 @@ namespace UnityEngine
         /// <summary>Set by the host or a test; reachable unless told otherwise.</summary>
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
         public static void OpenURL(string url) { Console.Error.WriteLine("[Application.OpenURL] " + url); }
-        /// <summary>Ignored in the editor, as in Unity; else quits the loop.</summary>
-        public static void Quit() { if (!isEditor) Engine.Quit(); }
     }
 
     /// <summary>Kept in playerprefs.json in persistentDataPath (re-read when that folder changes) and written on every change and on Save.</summary>

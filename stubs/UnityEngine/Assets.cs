@@ -7,7 +7,7 @@ using System.Runtime.CompilerServices;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+    public enum TextureFormat { RGB24 = 3, RGBA32 = 4 }
 
     public class Material : Object
     {
@@ -16,7 +16,6 @@ namespace UnityEngine
         public Material(Material source) { name = source.name; renderQueue = source.renderQueue; offsets = source.offsets; }
         public int renderQueue { get; set; } = -1;
         public void SetTextureOffset(string propertyName, Vector2 offset) { offsets = new Dictionary<string, Vector2>(offsets) { [propertyName] = offset }; }
-        public Vector2 GetTextureOffset(string propertyName) { return offsets.TryGetValue(propertyName, out var o) ? o : Vector2.zero; }
     }
 
     public class Texture : Object
@@ -61,30 +60,22 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// Holds what the host puts in (Add, as the project's Resources folder would hold it) and else makes blanks (missing art is a
-    /// blank placeholder): Load(path, type) gives a blank of that type (a GameObject or component on a blank prefab kept out of the
-    /// scene), the same one for the same path until UnloadUnusedAssets; Load(path) a blank of the type its caller casts the result
-    /// to, else a blank prefab.
+    /// Makes blanks (missing art is a blank placeholder): Load(path, type) gives a blank of that type (a GameObject or component
+    /// on a blank prefab kept out of the scene), the same one for the same path until UnloadUnusedAssets; Load(path) a blank of
+    /// the type its caller casts the result to, else a blank prefab.
     /// </summary>
     public static class Resources
     {
-        static readonly Dictionary<string, Object> added = new Dictionary<string, Object>();
         static readonly Dictionary<(string, Type), Object> blanks = new Dictionary<(string, Type), Object>();
         static GameObject shelf;
 
-        public static void Add(string path, Object asset) { added[path] = asset; }
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static Object Load(string path)
         {
-            return added.TryGetValue(path, out var a) && a ? a : Load(path, CastType(new StackFrame(1).GetMethod()) ?? typeof(GameObject));
+            return Load(path, CastType(new StackFrame(1).GetMethod()) ?? typeof(GameObject));
         }
         public static Object Load(string path, Type type)
         {
-            if (added.TryGetValue(path, out var a) && a)
-            {
-                if (type.IsInstanceOfType(a)) return a;
-                if (a is GameObject go && go.GetComponent(type) is Component c) return c;
-            }
             if (blanks.TryGetValue((path, type), out var blank) && blank) return blank;
             return blanks[(path, type)] = Blank(Path.GetFileName(path), type);
         }

@@ -62,7 +62,6 @@ namespace UnityEngine
         public void CrossFade(string name, float fadeLength) { Play(name); }
         public void Rewind() { foreach (var s in states.Values) s.time = 0f; }
         public void Rewind(string name) { this[name].time = 0f; }
-        public void Stop() { foreach (var s in states.Values) s.Stop(); }
     }
 
     public class Animator : Behaviour
@@ -84,7 +83,6 @@ namespace UnityEngine
         [field: SerializeField] public AudioClip clip { get; set; }
         [field: SerializeField] public float volume { get; set; } = 1f;
         [field: SerializeField] public bool mute { get; set; }
-        public bool isPlaying { get { return playing && clip && Time.time - startedAt < clip.length; } }
         public void Play() { playing = true; startedAt = Time.time; }
     }
 

@@ -32,8 +32,6 @@ namespace UnityEngine
         public static void Label(string text, params GUILayoutOption[] options) { ImGuiText.Label(text); }
         public static bool Button(string text, params GUILayoutOption[] options) { return ImGuiText.Button(text); }
         public static bool Toggle(bool value, string text, params GUILayoutOption[] options) { return ImGuiText.Toggle(value, text); }
-        public static string TextField(string text, params GUILayoutOption[] options) { return ImGuiText.TextField(text); }
-        public static int SelectionGrid(int selected, string[] texts, int xCount, params GUILayoutOption[] options) { return ImGuiText.SelectionGrid(selected, texts, xCount); }
         public static int SelectionGrid(int selected, string[] texts, int xCount, GUIStyle style, params GUILayoutOption[] options) { return ImGuiText.SelectionGrid(selected, texts, xCount); }
         public static void BeginHorizontal(params GUILayoutOption[] options) { ImGuiText.BeginGroup(); }
         public static void EndHorizontal() { ImGuiText.EndGroup(); }
@@ -135,7 +133,6 @@ namespace UnityEngine
         internal static void Label(string text) { Add(Kind.Label, text); }
         internal static bool Button(string text) { return Take(Add(Kind.Button, text), out _); }
         internal static bool Toggle(bool value, string text) { return Take(Add(Kind.Toggle, text, value), out _) ? !value : value; }
-        internal static string TextField(string text) { return Take(Add(Kind.TextField, text), out var typed) ? typed ?? text : text; }
         internal static int SelectionGrid(int selected, string[] texts, int xCount)
         {
             int result = selected, line = 0;

@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.Input: the host (or a test) hands in clicks; they last one frame, as Unity's "down" states do.
 namespace UnityEngine
 {
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+    public enum TouchPhase { Began }
     public struct Touch { public TouchPhase phase { get; set; } public Vector2 position { get; set; } }
 
     public static class Input

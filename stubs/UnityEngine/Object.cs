@@ -138,7 +138,6 @@ namespace UnityEngine
         bool activeSelfValue = true;
         readonly Transform transformValue;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name, params Type[] components)
         {
             this.name = name;
@@ -317,7 +316,6 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; } = true;
-        public float progress { get { return isDone ? 1f : 0f; } }
     }
 
     [AttributeUsage(AttributeTargets.Field)]

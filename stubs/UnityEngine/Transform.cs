@@ -1,10 +1,9 @@
 // Stand-in for UnityEngine.Transform: the parent/child tree and positions (world = parent's world + local; no rotation math).
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal readonly List<Transform> children = new List<Transform>();
         Transform parentValue;
@@ -24,7 +23,6 @@ namespace UnityEngine
         public int childCount { get { return children.Count; } }
         public Transform GetChild(int index) { return children[index]; }
 
-        public void SetParent(Transform newParent) { SetParent(newParent, true); }
         public void SetParent(Transform newParent, bool worldPositionStays)
         {
             var world = position;
@@ -41,6 +39,5 @@ namespace UnityEngine
         public void Rotate(Vector3 eulers) { eulerAngles += eulers; }
         public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
         internal void CopyFrom(Transform other) { localPosition = other.localPosition; localScale = other.localScale; rotation = other.rotation; }
-        public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
     }
 }
