@@ -6,7 +6,7 @@ public class UIWidgetContainer : MonoBehaviour { }
 /// <summary>Lays its children out in cells, line by line, in child order (local positions; line 0 at the top).</summary>
 public class UIGrid : UIWidgetContainer
 {
-    public enum Arrangement { Horizontal, Vertical }
+    public enum Arrangement { Horizontal }
 
     public Arrangement arrangement = Arrangement.Horizontal;
     public float cellWidth = 200f;

@@ -21,6 +21,5 @@ public static class Localization
 {
     static readonly Dictionary<string, string> table = new Dictionary<string, string>();
 
-    public static void Load(IDictionary<string, string> entries) { table.Clear(); foreach (var e in entries) table[e.Key] = e.Value; }
     public static string Get(string key) { return key != null && table.TryGetValue(key, out var value) ? value : key; }
 }

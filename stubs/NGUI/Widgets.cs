@@ -68,7 +68,7 @@ public class UITexture : UIBasicSprite
 
 public static class NGUIText
 {
-    public enum Alignment { Automatic, Left, Center, Right, Justified }
+    public enum Alignment { Automatic, Center, Right }
 }
 
 public class UILabel : UIWidget

@@ -28,8 +28,8 @@ public static class SA_IdFactory
     public static int NextId { get { return Interlocked.Increment(ref last); } }
 }
 
-public enum GP_GamesStatusCodes { STATUS_OK = 0, STATUS_INTERNAL_ERROR = 1, STATUS_CLIENT_RECONNECT_REQUIRED = 2 }
-public enum GPAchievementState { STATE_UNLOCKED, STATE_REVEALED, STATE_HIDDEN }
+public enum GP_GamesStatusCodes { STATUS_OK = 0, STATUS_CLIENT_RECONNECT_REQUIRED = 2 }
+public enum GPAchievementState { STATE_UNLOCKED }
 
 public class GooglePlayResult
 {
@@ -41,8 +41,6 @@ public class GooglePlayResult
 
 public class GPAchievement
 {
-    public GPAchievement(string id, GPAchievementState state) { Id = id; State = state; }
-    public string Id { get; private set; }
     public GPAchievementState State { get; private set; }
 }
 
@@ -86,7 +84,6 @@ public class AndroidNotificationBuilder
 public class AndroidNotificationManager : SA_Singleton<AndroidNotificationManager>
 {
     readonly List<AndroidNotificationBuilder> scheduled = new List<AndroidNotificationBuilder>();
-    public IList<AndroidNotificationBuilder> Scheduled { get { return scheduled.AsReadOnly(); } }
     public int ScheduleLocalNotification(AndroidNotificationBuilder notification) { scheduled.Add(notification); return notification.Id; }
     public void CancelAllLocalNotifications() { scheduled.Clear(); }
 }

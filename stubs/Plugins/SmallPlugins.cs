@@ -6,7 +6,6 @@ public static class UniClipboard
 {
     static string text = "";
     public static void SetText(string value) { text = value ?? ""; }
-    public static string GetText() { return text; }
 }
 
 /// <summary>No network: hits are not sent anywhere.</summary>

@@ -27,11 +27,7 @@ namespace ScottGarland
         public static BigInteger operator *(BigInteger a, BigInteger b) { return new BigInteger(a.value * b.value); }
         /// <summary>Truncates toward zero; throws DivideByZeroException for a zero divisor.</summary>
         public static BigInteger operator /(BigInteger a, BigInteger b) { return new BigInteger(Big.Divide(a.value, b.value)); }
-        public static BigInteger operator %(BigInteger a, BigInteger b) { return new BigInteger(Big.Remainder(a.value, b.value)); }
         public static BigInteger operator -(BigInteger a) { return new BigInteger(-a.value); }
-        public static BigInteger operator +(BigInteger a) { return a; }
-        public static BigInteger operator ++(BigInteger a) { return new BigInteger(a.value + 1); }
-        public static BigInteger operator --(BigInteger a) { return new BigInteger(a.value - 1); }
 
         public static bool operator ==(BigInteger a, BigInteger b) { return ReferenceEquals(a, b) || (!ReferenceEquals(a, null) && a.Equals(b)); }
         public static bool operator !=(BigInteger a, BigInteger b) { return !(a == b); }

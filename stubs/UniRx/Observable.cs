@@ -31,10 +31,8 @@ namespace UniRx
         public static IObservable<TEventArgs> FromEvent<TDelegate, TEventArgs>(Func<Action<TEventArgs>, TDelegate> conversion, Action<TDelegate> addHandler, Action<TDelegate> removeHandler) { return Rx.FromEvent(conversion, addHandler, removeHandler); }
 
         // combining
-        public static IObservable<T> Merge<T>(params IObservable<T>[] sources) { return Rx.Merge(sources); }
         public static IObservable<T> Merge<T>(this IEnumerable<IObservable<T>> sources) { return Rx.Merge(sources); }
         public static IObservable<T> Merge<T>(this IObservable<T> first, params IObservable<T>[] seconds) { var all = new IObservable<T>[seconds.Length + 1]; all[0] = first; seconds.CopyTo(all, 1); return Rx.Merge(all); }
-        public static IObservable<T> Concat<T>(params IObservable<T>[] sources) { return Rx.Concat(sources); }
         public static IObservable<T> Concat<T>(this IEnumerable<IObservable<T>> sources) { return Rx.Concat(sources); }
         public static IObservable<T> Concat<T>(this IObservable<T> first, params IObservable<T>[] seconds) { var all = new IObservable<T>[seconds.Length + 1]; all[0] = first; seconds.CopyTo(all, 1); return Rx.Concat(all); }
         public static IObservable<T> Switch<T>(this IObservable<IObservable<T>> sources) { return Rx.Switch(sources); }
@@ -51,7 +49,6 @@ namespace UniRx
         // projecting and filtering
         public static IObservable<TR> Select<T, TR>(this IObservable<T> source, Func<T, TR> selector) { return Rx.Select(source, selector); }
         public static IObservable<TR> SelectMany<T, TR>(this IObservable<T> source, Func<T, IObservable<TR>> selector) { return Rx.SelectMany(source, selector); }
-        public static IObservable<TR> SelectMany<T, TC, TR>(this IObservable<T> source, Func<T, IObservable<TC>> collectionSelector, Func<T, TC, TR> resultSelector) { return Rx.SelectMany(source, collectionSelector, resultSelector); }
         public static IObservable<T> Where<T>(this IObservable<T> source, Func<T, bool> predicate) { return Rx.Where(source, predicate); }
         public static IObservable<T> DistinctUntilChanged<T>(this IObservable<T> source) { return Rx.DistinctUntilChanged(source); }
         public static IObservable<T> DistinctUntilChanged<T, TKey>(this IObservable<T> source, Func<T, TKey> keySelector) { return Rx.DistinctUntilChanged(source, keySelector); }
@@ -59,7 +56,6 @@ namespace UniRx
         public static IObservable<T> TakeWhile<T>(this IObservable<T> source, Func<T, bool> predicate) { return Rx.TakeWhile(source, predicate); }
         public static IObservable<T> Skip<T>(this IObservable<T> source, int count) { return Rx.Skip(source, count); }
         public static IObservable<TAcc> Scan<T, TAcc>(this IObservable<T> source, TAcc seed, Func<TAcc, T, TAcc> accumulator) { return Rx.Scan(source, seed, accumulator); }
-        public static IObservable<IList<T>> Buffer<T>(this IObservable<T> source, int count) { return Rx.Buffer(source, count); }
         public static IObservable<IList<T>> Buffer<T>(this IObservable<T> source, TimeSpan timeSpan, IScheduler scheduler) { return Rx.Buffer(source, timeSpan, scheduler); }
         public static IObservable<Unit> AsUnitObservable<T>(this IObservable<T> source) { return Rx.Select(source, _ => Unit.Default); }
         /// <summary>Emits selector(previous, current) for each value after the first.</summary>
@@ -80,7 +76,6 @@ namespace UniRx
         public static IConnectableObservable<T> Multicast<T>(this IObservable<T> source, ISubject<T> subject) { return Rx.Multicast(source, subject); }
         /// <summary>On the source's completion, continues with selector(last value); completes without calling it when the source was empty.</summary>
         public static IObservable<TR> ContinueWith<T, TR>(this IObservable<T> source, Func<T, IObservable<TR>> selector) { return Rx.SelectMany(Rx.TakeLast(source, 1), selector); }
-        public static IObservable<TR> ContinueWith<T, TR>(this IObservable<T> source, IObservable<TR> other) { return ContinueWith(source, (T _) => other); }
         public static IObservable<T> CatchIgnore<T, TException>(this IObservable<T> source, Action<TException> errorAction) where TException : Exception
         {
             return Rx.Catch(source, (TException e) => { errorAction(e); return Rx.Empty<T>(); });

@@ -50,7 +50,6 @@ namespace UniRx
         public HttpStatusCode StatusCode { get; private set; }
         public string RawErrorMessage { get; private set; }
         public string Text { get; private set; }
-        public bool HasResponse { get { return (int)StatusCode != 0; } }
 
         public WWWErrorException(HttpStatusCode statusCode, string rawErrorMessage, string text) : base(rawErrorMessage)
         {

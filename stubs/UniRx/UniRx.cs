@@ -20,8 +20,6 @@ namespace UniRx
     public struct Unit : IEquatable<Unit>
     {
         public static readonly Unit Default = new Unit();
-        public static bool operator ==(Unit a, Unit b) { return true; }
-        public static bool operator !=(Unit a, Unit b) { return false; }
         public bool Equals(Unit other) { return true; }
         public override bool Equals(object obj) { return obj is Unit; }
         public override int GetHashCode() { return 0; }
