@@ -1,13 +1,16 @@
 // The start: plays the Unity editor's part in Play mode. It loads a scene by name, runs the frame loop in real time
 // (about 30 frames a second) and hands each input line to the engine stand-in; end of input quits as Unity quits.
 // Input: "N" clicks IMGUI control N, "N text" types into text field N, "tap" is one mouse click on the screen's middle,
-// "click NAME" clicks the active object NAME or path a/b (NGUI's OnClick), "click NAME METHOD" also sends METHOD to it and
-// up its parents (the NGUI event binding that the scene file would hold), "type NAME text" sets the text of the NGUI input
-// or label NAME, "pause"/"unpause" send OnApplicationPause(true/false) as a phone leaving/returning to the screen, "resume"
-// unpauses after Debug.Break, "wait S" lets S seconds of frames run, an empty line redraws. After each line the host prints
-// the last frame's IMGUI screen and the active NGUI labels that show text.
+// "click NAME" clicks the active object NAME or path a/b (NGUI's OnClick; NAME[i] is the i-th of that name), "click NAME
+// METHOD" also sends METHOD to it or its nearest parent that has it (the NGUI event binding that the scene file would
+// hold), "type NAME text" sets the text of the NGUI input or label NAME, "pause"/"unpause" send OnApplicationPause
+// (true/false) as a phone leaving/returning to the screen, "resume" unpauses after Debug.Break, "wait S" lets S seconds
+// of frames run, an empty line redraws. After each line the host prints the last frame's IMGUI screen and the active NGUI
+// labels that show text.
 using System.Collections.Concurrent;
 using System.Diagnostics;
+using System.Linq;
+using System.Reflection;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -61,11 +64,13 @@ static class Program
         if (parts[0] == "type" && parts.Length == 2)
         {
             var at = parts[1].Split(' ', 2);
-            var target = GameObject.Find(at[0]);
+            var target = Find(at[0]);
             var text = at.Length > 1 ? at[1] : "";
-            if (target && target.GetComponent<UIInput>()) target.GetComponent<UIInput>().value = text;
-            else if (target && target.GetComponent<UILabel>()) target.GetComponent<UILabel>().text = text;
-            else Console.WriteLine("? no active NGUI input or label '" + at[0] + "'");
+            var input = target ? target.GetComponent(typeof(UIInput)) as UIInput : null;
+            var label = target ? target.GetComponent(typeof(UILabel)) as UILabel : null;
+            if (input) input.value = text;
+            if (label) label.text = text;
+            if (!input && !label) Console.WriteLine("? no active NGUI input or label '" + at[0] + "'");
             RunFrames(2);
             return;
         }
@@ -78,8 +83,8 @@ static class Program
         if (parts[0] == "click" && parts.Length == 2)
         {
             var names = parts[1].Split(' ');
-            var target = GameObject.Find(names[0]);
-            if (target) { target.SendMessage("OnClick"); if (names.Length > 1) target.transform.SendMessageUpwards(names[1], null); }
+            var target = Find(names[0]);
+            if (target) { target.SendMessage("OnClick"); if (names.Length > 1) Bound(target, names[1])?.SendMessage(names[1]); }
             else Console.WriteLine("? no active object '" + names[0] + "'");
             RunFrames(2);
             return;
@@ -93,6 +98,24 @@ static class Program
         }
         Console.WriteLine("? input is: N | N text | tap | click NAME [METHOD] | type NAME text | pause | unpause | resume | wait S | (empty line)");
     }
+
+    /// <summary>The active object NAME or path a/b, as GameObject.Find; NAME[i] is the i-th of them (the cells of a list share a name).</summary>
+    static GameObject Find(string name)
+    {
+        var indexed = System.Text.RegularExpressions.Regex.Match(name, @"^(.+)\[(\d+)\]$");
+        if (!indexed.Success) return GameObject.Find(name);
+        var path = "/" + indexed.Groups[1].Value.TrimStart('/');
+        return UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject)
+            .Where(go => ("/" + PathOf(go.transform)).EndsWith(path)).ElementAtOrDefault(int.Parse(indexed.Groups[2].Value));
+    }
+    /// <summary>The object an NGUI button's METHOD binding targets: the button's own, or the nearest parent that has METHOD.</summary>
+    static GameObject Bound(GameObject button, string method)
+    {
+        for (var t = button.transform; t != null; t = t.parent)
+            if (t.GetComponents<MonoBehaviour>().Any(c => c.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null)) return t.gameObject;
+        return null;
+    }
+    static string PathOf(Transform t) { return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name; }
 
     /// <summary>Runs frames in real time, each with the time that passed since the last one.</summary>
     static void RunFrames(int count)
