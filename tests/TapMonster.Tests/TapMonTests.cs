@@ -8,6 +8,30 @@ public class TapMonTests
 {
     static void AddGold(GameModel model, int amount) { model.MoneyInventory.GoldWallet.Add(new Gold(new BigInteger(amount))); }
 
+    /// <summary>A game past the splash, its tutorials done unless asked for.</summary>
+    static ServerGame Playing(bool tutorials = false)
+    {
+        var s = new ServerGame("TapMon");
+        s.WaitUntil(() => s.Model.User.UserId.Value != null);
+        if (!tutorials) foreach (var item in s.Model.TutorialInventory.Items) item.IsCompleted.Value = true;
+        s.Game.Send("splashViewPresenter/view", "OnTapScreen");
+        s.Game.Frames(10, 0.1f);
+        return s;
+    }
+
+    /// <summary>Taps the middle of the screen (the host's "tap"), a tap every 0.2 s of game time, until done (at most 400 taps).</summary>
+    static void TapUntil(ServerGame s, Func<bool> done)
+    {
+        for (int i = 0; i < 400 && !done(); i++)
+        {
+            Input.Click(new Vector3(Screen.width / 2f, Screen.height / 2f, 0f));
+            s.Game.Frames(2, 0.1f);
+        }
+        Assert.True(done(), "still not done after 400 taps");
+    }
+
+    static string CurrentTutorial(ServerGame s) { return s.Model.Tutorial.Current.Value?.ItemType.Id; }
+
     [Fact]
     public void TheSplashWaitsForTheUserAndATapStartsGameTime()
     {
@@ -38,7 +62,7 @@ public class TapMonTests
         AddGold(s.Model, 1000);
         s.Game.Send("heroes");
         var cells = Object.FindObjectOfType<PartyScrollUI>().grid.GetComponentsInChildren<PartyCell>(true);
-        cells[0].OnLevelUpClick(); // the cells' buttons (hidden here: PartyCell.cs:145 hides the cell without its prefab's panel)
+        cells[0].OnLevelUpClick(); // the cells' level-up buttons
         cells[1].OnLevelUpClick();
         s.Game.Frames(1);
         Assert.Equal(new[] { "2", "6" }, new[] { cells[0].level.text, cells[0].cost_one.text });
@@ -88,5 +112,64 @@ public class TapMonTests
         Assert.Equal(scheduled, AndroidNotificationManager.Instance.Cancelled);
         s.WaitUntil(() => s.Model.LoginStatus.IsLoggedIn.Value);
         Assert.Null(s.Model.LoginStatus.LogoutAt.Value);
+    }
+
+    [Fact]
+    public void TheTutorialAdvancesByTapsTheNameDialogAndTheButtonItPointsAt()
+    {
+        using var s = Playing(tutorials: true);
+        Assert.Equal("tutorial_1", CurrentTutorial(s));
+        TapUntil(s, () => CurrentTutorial(s) == "tutorial_2");
+        s.Game.Frames(10, 0.1f);
+        GameObject.Find("nameDialog/nameLabel").GetComponent<UILabel>().text = "Hiro"; // the host's "type"
+        s.Game.Send("nameDialog", "OnClosed");
+        Assert.Equal("Hiro", s.Model.User.UserName.Value);
+        TapUntil(s, () => CurrentTutorial(s) == null); // its last quote, then tutorial 3, and the first kills
+        AddGold(s.Model, 100);
+        TapUntil(s, () => GameObject.FindWithTag("party_btn") && Object.FindObjectOfType<TutorialUI>()?.message.text == "パーティボタンを押して");
+        s.Game.Frames(20, 0.1f);
+        s.Game.Send("heroes"); // the button the hand points at
+        s.Game.Frames(20, 0.1f);
+        s.Game.Send("partyCellPrefab(Clone)/oneButton"); // main_hero_level_up_btn
+        Assert.Null(CurrentTutorial(s));
+    }
+
+    [Fact]
+    public void TapsLowerTheEnemysHpKillsAdvanceTheWavesAndTheBossIsFought()
+    {
+        using var s = Playing();
+        Assert.Equal("10", s.Game.Label("headerViewPresenter/view/monsterHp"));
+        TapUntil(s, () => s.Game.Label("headerViewPresenter/view/monsterHp") == "9");
+        TapUntil(s, () => s.Model.StageProgress.IsBoss.Value);
+        var round = s.Model.StageProgress.Round.Value;
+        TapUntil(s, () => s.Model.StageProgress.Round.Value > round);
+        Assert.False(s.Model.StageProgress.IsBoss.Value);
+    }
+
+    [Fact]
+    public void AHiredHerosAttacksLowerTheEnemysHpWithNoTap()
+    {
+        using var s = Playing();
+        AddGold(s.Model, 1000);
+        s.Game.Send("heroes");
+        var cells = Object.FindObjectOfType<PartyScrollUI>().grid.GetComponentsInChildren<PartyCell>(true);
+        cells[0].OnLevelUpClick(); // Mary joins once Takuto is level 2
+        cells[1].OnLevelUpClick();
+        s.Game.Frames(50, 0.1f);
+        Assert.NotEqual("10", s.Game.Label("headerViewPresenter/view/monsterHp"));
+    }
+
+    [Fact]
+    public void TheHeroDialogOpensFromThePartyListAndRenamesTheMainHero()
+    {
+        using var s = Playing();
+        s.Game.Send("heroes");
+        s.Game.Send("partyCellPrefab(Clone)", "OnDetailClick");
+        Assert.Equal("天地炎龍斬", s.Game.Label("Dialog_character(Clone)/skill_name"));
+        s.Game.Send("Dialog_character(Clone)", "OnChangeNameClick");
+        GameObject.Find("changeNameDialog/nameLabel").GetComponent<UILabel>().text = "Hiro";
+        s.Game.Send("Dialog_character(Clone)", "OnNameChanged");
+        Assert.Equal("Hiro", s.Model.User.UserName.Value);
+        Assert.Equal("Hiro", s.Game.Label("Dialog_character(Clone)/__name"));
     }
 }
