@@ -1,13 +1,15 @@
 // The start: plays the Unity editor's part in Play mode. It loads a scene by name, runs the frame loop in real time
 // (about 30 frames a second) and hands each input line to the engine stand-in; end of input quits as Unity quits.
 // Input: "N" clicks IMGUI control N, "N text" types into text field N, "tap" is one mouse click on the screen's middle,
-// "click NAME" clicks the active object NAME or path a/b (NGUI's OnClick), "click NAME METHOD" also sends METHOD to it and
-// up its parents (the NGUI event binding that the scene file would hold), "type NAME text" sets the text of the NGUI input
+// "click NAME" clicks the active object NAME or path a/b (NGUI's OnClick), "click NAME METHOD" also calls METHOD (no
+// arguments) on it or else on its nearest parent that has it (the NGUI event binding that the scene file would hold), "type NAME text" sets the text of the NGUI input
 // or label NAME, "pause"/"unpause" send OnApplicationPause(true/false) as a phone leaving/returning to the screen, "resume"
 // unpauses after Debug.Break, "wait S" lets S seconds of frames run, an empty line redraws. After each line the host prints
 // the last frame's IMGUI screen and the active NGUI labels that show text.
 using System.Collections.Concurrent;
 using System.Diagnostics;
+using System.Linq;
+using System.Reflection;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -63,8 +65,8 @@ static class Program
             var at = parts[1].Split(' ', 2);
             var target = GameObject.Find(at[0]);
             var text = at.Length > 1 ? at[1] : "";
-            if (target && target.GetComponent<UIInput>()) target.GetComponent<UIInput>().value = text;
-            else if (target && target.GetComponent<UILabel>()) target.GetComponent<UILabel>().text = text;
+            if (target && target.GetComponent(typeof(UIInput)) is UIInput input) input.value = text; // the typed GetComponent would add a blank input
+            else if (target && target.GetComponent(typeof(UILabel)) is UILabel label) label.text = text;
             else Console.WriteLine("? no active NGUI input or label '" + at[0] + "'");
             RunFrames(2);
             return;
@@ -79,7 +81,7 @@ static class Program
         {
             var names = parts[1].Split(' ');
             var target = GameObject.Find(names[0]);
-            if (target) { target.SendMessage("OnClick"); if (names.Length > 1) target.transform.SendMessageUpwards(names[1], null); }
+            if (target) { target.SendMessage("OnClick"); if (names.Length > 1) Bound(target.transform, names[1])?.SendMessage(names[1]); }
             else Console.WriteLine("? no active object '" + names[0] + "'");
             RunFrames(2);
             return;
@@ -92,6 +94,14 @@ static class Program
             return;
         }
         Console.WriteLine("? input is: N | N text | tap | click NAME [METHOD] | type NAME text | pause | unpause | resume | wait S | (empty line)");
+    }
+
+    /// <summary>The object an NGUI binding of METHOD on this button calls: itself or its nearest parent with a component that has METHOD().</summary>
+    static GameObject Bound(Transform t, string method)
+    {
+        for (; t != null; t = t.parent)
+            if (t.gameObject.GetComponents<Component>().Any(c => c.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)) return t.gameObject;
+        return null;
     }
 
     /// <summary>Runs frames in real time, each with the time that passed since the last one.</summary>
