@@ -54,6 +54,40 @@ public class TapMonDialogTests
         Environment.SetEnvironmentVariable("TAPMONSTER_WEAPONS_URL", null);
     }
 
+    [Fact]
+    public void AnEventsSprintIsScoredAndItsRankRewarded()
+    {
+        using var s = Started();
+        var now = DateTimeOffset.UtcNow;
+        var offset = TimeSpan.FromSeconds(now.ToUnixTimeSeconds() / 3600 * 3600 + 1800 - now.ToUnixTimeSeconds()); // half an hour into an event
+        s.Server.Now = () => DateTimeOffset.UtcNow + offset;
+        s.Game.Send("events");
+        s.WaitUntil(() => GameObject.Find("eventViewPresenter/view/grid/eventCell(Clone)") != null);
+        s.Game.Send("eventViewPresenter/view/grid/eventCell(Clone)", "OnCellClick"); // the running event
+        s.Game.Send("eventViewPresenter/view", "OnRewordInfoClick");
+        const string rewards = "eventRewardListDialogPresenter/dialog/Dialog_reword_event(Clone)";
+        s.WaitUntil(() => GameObject.Find(rewards + "/grid/prefab(Clone)/range") != null);
+        Assert.Equal("上位1%", s.Game.Label(rewards + "/grid/prefab(Clone)/range"));
+        s.Game.Send(rewards, "OnRankingRemunerationOkClick");
+        s.Game.Send("eventViewPresenter/view", "OnStartClick");
+        for (int i = 0; i < 7; i++) { Input.Click(new Vector3(Screen.width / 2f, Screen.height / 2f, 0f)); s.Game.Frames(1); }
+        s.Game.Frames(30, 0.5f); // the sprint's 10 s
+        s.WaitUntil(() => GameObject.Find("eventResultDialogPresenter/dialog/Dialog_first_result_event(Clone)") != null);
+        Assert.Equal("7", s.Game.Label("eventResultDialogPresenter/dialog/Dialog_first_result_event(Clone)/tapCountLabel"));
+        s.Game.Send("eventResultDialogPresenter/dialog/Dialog_first_result_event(Clone)", "OnFirstResultOkClick");
+
+        offset += TimeSpan.FromMinutes(45); // the event's reward period
+        s.Game.Send("events");
+        s.Game.Send("events");
+        s.WaitUntil(() => GameObject.Find("eventViewPresenter/view/grid/eventCell(Clone)") != null);
+        s.Game.Send("eventViewPresenter/view/grid/eventCell(Clone)", "OnCellClick");
+        s.WaitUntil(() => GameObject.Find("eventRewardDialogPresenter/dialog/Dialog_ranking_event(Clone)") != null);
+        Assert.Equal("1位", s.Game.Label("eventRewardDialogPresenter/dialog/Dialog_ranking_event(Clone)/rankingLabel"));
+        Assert.Equal(100, s.Model.MoneyInventory.DiamondWallet.Amount.Value);
+        s.Game.Send("eventRewardDialogPresenter/dialog/Dialog_ranking_event(Clone)", "OnRankOkClick");
+        Assert.Null(GameObject.Find("Dialog_ranking_event(Clone)"));
+    }
+
     static ViewHeroId ViewHeroIdFor(string heroId)
     {
         return Enum.GetValues(typeof(ViewHeroId)).Cast<ViewHeroId>().Skip(1).First(v => v.ToHeroId() == heroId);
