@@ -22,9 +22,7 @@ public class TapMonDialogTests
     {
         using var s = Started();
         Environment.SetEnvironmentVariable("TAPMONSTER_WEAPONS_URL", "http://127.0.0.1:" + s.Port + "/weapons/");
-        s.Server.GrantDiamonds(s.Model.User.UserId.Value, 0, 100);
-        s.Model.DiamondSynchronizer.FindAndSync();
-        s.WaitUntil(() => s.Model.MoneyInventory.DiamondWallet.Amount.Value == 100);
+        GrantDiamonds(s, 100);
         var before = s.Model.WeaponInventory.Items.ToList();
         s.Game.Send("weapons");
         s.Game.Send("weaponViewPresenter/view", "OnGachaClick");
@@ -86,6 +84,83 @@ public class TapMonDialogTests
         Assert.Equal(100, s.Model.MoneyInventory.DiamondWallet.Amount.Value);
         s.Game.Send("eventRewardDialogPresenter/dialog/Dialog_ranking_event(Clone)", "OnRankOkClick");
         Assert.Null(GameObject.Find("Dialog_ranking_event(Clone)"));
+    }
+
+    [Fact]
+    public void TheSettingsTakeoverCodeStartsAnotherDeviceOnTheSave()
+    {
+        using var s = Started();
+        s.Model.MoneyInventory.GoldWallet.Add(new Gold(new BigInteger(1234)));
+        const string settings = "settingsDialogPresenter/view/Dialog_setting(Clone)";
+        s.Game.Send("headerViewPresenter/view", "OnSettingButton");
+        Assert.Equal(s.Model.User.UserId.Value, s.Game.Label(settings + "/userId"));
+        s.Game.Send(settings, "OnUpdateClick");
+        s.WaitUntil(() => s.Model.User.ExId.Value != null);
+        s.Game.Frames(1);
+        var code = s.Game.Label(settings + "/transferCode");
+        Assert.Equal(s.Model.User.ExId.Value, code);
+
+        using var other = new DebugMenuScene("TapMon"); // a new data folder
+        s.WaitUntil(() => s.Model.User.UserId.Value != null);
+        Assert.Equal(new BigInteger(0), s.Model.MoneyInventory.GoldWallet.Amount.Value);
+        s.Game.Send("splashViewPresenter/view", "OnTapData");
+        ((UILabel)GameObject.Find("splashViewPresenter/view/codeLabel").GetComponent(typeof(UILabel))).text = code;
+        s.Game.Send("splashViewPresenter/view", "OnInputCode");
+        s.WaitUntil(() => s.Model != null && s.Model.MoneyInventory.GoldWallet.Amount.Value == new BigInteger(1234)); // the scene loaded again
+        s.Game.Send("splashViewPresenter/view", "OnTapScreen");
+        Assert.True(s.Model.Ticker.Enabled);
+    }
+
+    [Fact]
+    public void PrestigeFromThePartyListGivesManaAndStartsOver()
+    {
+        using var s = Started();
+        s.Model.HeroInventory.ItemsForIds["hero_takuto"].Level.Value = 300;
+        s.Model.StageProgress.RoundInfo.Value = new RoundInfo(30, 1);
+        var mana = s.Model.MoneyInventory.ManaWallet.Amount.Value;
+        s.Game.Send("heroes");
+        s.Game.Send("partyViewPresenter/view/grid/prestigeCellPrefab(Clone)");
+        Assert.Equal("x3", s.Game.Label("prestigeViewPresenter/view/Dialog_prestige(Clone)/levelBonus"));
+        s.Game.Send("prestigeViewPresenter/view/Dialog_prestige(Clone)", "OnPrestige");
+        s.Game.Frames(10, 0.25f); // the screen effect, then its end
+        Assert.True(s.Model.MoneyInventory.ManaWallet.Amount.Value > mana);
+        Assert.Equal(1, s.Model.StageProgress.Round.Value);
+        Assert.Equal(1, s.Model.HeroInventory.ItemsForIds["hero_takuto"].Level.Value);
+        const string result = "prestigeResultDialogPresenter/view/Dialog_prestige_result(Clone)";
+        Assert.Equal("x" + (s.Model.MoneyInventory.ManaWallet.Amount.Value - mana), s.Game.Label(result + "/totalBonus"));
+        s.Game.Send(result, "OnClickNextStige");
+        Assert.Null(GameObject.Find("Dialog_prestige_result(Clone)"));
+    }
+
+    [Fact]
+    public void TheContinueDialogRevivesTheDeadMainHeroForDiamondsOrLeavesTheBoss()
+    {
+        using var s = Started();
+        GrantDiamonds(s, 100);
+        var hero = s.Model.HeroInventory.ItemsForIds["hero_takuto"];
+        const string dialog = "continueDialogPresenter/dialog/Dialog_continue(Clone)";
+        hero.Health.Current.Value = new BigInteger(0);
+        s.Game.Frames(2);
+        Assert.Equal("50", s.Game.Label(dialog + "/cost"));
+        s.Game.Send(dialog, "OnContinueClick");
+        Assert.Equal(50, s.Model.MoneyInventory.DiamondWallet.Amount.Value);
+        Assert.Equal(new BigInteger(2000), hero.Health.Current.Value);
+        Assert.Null(GameObject.Find(dialog));
+
+        hero.Health.Current.Value = new BigInteger(0);
+        s.Game.Frames(2);
+        Assert.Equal("100", s.Game.Label(dialog + "/cost"));
+        s.Game.Send(dialog, "OnCancelClick");
+        Assert.Equal(new BigInteger(250), hero.Health.Current.Value);
+        Assert.True(s.Model.StageProgress.BossCanceled.Value);
+        Assert.Null(GameObject.Find(dialog));
+    }
+
+    static void GrantDiamonds(ServerGame s, int free)
+    {
+        s.Server.GrantDiamonds(s.Model.User.UserId.Value, 0, free);
+        s.Model.DiamondSynchronizer.FindAndSync();
+        s.WaitUntil(() => s.Model.MoneyInventory.DiamondWallet.Amount.Value == free);
     }
 
     static ViewHeroId ViewHeroIdFor(string heroId)
