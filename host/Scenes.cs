@@ -169,7 +169,7 @@ public static class Scenes
     /// <summary>Names of the field objects that code finds by name (GameObject.Find).</summary>
     static readonly Dictionary<string, string> Names = new Dictionary<string, string> { ["FairyController.box"] = "Box" };
     /// <summary>Fields whose object the scene holds hidden until the code shows it.</summary>
-    static readonly HashSet<string> Hidden = new HashSet<string> { "TutorialUI.nameDialog" };
+    static readonly HashSet<string> Hidden = new HashSet<string> { "TutorialUI.nameDialog", "MonsterScrollUI.pairBg" };
     /// <summary>Tags of the scene objects that code finds by tag (by component, by "Component.field", or by "object/field").</summary>
     static readonly Dictionary<string, string> Tags = new Dictionary<string, string>
     {

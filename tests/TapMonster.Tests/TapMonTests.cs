@@ -155,8 +155,7 @@ public class TapMonTests
         var cells = Object.FindObjectOfType<PartyScrollUI>().grid.GetComponentsInChildren<PartyCell>(true);
         cells[0].OnLevelUpClick(); // Mary joins once Takuto is level 2
         cells[1].OnLevelUpClick();
-        s.Game.Frames(50, 0.1f);
-        Assert.NotEqual("10", s.Game.Label("headerViewPresenter/view/monsterHp"));
+        s.WaitUntil(() => s.Game.Label("headerViewPresenter/view/monsterHp") != "10", 0.1f); // her first shot within her 2 s cooldown
     }
 
     [Fact]
@@ -171,5 +170,61 @@ public class TapMonTests
         s.Game.Send("Dialog_character(Clone)", "OnNameChanged");
         Assert.Equal("Hiro", s.Model.User.UserName.Value);
         Assert.Equal("Hiro", s.Game.Label("Dialog_character(Clone)/__name"));
+    }
+
+    [Fact]
+    public void AHatchedMonsterIsLevelledWithManaAndPairedWithTheTappedHero()
+    {
+        using var s = Playing();
+        var context = new MonsterCreationContext { Ticks = s.Model.Ticker, ManaWallet = s.Model.MoneyInventory.ManaWallet, HeroAliveness = s.Model.HeroAliveness };
+        var monster = new MonsterModel(s.Model.MonsterTypeProvider.AllObjects().First(), context);
+        s.Model.MonsterInventory.MutableItems.Add(monster); // as an egg hatches
+        s.Model.MoneyInventory.ManaWallet.Add(new Mana(100));
+        s.Game.Send("monsters");
+        s.Game.Send("monsterCellPrefab(Clone)", "OnButtonClick");
+        Assert.Equal(2, monster.Level.Value);
+        s.Game.Send("monsterViewPresenter/view", "OnPairClick");
+        s.Game.Send("monsterCellPrefab(Clone)", "OnClickPairMonster");
+        s.Game.Send("mainHero/view", "OnClickHero");
+        Assert.Equal("hero_takuto", monster.PartnerHeroId.Value);
+    }
+
+    [Fact]
+    public void TheEggListOpensFromTheHeader()
+    {
+        using var s = Playing();
+        s.Model.EggInventory.IncrementEgg(s.Model.EggTypeProvider.AllObjects().First());
+        s.Game.Send("headerViewPresenter/view", "OnEggButtonClick");
+        Assert.Single(Object.FindObjectsOfType<EggListCell>());
+    }
+
+    [Fact]
+    public void AnAchievementsDiamondsBuyAPerk()
+    {
+        using var s = Playing();
+        TapUntil(s, () => s.Model.Statistics.TapCount.Value >= 100);
+        s.Game.Send("achievements");
+        s.Game.Send("achievementCellPrefab(Clone)", "OnRemunerationClick");
+        Assert.Equal(5, s.Model.MoneyInventory.DiamondWallet.Amount.Value);
+        s.Model.MoneyInventory.DiamondWallet.Add(Diamond.CreateFreeDiamonds(5));
+        s.Game.Send("perks");
+        var cell = Object.FindObjectsOfType<ShopCell>().First(c => c.name.text == "キュアエトワール"); // 10 diamonds
+        cell.OnButtonClick();
+        s.Game.Frames(2);
+        Assert.Equal(0, s.Model.MoneyInventory.DiamondWallet.Amount.Value);
+    }
+
+    [Fact]
+    public void TheFairysVideoGiftReachesTheWalletThroughTheAdDialog()
+    {
+        using var s = Playing();
+        PlayerPrefs.SetString("fairy_gift", "gold_with_video"); // the debug menu's choice
+        s.WaitUntil(() => GameObject.Find("fairyPrefab(Clone)/fairy") != null, 1f); // every 180 s of game time
+        s.Game.Send("fairyPrefab(Clone)", "OnFairyClicked");
+        s.WaitUntil(() => GameObject.Find("Dialog_ad(Clone)") != null);
+        s.Game.Send("Dialog_ad(Clone)", "OnVideoClick");
+        s.Game.Frames(40, 0.1f); // the editor's video lasts 3 s
+        s.Game.Send("Dialog_ad(Clone)", "OnPresentClick");
+        s.WaitUntil(() => s.Model.MoneyInventory.GoldWallet.Amount.Value > 0);
     }
 }
