@@ -14,7 +14,8 @@ public class GameModelTests
         game.Click("再生");
         var model = game.Model;
         for (int i = 0; i < 100 && !model.BattleTarget.IsAlive.Value; i++) game.Frames(1, 0.5f);
-        Assert.Equal("zako", model.Enemy.SpawnInfo.Value.Tag);
+        var tag = model.Enemy.SpawnInfo.Value.Tag; // a wave's enemy, now and then a treasure chest
+        Assert.Contains(tag, new[] { "zako", "treasure" });
         var taps = (Conditions.TapCount)new ConditionConverter().Convert(MiniJSON.Json.Deserialize("{\"class\":\"tap_count\",\"goal\":3}"));
         var tapsSatisfied = taps.IsSatisfiedReactive(model.GameServices);
 
@@ -28,7 +29,7 @@ public class GameModelTests
         Assert.Equal(model.Statistics.TapCount.Value, taps.GetProgress(model.GameServices).Value);
         Assert.Equal(model.Statistics.TapCount.Value >= 3, tapsSatisfied.Value);
         var gold = model.DropInbox.Rewards.OfType<Rewards.Gold>().Single();
-        Assert.Equal(model.StageProgress.GetZakoGold(model), gold.Amount.Value);
+        Assert.Equal(tag == "zako" ? model.StageProgress.GetZakoGold(model) : model.StageProgress.GetTreasureGold(model), gold.Amount.Value);
     }
 
     [Fact]

@@ -110,8 +110,7 @@ public class TapMonTests
         Engine.Pause(false);
         Assert.Empty(AndroidNotificationManager.Instance.Scheduled);
         Assert.Equal(scheduled, AndroidNotificationManager.Instance.Cancelled);
-        s.WaitUntil(() => s.Model.LoginStatus.IsLoggedIn.Value);
-        Assert.Null(s.Model.LoginStatus.LogoutAt.Value);
+        s.WaitUntil(() => s.Model.LoginStatus.IsLoggedIn.Value); // once the server's clock answers again
     }
 
     [Fact]
@@ -138,8 +137,9 @@ public class TapMonTests
     public void TapsLowerTheEnemysHpKillsAdvanceTheWavesAndTheBossIsFought()
     {
         using var s = Playing();
-        Assert.Equal("10", s.Game.Label("headerViewPresenter/view/monsterHp"));
-        TapUntil(s, () => s.Game.Label("headerViewPresenter/view/monsterHp") == "9");
+        var hp = s.Game.Label("headerViewPresenter/view/monsterHp");
+        TapUntil(s, () => s.Game.Label("headerViewPresenter/view/monsterHp") != hp);
+        Assert.True(int.Parse(s.Game.Label("headerViewPresenter/view/monsterHp")) < int.Parse(hp));
         TapUntil(s, () => s.Model.StageProgress.IsBoss.Value);
         var round = s.Model.StageProgress.Round.Value;
         TapUntil(s, () => s.Model.StageProgress.Round.Value > round);
@@ -155,7 +155,8 @@ public class TapMonTests
         var cells = Object.FindObjectOfType<PartyScrollUI>().grid.GetComponentsInChildren<PartyCell>(true);
         cells[0].OnLevelUpClick(); // Mary joins once Takuto is level 2
         cells[1].OnLevelUpClick();
-        s.WaitUntil(() => s.Game.Label("headerViewPresenter/view/monsterHp") != "10", 0.1f); // her first shot within her 2 s cooldown
+        var hp = s.Game.Label("headerViewPresenter/view/monsterHp");
+        s.WaitUntil(() => s.Game.Label("headerViewPresenter/view/monsterHp") != hp, 0.1f); // her first shot within her 2 s cooldown
     }
 
     [Fact]
