@@ -71,7 +71,10 @@ public class ServerTests
     public void AUserIsCreatedAndItsNameSaved()
     {
         using var s = new ServerGame();
+        var log = new StringWriter();
+        s.Server.Log = TextWriter.Synchronized(log);
         var user = s.CreateUser();
+        s.WaitUntil(() => log.ToString().Contains("/user/save/name")); // the default name's own save first: the two may cross
         s.Model.User.UserName.Value = "タロウ";
         s.WaitUntil(() => s.Await(s.Model.UserApi.FindUserAsyncParsed(user.UserId, user.Token)).UserName == "タロウ");
         Assert.NotNull(s.Model.User.CreationTime.Value);
