@@ -1,6 +1,6 @@
 // The start: plays the Unity editor's part in Play mode. It loads a scene by name, runs the frame loop in real time
 // (about 30 frames a second) and hands each input line to the engine stand-in; end of input quits as Unity quits.
-// Input: "N" clicks IMGUI control N, "N text" types into text field N, "tap" is one mouse click on the screen's middle,
+// Input: "N" clicks IMGUI control N, "tap" is one mouse click on the screen's middle,
 // "click NAME" clicks the active object NAME or path a/b (NGUI's OnClick; NAME[i] is the i-th of that name), "click NAME
 // METHOD" also sends METHOD to it or its nearest parent that has it (the NGUI event binding that the scene file would
 // hold), "type NAME text" sets the text of the NGUI input or label NAME, "pause"/"unpause" send OnApplicationPause
@@ -89,14 +89,13 @@ static class Program
             RunFrames(2);
             return;
         }
-        if (int.TryParse(parts[0], out var number))
+        if (int.TryParse(line, out var number))
         {
-            if (parts.Length == 2) ImGuiText.Type(number, parts[1]);
-            else ImGuiText.Click(number);
+            ImGuiText.Click(number);
             RunFrames(2);
             return;
         }
-        Console.WriteLine("? input is: N | N text | tap | click NAME [METHOD] | type NAME text | pause | unpause | resume | wait S | (empty line)");
+        Console.WriteLine("? input is: N | tap | click NAME [METHOD] | type NAME text | pause | unpause | resume | wait S | (empty line)");
     }
 
     /// <summary>The active object NAME or path a/b, as GameObject.Find; NAME[i] is the i-th of them (the cells of a list share a name).</summary>

@@ -44,12 +44,12 @@ namespace UnityEngine
     /// <summary>
     /// The IMGUI screen as text (stand-in only, for the host and tests). Render() shows the last finished frame, one control a line
     /// (a horizontal group's controls, and each row of a selection grid, share a line): buttons "[7] text", toggles "[8] [x] text",
-    /// grid options "[3] (o) text", text fields "[5] \"text\"", disabled controls end in " (off)", labels are unnumbered.
-    /// Controls are numbered in draw order, so identical frames number alike. Click and Type act on the next frame.
+    /// grid options "[3] (o) text", disabled controls end in " (off)", labels are unnumbered.
+    /// Controls are numbered in draw order, so identical frames number alike. Click acts on the next frame.
     /// </summary>
     public static class ImGuiText
     {
-        enum Kind { Label, Button, Toggle, GridOption, TextField }
+        enum Kind { Label, Button, Toggle, GridOption }
         sealed class Entry { public Kind Kind; public string Text; public bool Enabled, Value; public int Number, Line; }
 
         static readonly object gate = new object();
@@ -75,8 +75,6 @@ namespace UnityEngine
 
         /// <summary>In the next frame, control N is clicked: a button returns true once, a toggle returns the flipped value, a grid option is chosen.</summary>
         public static void Click(int number) { lock (gate) pending[number] = null; }
-        /// <summary>In the next frame, text field N returns this text.</summary>
-        public static void Type(int number, string text) { lock (gate) pending[number] = text ?? ""; }
         /// <summary>Clicks the first numbered control of the last frame whose text is label, else the first that contains it; false if none.</summary>
         public static bool Click(string label)
         {
@@ -98,7 +96,6 @@ namespace UnityEngine
                 case Kind.Label: return e.Text;
                 case Kind.Toggle: shown = (e.Value ? "[x] " : "[ ] ") + e.Text; break;
                 case Kind.GridOption: shown = (e.Value ? "(o) " : "( ) ") + e.Text; break;
-                case Kind.TextField: shown = "\"" + e.Text + "\""; break;
                 default: shown = e.Text; break;
             }
             return "[" + e.Number + "] " + shown + (e.Enabled ? "" : " (off)");
