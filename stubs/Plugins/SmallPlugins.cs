@@ -1,11 +1,10 @@
 // Stand-in for small single-file plugins: UniClipboard, GoogleAnalyticsForApps, Bezier and AndroidVersion.
 using UnityEngine;
 
-/// <summary>The system clipboard, kept in memory.</summary>
+/// <summary>The system clipboard: nothing reads it here.</summary>
 public static class UniClipboard
 {
-    static string text = "";
-    public static void SetText(string value) { text = value ?? ""; }
+    public static void SetText(string value) { }
 }
 
 /// <summary>No network: hits are not sent anywhere.</summary>

@@ -11,11 +11,10 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        Dictionary<string, Vector2> offsets = new Dictionary<string, Vector2>(); // replaced, never changed: Instantiate's shallow copy stays apart
         internal Material() { }
-        public Material(Material source) { name = source.name; renderQueue = source.renderQueue; offsets = source.offsets; }
+        public Material(Material source) { name = source.name; renderQueue = source.renderQueue; }
         public int renderQueue { get; set; } = -1;
-        public void SetTextureOffset(string propertyName, Vector2 offset) { offsets = new Dictionary<string, Vector2>(offsets) { [propertyName] = offset }; }
+        public void SetTextureOffset(string propertyName, Vector2 offset) { } // nothing is drawn
     }
 
     public class Texture : Object

@@ -75,15 +75,13 @@ namespace UnityEngine
         public float length { get; internal set; }
     }
 
-    /// <summary>Plays silently for the clip's length.</summary>
+    /// <summary>Plays silently: nothing is heard.</summary>
     public sealed class AudioSource : Behaviour
     {
-        bool playing;
-        float startedAt;
         [field: SerializeField] public AudioClip clip { get; set; }
         [field: SerializeField] public float volume { get; set; } = 1f;
         [field: SerializeField] public bool mute { get; set; }
-        public void Play() { playing = true; startedAt = Time.time; }
+        public void Play() { }
     }
 
     public class AudioListener : Behaviour
