@@ -103,9 +103,7 @@ static class Program
     {
         var indexed = System.Text.RegularExpressions.Regex.Match(name, @"^(.+)\[(\d+)\]$");
         if (!indexed.Success) return GameObject.Find(name);
-        var path = "/" + indexed.Groups[1].Value.TrimStart('/');
-        return UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject)
-            .Where(go => ("/" + PathOf(go.transform)).EndsWith(path)).ElementAtOrDefault(int.Parse(indexed.Groups[2].Value));
+        return GameObject.FindAll(indexed.Groups[1].Value).ElementAtOrDefault(int.Parse(indexed.Groups[2].Value));
     }
     /// <summary>The object an NGUI button's METHOD binding targets: the button's own, or the nearest parent that has METHOD.</summary>
     static GameObject Bound(GameObject button, string method)
@@ -114,7 +112,6 @@ static class Program
             if (t.GetComponents<MonoBehaviour>().Any(c => c.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null)) return t.gameObject;
         return null;
     }
-    static string PathOf(Transform t) { return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name; }
 
     /// <summary>Runs frames in real time, each with the time that passed since the last one.</summary>
     static void RunFrames(int count)

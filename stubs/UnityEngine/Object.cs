@@ -168,11 +168,7 @@ namespace UnityEngine
         public Component AddComponent(Type type)
         {
             if (type == typeof(Transform)) return transform;
-            var c = (Component)Activator.CreateInstance(type, true);
-            Attach(c);
-            Engine.BlankStrings(c);
-            if (activeInHierarchy) Engine.Awake(c);
-            return c;
+            return Add(type, null);
         }
 
         /// <summary>On a blank object, the component of this type that code takes and does not find: the class the scene holds for it, filled as the scene builder fills fields, then woken.</summary>
@@ -180,11 +176,14 @@ namespace UnityEngine
         {
             if (!isBlank || !typeof(Component).IsAssignableFrom(type)) return null;
             type = Engine.BlankClass?.Invoke(this, type) ?? type;
-            if (type == null || type.IsAbstract) return null;
+            return type == null || type.IsAbstract ? null : Add(type, Engine.FillBlank);
+        }
+        Component Add(Type type, Action<Component> fill)
+        {
             var c = (Component)Activator.CreateInstance(type, true);
             Attach(c);
             Engine.BlankStrings(c);
-            Engine.FillBlank?.Invoke(c);
+            fill?.Invoke(c);
             if (activeInHierarchy) Engine.Awake(c);
             return c;
         }
@@ -221,7 +220,9 @@ namespace UnityEngine
         }
 
         /// <summary>By name, or by a path of names ("parent/child"), as Unity's Find.</summary>
-        public static GameObject Find(string name) { return Engine.Objects.FirstOrDefault(o => o.activeInHierarchy && (o.name == name || name.Contains('/') && ("/" + o.Path).EndsWith("/" + name.TrimStart('/')))); }
+        public static GameObject Find(string name) { return FindAll(name).FirstOrDefault(); }
+        /// <summary>Stand-in only (the host's NAME[i]): every active object that Find matches, in creation order.</summary>
+        public static IEnumerable<GameObject> FindAll(string name) { return Engine.Objects.Where(o => o.activeInHierarchy && (o.name == name || name.Contains('/') && ("/" + o.Path).EndsWith("/" + name.TrimStart('/')))); }
         string Path { get { return transform.parent == null ? name : transform.parent.gameObject.Path + "/" + name; } }
         public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
         public static GameObject FindGameObjectWithTag(string tag) { return Engine.Objects.FirstOrDefault(o => o.tag == tag && o.activeInHierarchy); }
