@@ -40,6 +40,8 @@ public sealed class DebugMenuScene : IDisposable
         Frames(2);
     }
     public string Screen { get { return ImGuiText.Render(); } }
+    /// <summary>One mouse click on the middle of the screen, as the host's "tap", seen by the next frame.</summary>
+    public void Tap() { Input.Click(new Vector3(UnityEngine.Screen.width / 2f, UnityEngine.Screen.height / 2f, 0f)); }
 
     public void Frames(int count, float seconds = 1f / 30)
     {

@@ -28,6 +28,17 @@ public sealed class ServerGame : IDisposable
 
     public GameModel Model { get { return Game.Model; } }
 
+    /// <summary>The TapMon scene past the splash once the server's user exists, its tutorials done unless asked for.</summary>
+    public static ServerGame Playing(bool tutorials = false)
+    {
+        var s = new ServerGame("TapMon");
+        s.WaitUntil(() => s.Model.User.UserId.Value != null);
+        if (!tutorials) foreach (var item in s.Model.TutorialInventory.Items) item.IsCompleted.Value = true;
+        s.Game.Send("splashViewPresenter/view", "OnTapScreen");
+        s.Game.Frames(10, 0.1f);
+        return s;
+    }
+
     /// <summary>Runs frames until the request answers (its reply comes back on the frame loop).</summary>
     public T Await<T>(IObservable<T> request)
     {

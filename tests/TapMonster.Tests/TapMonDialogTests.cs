@@ -7,20 +7,10 @@ using UnityEngine;
 /// <summary>The main scene's screens and dialogs as the host builds them (blank prefabs), against the stand-in server.</summary>
 public class TapMonDialogTests
 {
-    /// <summary>The scene with its tutorial done (a returning player), started from the splash once the server's user exists.</summary>
-    static ServerGame Started()
-    {
-        var s = new ServerGame("TapMon");
-        foreach (var t in s.Model.TutorialInventory.Items) t.IsCompleted.Value = true;
-        s.WaitUntil(() => s.Model.User.UserId.Value != null);
-        s.Game.Send("splashViewPresenter/view", "OnTapScreen");
-        return s;
-    }
-
     [Fact]
     public void AWeaponIsWonAttachedAndLevelledAndTheImagesDownloaded()
     {
-        using var s = Started();
+        using var s = ServerGame.Playing();
         Environment.SetEnvironmentVariable("TAPMONSTER_WEAPONS_URL", "http://127.0.0.1:" + s.Port + "/weapons/");
         GrantDiamonds(s, 100);
         var before = s.Model.WeaponInventory.Items.ToList();
@@ -55,7 +45,7 @@ public class TapMonDialogTests
     [Fact]
     public void AnEventsSprintIsScoredAndItsRankRewarded()
     {
-        using var s = Started();
+        using var s = ServerGame.Playing();
         var now = DateTimeOffset.UtcNow;
         var offset = TimeSpan.FromSeconds(now.ToUnixTimeSeconds() / 3600 * 3600 + 1800 - now.ToUnixTimeSeconds()); // half an hour into an event
         s.Server.Now = () => DateTimeOffset.UtcNow + offset;
@@ -68,7 +58,7 @@ public class TapMonDialogTests
         Assert.Equal("上位1%", s.Game.Label(rewards + "/grid/prefab(Clone)/range"));
         s.Game.Send(rewards, "OnRankingRemunerationOkClick");
         s.Game.Send("eventViewPresenter/view", "OnStartClick");
-        for (int i = 0; i < 7; i++) { Input.Click(new Vector3(Screen.width / 2f, Screen.height / 2f, 0f)); s.Game.Frames(1); }
+        for (int i = 0; i < 7; i++) { s.Game.Tap(); s.Game.Frames(1); }
         s.Game.Frames(30, 0.5f); // the sprint's 10 s
         s.WaitUntil(() => GameObject.Find("eventResultDialogPresenter/dialog/Dialog_first_result_event(Clone)") != null);
         Assert.Equal("7", s.Game.Label("eventResultDialogPresenter/dialog/Dialog_first_result_event(Clone)/tapCountLabel"));
@@ -89,7 +79,7 @@ public class TapMonDialogTests
     [Fact]
     public void TheSettingsTakeoverCodeStartsAnotherDeviceOnTheSave()
     {
-        using var s = Started();
+        using var s = ServerGame.Playing();
         s.Model.MoneyInventory.GoldWallet.Add(new Gold(new BigInteger(1234)));
         const string settings = "settingsDialogPresenter/view/Dialog_setting(Clone)";
         s.Game.Send("headerViewPresenter/view", "OnSettingButton");
@@ -114,7 +104,7 @@ public class TapMonDialogTests
     [Fact]
     public void PrestigeFromThePartyListGivesManaAndStartsOver()
     {
-        using var s = Started();
+        using var s = ServerGame.Playing();
         s.Model.HeroInventory.ItemsForIds["hero_takuto"].Level.Value = 300;
         s.Model.StageProgress.RoundInfo.Value = new RoundInfo(30, 1);
         var mana = s.Model.MoneyInventory.ManaWallet.Amount.Value;
@@ -135,7 +125,7 @@ public class TapMonDialogTests
     [Fact]
     public void TheContinueDialogRevivesTheDeadMainHeroForDiamondsOrLeavesTheBoss()
     {
-        using var s = Started();
+        using var s = ServerGame.Playing();
         GrantDiamonds(s, 100);
         var hero = s.Model.HeroInventory.ItemsForIds["hero_takuto"];
         const string dialog = "continueDialogPresenter/dialog/Dialog_continue(Clone)";

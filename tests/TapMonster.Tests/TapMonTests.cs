@@ -8,23 +8,12 @@ public class TapMonTests
 {
     static void AddGold(GameModel model, int amount) { model.MoneyInventory.GoldWallet.Add(new Gold(new BigInteger(amount))); }
 
-    /// <summary>A game past the splash, its tutorials done unless asked for.</summary>
-    static ServerGame Playing(bool tutorials = false)
-    {
-        var s = new ServerGame("TapMon");
-        s.WaitUntil(() => s.Model.User.UserId.Value != null);
-        if (!tutorials) foreach (var item in s.Model.TutorialInventory.Items) item.IsCompleted.Value = true;
-        s.Game.Send("splashViewPresenter/view", "OnTapScreen");
-        s.Game.Frames(10, 0.1f);
-        return s;
-    }
-
     /// <summary>Taps the middle of the screen (the host's "tap"), a tap every 0.2 s of game time, until done (at most 400 taps).</summary>
     static void TapUntil(ServerGame s, Func<bool> done)
     {
         for (int i = 0; i < 400 && !done(); i++)
         {
-            Input.Click(new Vector3(Screen.width / 2f, Screen.height / 2f, 0f));
+            s.Game.Tap();
             s.Game.Frames(2, 0.1f);
         }
         Assert.True(done(), "still not done after 400 taps");
@@ -116,7 +105,7 @@ public class TapMonTests
     [Fact]
     public void TheTutorialAdvancesByTapsTheNameDialogAndTheButtonItPointsAt()
     {
-        using var s = Playing(tutorials: true);
+        using var s = ServerGame.Playing(tutorials: true);
         Assert.Equal("tutorial_1", CurrentTutorial(s));
         TapUntil(s, () => CurrentTutorial(s) == "tutorial_2");
         s.Game.Frames(10, 0.1f);
@@ -136,7 +125,7 @@ public class TapMonTests
     [Fact]
     public void TapsLowerTheEnemysHpKillsAdvanceTheWavesAndTheBossIsFought()
     {
-        using var s = Playing();
+        using var s = ServerGame.Playing();
         var hp = s.Game.Label("headerViewPresenter/view/monsterHp");
         TapUntil(s, () => s.Game.Label("headerViewPresenter/view/monsterHp") != hp);
         Assert.True(int.Parse(s.Game.Label("headerViewPresenter/view/monsterHp")) < int.Parse(hp));
@@ -149,7 +138,7 @@ public class TapMonTests
     [Fact]
     public void AHiredHerosAttacksLowerTheEnemysHpWithNoTap()
     {
-        using var s = Playing();
+        using var s = ServerGame.Playing();
         AddGold(s.Model, 1000);
         s.Game.Send("heroes");
         var cells = Object.FindObjectOfType<PartyScrollUI>().grid.GetComponentsInChildren<PartyCell>(true);
@@ -162,7 +151,7 @@ public class TapMonTests
     [Fact]
     public void TheHeroDialogOpensFromThePartyListAndRenamesTheMainHero()
     {
-        using var s = Playing();
+        using var s = ServerGame.Playing();
         s.Game.Send("heroes");
         s.Game.Send("partyCellPrefab(Clone)", "OnDetailClick");
         Assert.Equal("天地炎龍斬", s.Game.Label("Dialog_character(Clone)/skill_name"));
@@ -176,7 +165,7 @@ public class TapMonTests
     [Fact]
     public void AHatchedMonsterIsLevelledWithManaAndPairedWithTheTappedHero()
     {
-        using var s = Playing();
+        using var s = ServerGame.Playing();
         var context = new MonsterCreationContext { Ticks = s.Model.Ticker, ManaWallet = s.Model.MoneyInventory.ManaWallet, HeroAliveness = s.Model.HeroAliveness };
         var monster = new MonsterModel(s.Model.MonsterTypeProvider.AllObjects().First(), context);
         s.Model.MonsterInventory.MutableItems.Add(monster); // as an egg hatches
@@ -193,7 +182,7 @@ public class TapMonTests
     [Fact]
     public void TheEggListOpensFromTheHeader()
     {
-        using var s = Playing();
+        using var s = ServerGame.Playing();
         s.Model.EggInventory.IncrementEgg(s.Model.EggTypeProvider.AllObjects().First());
         s.Game.Send("headerViewPresenter/view", "OnEggButtonClick");
         Assert.Single(Object.FindObjectsOfType<EggListCell>());
@@ -202,7 +191,7 @@ public class TapMonTests
     [Fact]
     public void AnAchievementsDiamondsBuyAPerk()
     {
-        using var s = Playing();
+        using var s = ServerGame.Playing();
         TapUntil(s, () => s.Model.Statistics.TapCount.Value >= 100);
         s.Game.Send("achievements");
         s.Game.Send("achievementCellPrefab(Clone)", "OnRemunerationClick");
@@ -218,7 +207,7 @@ public class TapMonTests
     [Fact]
     public void TheFairysVideoGiftReachesTheWalletThroughTheAdDialog()
     {
-        using var s = Playing();
+        using var s = ServerGame.Playing();
         PlayerPrefs.SetString("fairy_gift", "gold_with_video"); // the debug menu's choice
         s.WaitUntil(() => GameObject.Find("fairyPrefab(Clone)/fairy") != null, 1f); // every 180 s of game time
         s.Game.Send("fairyPrefab(Clone)", "OnFairyClicked");
