@@ -3,10 +3,10 @@
 // Input: "N" clicks IMGUI control N, "tap" is one mouse click on the screen's middle,
 // "click NAME" clicks the active object NAME or path a/b (NGUI's OnClick; NAME[i] is the i-th of that name), "click NAME
 // METHOD" also sends METHOD to it or its nearest parent that has it (the NGUI event binding that the scene file would
-// hold), "type NAME text" sets the text of the NGUI input or label NAME, "pause"/"unpause" send OnApplicationPause
-// (true/false) as a phone leaving/returning to the screen, "resume" unpauses after Debug.Break, "wait S" lets S seconds
-// of frames run, an empty line redraws. After each line the host prints the last frame's IMGUI screen and the active NGUI
-// labels that show text.
+// hold; "?" when none has it), "type NAME text" sets the text of the NGUI input or label NAME, "pause"/"unpause" send
+// OnApplicationPause (true/false) as a phone leaving/returning to the screen (no frame runs between them), "resume"
+// unpauses after Debug.Break, "wait S" lets S seconds of frames run, an empty line redraws. After each line the host
+// prints the last frame's IMGUI screen and the active NGUI labels that show text.
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Linq;
@@ -19,7 +19,8 @@ static class Program
 {
     const float FrameSeconds = 1f / 30;
     static readonly Stopwatch clock = Stopwatch.StartNew();
-    static double lastFrame;
+    static double lastFrame, lastTick;
+    static bool away; // between "pause" and "unpause": the phone gives the game no frames
 
     static int Main(string[] args)
     {
@@ -60,7 +61,7 @@ static class Program
             return;
         }
         if (line == "resume") { Engine.Paused = false; RunFrames(2); return; } // the editor's pause button, after Debug.Break
-        if (line == "pause" || line == "unpause") { Engine.Pause(line == "pause"); RunFrames(2); return; } // the phone leaves / returns to the screen
+        if (line == "pause" || line == "unpause") { away = line == "pause"; Engine.Pause(away); RunFrames(2); return; } // the phone leaves / returns to the screen
         if (parts[0] == "type" && parts.Length == 2)
         {
             var at = parts[1].Split(' ', 2);
@@ -110,10 +111,11 @@ static class Program
     {
         for (var t = button.transform; t != null; t = t.parent)
             if (t.GetComponents<MonoBehaviour>().Any(c => c.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null)) return t.gameObject;
+        Console.WriteLine("? no object on '" + button.name + "' or its parents has " + method);
         return null;
     }
 
-    /// <summary>Runs frames in real time, each with the time that passed since the last one.</summary>
+    /// <summary>Runs frames in real time, each with the time that passed since the last one (at most 0.25 s); while away, the time passes with no frame.</summary>
     static void RunFrames(int count)
     {
         for (int i = 0; i < count; i++)
@@ -121,8 +123,10 @@ static class Program
             var wait = lastFrame + FrameSeconds - clock.Elapsed.TotalSeconds;
             if (wait > 0) Thread.Sleep(TimeSpan.FromSeconds(wait));
             var now = clock.Elapsed.TotalSeconds;
-            Engine.Tick((float)Math.Min(now - lastFrame, 0.25));
             lastFrame = now;
+            if (away) continue;
+            Engine.Tick((float)Math.Min(now - lastTick, 0.25));
+            lastTick = now;
         }
     }
 

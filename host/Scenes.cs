@@ -166,10 +166,14 @@ public static class Scenes
     };
     /// <summary>Fields whose object sits in a panel of its own, which the code shows and hides (transform.parent).</summary>
     static readonly HashSet<string> Panels = new HashSet<string> { "PartyCell.resurrection_time", "CommonHeroUI.pearMonster" };
+    /// <summary>Fields whose object sits under another field's object of the same component (a label on its button).</summary>
+    static readonly Dictionary<string, string> Under = new Dictionary<string, string> { ["PartyCell.cost_resurrection"] = "resurrection_btn" };
+    /// <summary>The component a prefab field's prefab holds (the damage label removes itself).</summary>
+    static readonly Dictionary<string, Type> Holds = new Dictionary<string, Type> { ["TapAttackerPresenter.damagePrefab"] = typeof(DamageTextUI) };
     /// <summary>Names of the field objects that code finds by name (GameObject.Find).</summary>
     static readonly Dictionary<string, string> Names = new Dictionary<string, string> { ["FairyController.box"] = "Box" };
     /// <summary>Fields whose object the scene holds hidden until the code shows it.</summary>
-    static readonly HashSet<string> Hidden = new HashSet<string> { "TutorialUI.nameDialog", "MonsterScrollUI.pairBg" };
+    static readonly HashSet<string> Hidden = new HashSet<string> { "TutorialUI.nameDialog", "MonsterScrollUI.pairBg", "SplashManager.codeView" };
     /// <summary>Tags of the scene objects that code finds by tag (by component, by "Component.field", or by "object/field").</summary>
     static readonly Dictionary<string, string> Tags = new Dictionary<string, string>
     {
@@ -223,10 +227,16 @@ public static class Scenes
         {
             var view = ViewClass(type, f.Name, c.gameObject);
             if (view == null) { if (reported.Add(f)) Console.Error.WriteLine("[scene] " + t.Name + "." + f.Name + ": the tree has no " + type.Name + ", left null"); return null; }
-            if (prefab || f.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0) return Resources.Load(t.Name + "/" + f.Name, view);
+            if (prefab || f.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0)
+            {
+                var loaded = Resources.Load(t.Name + "/" + f.Name, view);
+                if (Holds.TryGetValue(t.Name + "." + f.Name, out var held)) (loaded as GameObject)?.AddComponent(held);
+                return loaded;
+            }
             var go = new GameObject(Names.TryGetValue(t.Name + "." + f.Name, out var name) ? name : f.Name) { isBlank = true };
             var parent = c.transform;
             if (Panels.Contains(t.Name + "." + f.Name)) { parent = new GameObject(f.Name + "_panel") { isBlank = true }.transform; parent.SetParent(c.transform, false); }
+            if (Under.TryGetValue(t.Name + "." + f.Name, out var holder)) parent = ((Component)t.GetField(holder).GetValue(c)).transform;
             go.transform.SetParent(parent, false);
             if (Hidden.Contains(t.Name + "." + f.Name)) go.SetActive(false);
             if (Tags.TryGetValue(t.Name + "." + f.Name, out var fieldTag) || Tags.TryGetValue(c.name + "/" + f.Name, out fieldTag) || Tags.TryGetValue(view.Name, out fieldTag)) go.tag = fieldTag;

@@ -1,5 +1,6 @@
 // Stand-in for NGUITools.DestroyChildren and NGUI's Localization.
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 public static class NGUITools
@@ -16,10 +17,15 @@ public static class NGUITools
     }
 }
 
-/// <summary>The project ships no localization table: Get returns the key itself unless a table has been loaded.</summary>
+/// <summary>Reads the text asset "Localization" (CSV: a header line "KEY,Language", then "key,text") on first use; a key it lacks is returned as it is.</summary>
 public static class Localization
 {
-    static readonly Dictionary<string, string> table = new Dictionary<string, string>();
+    static Dictionary<string, string> table;
 
-    public static string Get(string key) { return key != null && table.TryGetValue(key, out var value) ? value : key; }
+    public static string Get(string key)
+    {
+        table = table ?? ((TextAsset)Resources.Load("Localization", typeof(TextAsset))).text.Split('\n').Skip(1)
+            .Select(line => line.TrimEnd('\r').Split(',', 2)).Where(cells => cells.Length == 2).ToDictionary(cells => cells[0], cells => cells[1]);
+        return key != null && table.TryGetValue(key, out var value) ? value : key;
+    }
 }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's assets (Material, Texture, Texture2D, TextAsset) and Resources: no art ships, so a load gives a blank placeholder of the asked type.
+// Stand-in for UnityEngine's assets (Material, Texture, Texture2D, TextAsset) and Resources: no art ships, so a load gives a blank placeholder of the asked type (a text asset that ships, its text).
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -61,7 +61,8 @@ namespace UnityEngine
     /// <summary>
     /// Makes blanks (missing art is a blank placeholder): Load(path, type) gives a blank of that type (a GameObject or component
     /// on a blank prefab kept out of the scene), the same one for the same path until UnloadUnusedAssets; Load(path) a blank of
-    /// the type its caller casts the result to, else a blank prefab.
+    /// the type its caller casts the result to, else a blank prefab. A TextAsset whose file ships (Resources/PATH.txt beside
+    /// the build) gives that file's text.
     /// </summary>
     public static class Resources
     {
@@ -75,6 +76,8 @@ namespace UnityEngine
         }
         public static Object Load(string path, Type type)
         {
+            var file = Path.Combine(AppContext.BaseDirectory, "Resources", path + ".txt");
+            if (type == typeof(TextAsset) && File.Exists(file)) return new TextAsset(File.ReadAllText(file)) { name = Path.GetFileName(path) };
             if (blanks.TryGetValue((path, type), out var blank) && blank) return blank;
             return blanks[(path, type)] = Blank(Path.GetFileName(path), type);
         }

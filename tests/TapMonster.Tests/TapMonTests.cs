@@ -212,6 +212,7 @@ public class TapMonTests
         s.WaitUntil(() => GameObject.Find("fairyPrefab(Clone)/fairy") != null, 1f); // every 180 s of game time
         s.Game.Send("fairyPrefab(Clone)", "OnFairyClicked");
         s.WaitUntil(() => GameObject.Find("Dialog_ad(Clone)") != null);
+        Assert.Matches(@"^動画を見ると\d+ゴールドをプレゼント！$", s.Game.Label("Dialog_ad(Clone)/message")); // the localization table's format
         s.Game.Send("Dialog_ad(Clone)", "OnVideoClick");
         s.Game.Frames(40, 0.1f); // the editor's video lasts 3 s
         s.Game.Send("Dialog_ad(Clone)", "OnPresentClick");
