@@ -226,20 +226,21 @@ public static class Scenes
         if (type == typeof(GameObject) || type == typeof(Transform) || typeof(Component).IsAssignableFrom(type))
         {
             var view = ViewClass(type, f.Name, c.gameObject);
-            if (view == null) { if (reported.Add(f)) Console.Error.WriteLine("[scene] " + t.Name + "." + f.Name + ": the tree has no " + type.Name + ", left null"); return null; }
+            var field = t.Name + "." + f.Name; // the tables' key
+            if (view == null) { if (reported.Add(f)) Console.Error.WriteLine("[scene] " + field + ": the tree has no " + type.Name + ", left null"); return null; }
             if (prefab || f.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0)
             {
                 var loaded = Resources.Load(t.Name + "/" + f.Name, view);
-                if (Holds.TryGetValue(t.Name + "." + f.Name, out var held)) (loaded as GameObject)?.AddComponent(held);
+                if (Holds.TryGetValue(field, out var held)) (loaded as GameObject)?.AddComponent(held);
                 return loaded;
             }
-            var go = new GameObject(Names.TryGetValue(t.Name + "." + f.Name, out var name) ? name : f.Name) { isBlank = true };
+            var go = new GameObject(Names.TryGetValue(field, out var name) ? name : f.Name) { isBlank = true };
             var parent = c.transform;
-            if (Panels.Contains(t.Name + "." + f.Name)) { parent = new GameObject(f.Name + "_panel") { isBlank = true }.transform; parent.SetParent(c.transform, false); }
-            if (Under.TryGetValue(t.Name + "." + f.Name, out var holder)) parent = ((Component)t.GetField(holder).GetValue(c)).transform;
+            if (Panels.Contains(field)) { parent = new GameObject(f.Name + "_panel") { isBlank = true }.transform; parent.SetParent(c.transform, false); }
+            if (Under.TryGetValue(field, out var holder)) parent = ((Component)t.GetField(holder).GetValue(c)).transform;
             go.transform.SetParent(parent, false);
-            if (Hidden.Contains(t.Name + "." + f.Name)) go.SetActive(false);
-            if (Tags.TryGetValue(t.Name + "." + f.Name, out var fieldTag) || Tags.TryGetValue(c.name + "/" + f.Name, out fieldTag) || Tags.TryGetValue(view.Name, out fieldTag)) go.tag = fieldTag;
+            if (Hidden.Contains(field)) go.SetActive(false);
+            if (Tags.TryGetValue(field, out var fieldTag) || Tags.TryGetValue(c.name + "/" + f.Name, out fieldTag) || Tags.TryGetValue(view.Name, out fieldTag)) go.tag = fieldTag;
             if (view == typeof(GameObject)) return go;
             if (view == typeof(Transform)) return go.transform;
             var made = go.AddComponent(view);
