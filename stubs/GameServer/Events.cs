@@ -34,7 +34,7 @@ namespace TapMonster.GameServer
                     tapReceptionTime = TapReceptionSeconds,
                     userCount = state.Scores.TryGetValue(id, out var scores) ? scores.Count : 0,
                     monsters = new[] { new { eventId = id, monsterId = 1 + id % 3 } },
-                    rewardItems = RewardTable(id)[0].Items.Select(i => new { eventId = id, itemId = i.Id, ItemNum = i.Num }),
+                    rewardItems = RewardTable(id)[0].Items.Select(i => new { eventId = id, itemId = i.Id, itemNum = i.Num }),
                     score = ScoreOf(id, user.UserId),
                 })
                 .ToList();

@@ -10,6 +10,7 @@ namespace UnityEngine
         public static void LogError(object message) { Write(LogType.Error, message?.ToString(), ""); }
         public static void LogException(Exception exception) { Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? ""); }
         public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed", Environment.StackTrace); }
+        public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message?.ToString(), Environment.StackTrace); }
         /// <summary>Pauses the loop, as the editor's pause button does.</summary>
         public static void Break() { Engine.Paused = true; Console.Error.WriteLine("[Debug.Break] the game is paused"); }
 

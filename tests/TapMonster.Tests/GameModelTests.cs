@@ -46,4 +46,18 @@ public class GameModelTests
         Assert.True(File.Exists(Path.Combine(game.DataPath, "game_model_crashed")));
         Assert.Equal(new BigInteger(1000), game.Model.MoneyInventory.GoldWallet.Amount.Value);
     }
+
+    [Fact]
+    public void ACorruptSaveWithNoBackupStopsTheStartAndIsNotKeptAsTheBackup()
+    {
+        using var game = new DebugMenuScene();
+        Engine.Quit();
+        File.WriteAllText(Path.Combine(game.DataPath, "game_model"), "{ not json");
+        File.Delete(Path.Combine(game.DataPath, "game_model_bak"));
+
+        game.Start();
+        Assert.True(Engine.Paused, "the failed load went on with no model");
+        Assert.False(File.Exists(Path.Combine(game.DataPath, "game_model_bak")));
+        Engine.Paused = false;
+    }
 }

@@ -88,6 +88,11 @@ public class ServerTests
         s.WaitUntil(() => log.ToString().Contains("/user/save/name")); // the default name's own save first: the two may cross
         s.Model.User.UserName.Value = "タロウ";
         s.WaitUntil(() => s.Await(s.Model.UserApi.FindUserAsyncParsed(user.UserId, user.Token)).UserName == "タロウ");
+        s.Model.User.UserName.Value = new string('ア', 33); // longer than the server takes
+        s.WaitUntil(() => log.ToString().Contains("error 400"));
+        Assert.Equal("タロウ", s.Await(s.Model.UserApi.FindUserAsyncParsed(user.UserId, user.Token)).UserName);
+        s.Model.User.UserName.Value = "ジロウ";
+        s.WaitUntil(() => s.Await(s.Model.UserApi.FindUserAsyncParsed(user.UserId, user.Token)).UserName == "ジロウ");
         Assert.NotNull(s.Model.User.CreationTime.Value);
     }
 

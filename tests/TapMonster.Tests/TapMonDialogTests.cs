@@ -39,6 +39,7 @@ public class TapMonDialogTests
         s.Game.Send("weaponViewPresenter/view", "OnDownloadClick");
         s.WaitUntil(() => GameObject.Find("weaponViewPresenter/view/downloadButton") == null);
         Assert.True(File.Exists(WeaponDownloader.ToFullPath("weapon_takuto_0.png")));
+        Assert.True(File.Exists(WeaponDownloader.ToFullPath("weapon_yaito_1.png"))); // the last of weapons.json
         Environment.SetEnvironmentVariable("TAPMONSTER_WEAPONS_URL", null);
     }
 
@@ -68,6 +69,7 @@ public class TapMonDialogTests
         s.Game.Send("events");
         s.Game.Send("events");
         s.WaitUntil(() => GameObject.Find("eventViewPresenter/view/grid/eventCell(Clone)") != null);
+        GameObject.Find("eventViewPresenter/view/grid/eventCell(Clone)").SendMessage("OnCellClick"); // tapped twice in a frame
         s.Game.Send("eventViewPresenter/view/grid/eventCell(Clone)", "OnCellClick");
         s.WaitUntil(() => GameObject.Find("eventRewardDialogPresenter/dialog/Dialog_ranking_event(Clone)") != null);
         Assert.Equal("1位", s.Game.Label("eventRewardDialogPresenter/dialog/Dialog_ranking_event(Clone)/rankingLabel"));

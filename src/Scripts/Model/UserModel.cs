@@ -162,7 +162,7 @@ public class UserModel : DisposableBase
 
     public IObservable<string> Upload()
     {
-        Subject<string> errorSubject = null;
+        AsyncSubject<string> errorSubject = new AsyncSubject<string>();
 
         uploadDisposable.Disposable = null;
         uploadDisposable.Disposable = FetchUserToken()
@@ -188,7 +188,7 @@ public class UserModel : DisposableBase
                 uploadTime.Value = result.UploadTime;
             });
 
-        var uploadFailed = Observable.Defer(() => errorSubject ?? (errorSubject = new Subject<string>()));
+        var uploadFailed = Observable.Defer(() => errorSubject ?? (errorSubject = new AsyncSubject<string>()));
 
         return Observable.Merge(exId.TakeNotNullOne(), uploadFailed);
     }
@@ -256,13 +256,13 @@ public class UserModel : DisposableBase
                     .ContinueWith(userToken =>
                     {
                         return api.ChangeUserNameAsyncParsed(userName, userToken.UserId, userToken.Token);
+                    })
+                    .CatchIgnore((Exception e) =>
+                    {
+                        logger.ErrorFormatLazy("change name failure, exception={0}", e);
                     });
             })
-            .Switch()
-            .CatchIgnore((Exception e) =>
-            {
-                logger.ErrorFormatLazy("change name failure, exception={0}", e);
-            });
+            .Switch();
 
         changeName.Subscribe(u =>
         {

@@ -105,8 +105,6 @@ public sealed class WeaponDownloader : IDisposable
 
                 var fullPath = WeaponDownloader.ToFullPath(path);
                 File.WriteAllBytes(fullPath, bytes);
-
-                isDone.Value = true;
             },
             ex =>
             {
@@ -121,7 +119,7 @@ public sealed class WeaponDownloader : IDisposable
 
             }, () =>
             {
-                // NOP
+                isDone.Value = true;
             });
     }
 

@@ -450,7 +450,7 @@ public static class ApiExtensions
                     {
                         EventId    = itemDict.GetInt("eventId"),
                         ItemId     = itemDict.GetInt("itemId"),
-                        ItemCount  = itemDict.GetInt("ItemNum"),
+                        ItemCount  = itemDict.GetInt("itemNum"),
                     };
                     return obj;
                 }),

@@ -43,7 +43,7 @@ public class AssetCache : IDisposable
         if (isDisposed) throw new ObjectDisposedException(string.Empty);
         Abort(path);
 
-        Subject<Unit> subject = null;
+        AsyncSubject<Unit> subject = new AsyncSubject<Unit>();
 
         var fetchDisposable = Observable.FromMicroCoroutine<ResourceRequest>(observer => LoadAsset(observer, path, type))
             // 通知が完了したら引数のpathへキャッシュを保存
@@ -62,7 +62,7 @@ public class AssetCache : IDisposable
         fetchDisposables[path] = fetchDisposable;
 
         // 待ち受ける場合
-        return Observable.Defer(() => subject ?? (subject = new Subject<Unit>()));
+        return Observable.Defer(() => subject ?? (subject = new AsyncSubject<Unit>()));
     }
 
     // 指定のAsset要求が存在すれば、その破棄処理

@@ -28,7 +28,8 @@ public class LocalClock : DisposableBase, IClock
                 : Observable.Return<DateTimeOffset?>(null)
             )
             .Switch()
-            .ToReadOnlyReactivePropertySafe();
+            .ToReadOnlyReactivePropertySafe()
+            .AddTo(Disposables);
     }
 
     public IReadOnlyReactiveProperty<DateTimeOffset?> CurrentTime

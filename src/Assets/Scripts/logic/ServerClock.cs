@@ -55,6 +55,6 @@ public class ServerClock : DisposableBase, IClock
 
     public override string ToString()
     {
-        return string.Format("ServerClock(RETRY_DELAY={0:F0} sec)", new TimeSpan(RETRY_DELAY));
+        return string.Format("ServerClock(RETRY_DELAY={0:F0} sec)", new TimeSpan(RETRY_DELAY).TotalSeconds);
     }
 }

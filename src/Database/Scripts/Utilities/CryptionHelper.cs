@@ -45,5 +45,6 @@ public class CryptionHelper
         rfc.IterationCount = 1000;
         key = rfc.GetBytes(keySize / 8);
         iv = rfc.GetBytes(blockSize / 8);
+        rfc.Dispose();
     }
 }

@@ -72,5 +72,5 @@ public class DisposableReactiveCollection<T> : IReactiveCollection<T>, IDisposab
 
 	public void Dispose() { Dispose(true); }
 	
-	protected virtual void Dispose(bool disposing) {}
+	protected virtual void Dispose(bool disposing) { if (disposing) inner.Dispose(); }
 }

@@ -64,6 +64,12 @@ public class ReactivePropertyLate<T> : IDisposable, IReactiveProperty<T>
 
         return Observable.Create<T>(observer =>
         {
+            if (isDisposed)
+            {
+                observer.OnCompleted();
+                return Disposable.Empty;
+            }
+
             observer.OnNext(this.inner.Value);
 
             return this.lateSubject.GetLateObservable().Subscribe(x => observer.OnNext(x), observer.OnError, observer.OnCompleted);

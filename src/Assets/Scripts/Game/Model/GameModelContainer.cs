@@ -201,10 +201,12 @@ public class GameModelContainer : MonoBehaviour
                 logger.Warning("load backup");
 
                 File.Copy(BackupDataPath, CurrentDataPath, true);
+                disposable.Dispose();
                 SceneManager.LoadScene(SceneManager.GetActiveScene().name);
 
                 return;
             }
+            throw;
         }
 
         Observable.Interval(TimeSpan.FromSeconds(10))

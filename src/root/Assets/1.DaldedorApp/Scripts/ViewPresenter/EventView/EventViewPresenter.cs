@@ -150,7 +150,7 @@ public class EventViewPresenter : GameModelPresenterBase
                 {
                     var apiEvents = tuple.Item1;
                     var apiEv = apiEvents.FirstOrDefault(x => x.EventId.ToString() == listModel.id);
-                    ApplyRewards(model, apiEv, eventModel);
+                    ApplyRewards(model, apiEv, eventModel).AddTo(disposables);
                 }
             })
             .AddTo(disposables);
@@ -420,6 +420,7 @@ public class EventViewPresenter : GameModelPresenterBase
                 TimeSpan.FromSeconds(3))
             .Subscribe(rewardsForRanks =>
             {
+                if (eventModel.IsCompleted.Value) return;
                 var rewardsForRank = EventHelper.ForRank(rewardsForRanks, apiEv.Score.RankingRate.Value);
                 var rewards = rewardsForRank.RewardItems
                     .Select(x => EventHelper.ToReward(x, model.GameServices))
