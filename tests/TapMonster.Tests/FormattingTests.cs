@@ -24,6 +24,8 @@ public class FormattingTests
     [InlineData("1.5E+3", "1500")]
     [InlineData("1.2345E+2", "123.45")]
     [InlineData("0.0E+0", "0")]
+    [InlineData("1.5E-1", "0.15")]
+    [InlineData("1.23456E+2", "123.456")]
     public void ExpNotationIsExpandedForBigIntegerParsing(string notation, string expected)
     {
         Assert.Equal(expected, ExpNotationHelper.Normalize(notation));

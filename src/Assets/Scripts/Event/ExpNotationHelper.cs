@@ -28,15 +28,15 @@ public static class ExpNotationHelper
             return mantissa + new string('0', exponent);
         }
         exponent = -exponent;
-        return mantissa.Substring(0, mantissa.Length - exponent) + "." + mantissa.Substring(exponent + 1);
+        mantissa = mantissa.PadLeft(exponent + 1, '0');
+        return mantissa.Substring(0, mantissa.Length - exponent) + "." + mantissa.Substring(mantissa.Length - exponent);
     }
 
     public static void Decompose(string s, out string mantissa, out int exponent)
     {
         var ss = s.Split('E');
-        var toSign = ss[1][0] != '-' ? 1 : -1;
         exponent = int.Parse(ss[1]);
-        ss[0] = ss[0].TrimEnd('0');
+        if (ss[0].IndexOf('.') != -1) ss[0] = ss[0].TrimEnd('0');
         var dotIndex = ss[0].IndexOf('.');
         mantissa = ss[0];
         int digitCount;
@@ -51,12 +51,12 @@ public static class ExpNotationHelper
         {
             digitCount = 0;
         }
+        digitCount -= mantissa.Length - mantissa.TrimEnd('0').Length;
         mantissa = mantissa.TrimEnd('0'); // "00000"
         if (mantissa == string.Empty) // "00000"
         {
             mantissa = "0";
         }
         exponent = exponent - digitCount;
-        exponent = exponent * toSign;
     }
 }
