@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UniRx;
 
@@ -19,6 +20,46 @@ public class PartsTests
         Assert.Equal(SkillSlotActivateState.CooldownRemaining, slot.ActivateState.Value);
         for (int i = 0; i < 200 && slot.ActivateState.Value != SkillSlotActivateState.Available; i++) game.Frames(1, 30f);
         Assert.Equal(SkillSlotActivateState.Available, slot.ActivateState.Value);
+    }
+
+    [Fact]
+    public void AHeroPowersTalentCountsOnceAsItsDescriptionShows()
+    {
+        using var game = new DebugMenuScene();
+        game.Click("チュートリアル >");
+        game.Click("すべてのチュートリアルを完了する"); // an enemy to hit
+        game.Click("< 戻る");
+        game.Click("再生");
+        var talents = game.Model.TalentContainer.Talents;
+        talents.Add(new Talents.IncreaseEnryuzanDamage(new ReactiveProperty<double>(50)));
+        talents.Add(new Talents.IncreaseDeadlyChopChance(new ReactiveProperty<double>(95)));
+        talents.Add(new Talents.IncreaseCureEtoileHeal(new ReactiveProperty<double>(50)));
+        game.Click("+1ZZ");
+        game.Click("ヒーロー >");
+        game.Click("タクト", "+100");
+        for (var i = 0; i < 2; i++) game.Click("Add");
+        game.Click("ヨーゼフ", "+10");
+        game.Click("Add");
+        game.Click("フィン", "+10");
+        game.Click("Add");
+        var heroes = game.Model.HeroInventory.ItemsForIds;
+        Assert.Equal("タップの22倍のダメージを与える", heroes["hero_takuto"].HeroPower.Description.Value);
+        Assert.Equal("クリティカル率+100%", heroes["hero_josef"].HeroPower.Description.Value);
+        Assert.Equal("パーティのHP30%回復", heroes["hero_sylvia"].HeroPower.Description.Value);
+
+        var hits = new List<ScottGarland.BigInteger>();
+        using var listening = MessageBroker.Default.Receive<EnryuzanAttackEvent>().Subscribe(e => hits.Add(e.Damage));
+        var heals = new List<ScottGarland.BigInteger>();
+        heroes["hero_takuto"].Health.Current.Value = 100;
+        heroes["hero_takuto"].Health.Current.Pairwise((x, y) => y - x).Subscribe(heals.Add);
+        var critical = game.Model.SumTalentsOfDouble<Talents.CriticalChance>();
+        var tap = game.Model.TapAttacker.Damage.Value;
+        foreach (var id in new[] { "hero_takuto", "hero_josef", "hero_sylvia" })
+            Assert.True(heroes[id].HeroPower.Slot.ActivateCommand.Execute(SkillSlotActivateContext.Create(game.Model.GameServices, Observer.Create<Unit>(_ => { }))));
+        game.Frames(20, 0.1f);
+        Assert.Equal(new[] { tap * 22 }, hits);
+        Assert.Equal(critical + 100, game.Model.SumTalentsOfDouble<Talents.CriticalChance>());
+        Assert.Contains(new ScottGarland.BigInteger(300), heals);
     }
 
     [Fact]

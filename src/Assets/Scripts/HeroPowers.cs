@@ -61,12 +61,13 @@ public static class HeroPowers
         {
             var cooldown = TimeSpan.Parse((string)hero.ItemType.UserInfo["hero_power_cooldown"]);
             var tapAttacker = (ITapAttacker)hero.Context.GameServices.GetService(typeof(ITapAttacker));
-            IObservable<int> scaleObservable = hero.Grade.Select(x => ScaleForGrade(x));
+            IObservable<int> scaleObservable = hero.Grade.CombineLatest(
+                hero.Context.GlobalTalentOwner.SumTalentsOfDoubleAsReactiveProperty<Talents.IncreaseEnryuzanDamage>().AddTo(Disposables),
+                (x, _) => ScaleForGrade(x));
             var attackDamage = tapAttacker.
                 Damage.
                 CombineLatest(scaleObservable, (x, y) => x * (BigInteger)y).
                 ToReadOnlyReactivePropertySafe().
-                AddTalentsAsPercent<Talents.IncreaseEnryuzanDamage>(hero.Context.GlobalTalentOwner).
                 AddTo(Disposables);
             Skills.Contexts.IEnryuzan context = (Skills.Contexts.IEnryuzan)
                 hero.Context.GameServices.GetService(typeof(Skills.Contexts.IEnryuzan));
@@ -161,7 +162,7 @@ public static class HeroPowers
             var cooldown = TimeSpan.Parse((string)hero.ItemType.UserInfo["hero_power_cooldown"]);
             var tapAttacker = (ITapAttacker)hero.Context.GameServices.GetService(typeof(ITapAttacker));
 
-            var attackCount = hero.Grade.Select(grade => AttackCountForGrade(grade)).ToReadOnlyReactivePropertySafe();
+            var attackCount = hero.Grade.Select(grade => AttackCountForGrade(grade)).ToReadOnlyReactivePropertySafe().AddTo(Disposables);
 
             var durationProperty = duration.ToConstantProperty().
                 AddTalentsAsPercent<Talents.IncreaseGlareBloomDuration>(hero.Context.GlobalTalentOwner).
@@ -173,7 +174,8 @@ public static class HeroPowers
             IReadOnlyReactiveProperty<BigInteger> attackDamageProperty =
                 tapAttacker.
                 Damage.
-                AddTalentsAsPercent<Talents.IncreaseGlareBloomDamage>(hero.Context.GlobalTalentOwner);
+                AddTalentsAsPercent<Talents.IncreaseGlareBloomDamage>(hero.Context.GlobalTalentOwner).
+                AddTo(Disposables);
 
             Skills.Contexts.IGlareBloom context = (Skills.Contexts.IGlareBloom)
                 hero.Context.GameServices.GetService(typeof(Skills.Contexts.IGlareBloom));
@@ -276,8 +278,9 @@ public static class HeroPowers
                 AddTo(Disposables);
 
             var critChanceProperty =
-                    hero.Grade.Select(grade => CriticalChanceForGrade(grade)).ToReadOnlyReactivePropertySafe().
-                        AddTalents<Talents.IncreaseDeadlyChopChance>(hero.Context.GlobalTalentOwner).
+                    hero.Grade.CombineLatest(
+                        hero.Context.GlobalTalentOwner.SumTalentsOfDoubleAsReactiveProperty<Talents.IncreaseDeadlyChopChance>().AddTo(Disposables),
+                        (grade, _) => CriticalChanceForGrade(grade)).ToReadOnlyReactivePropertySafe().
                         AddTo(Disposables);
 
             var context = hero.Context.GameServices;
@@ -376,8 +379,9 @@ public static class HeroPowers
                 AddTo(Disposables);
 
             var increaseProperty =
-                    hero.Grade.Select(grade => IncreaseForGrade(grade)).ToReadOnlyReactivePropertySafe().
-                        AddTalents<Talents.IncreaseSongOfSpiritsIncrease>(hero.Context.GlobalTalentOwner).
+                    hero.Grade.CombineLatest(
+                        hero.Context.GlobalTalentOwner.SumTalentsOfDoubleAsReactiveProperty<Talents.IncreaseSongOfSpiritsIncrease>().AddTo(Disposables),
+                        (grade, _) => IncreaseForGrade(grade)).ToReadOnlyReactivePropertySafe().
                         AddTo(Disposables);
 
             var context = hero.Context.GameServices;
@@ -466,8 +470,10 @@ public static class HeroPowers
             var cooldown = TimeSpan.Parse((string)hero.ItemType.UserInfo["hero_power_cooldown"]);
 
             var healAmountProperty =
-                    hero.Grade.Select(grade => HealAmountForGrade(grade)).ToReadOnlyReactivePropertySafe().
-                        AddTalentsAsPercent<Talents.IncreaseCureEtoileHeal>(hero.Context.GlobalTalentOwner);
+                    hero.Grade.CombineLatest(
+                        hero.Context.GlobalTalentOwner.SumTalentsOfDoubleAsReactiveProperty<Talents.IncreaseCureEtoileHeal>().AddTo(Disposables),
+                        (grade, _) => HealAmountForGrade(grade)).ToReadOnlyReactivePropertySafe().
+                        AddTo(Disposables);
 
             var context = hero.Context.GameServices;
             var skill = new Skills.CureEtoile(healAmountProperty, context);
@@ -563,8 +569,9 @@ public static class HeroPowers
                 AddTo(Disposables);
 
             var increaseProperty =
-                    hero.Grade.Select(grade => IncreaseForGrade(grade)).ToReadOnlyReactivePropertySafe().
-                        AddTalentsAsPercent<Talents.IncreaseRagingPowerIncrease>(hero.Context.GlobalTalentOwner).
+                    hero.Grade.CombineLatest(
+                        hero.Context.GlobalTalentOwner.SumTalentsOfDoubleAsReactiveProperty<Talents.IncreaseRagingPowerIncrease>().AddTo(Disposables),
+                        (grade, _) => IncreaseForGrade(grade)).ToReadOnlyReactivePropertySafe().
                         AddTo(Disposables);
 
             var context = hero.Context.GameServices;
@@ -662,8 +669,9 @@ public static class HeroPowers
                 AddTo(Disposables);
 
             var goldProperty =
-                    hero.Grade.Select(grade => GoldForGrade(grade) * 0.01).ToReadOnlyReactivePropertySafe().
-                        AddTalentsAsPercent<Talents.IncreaseGoldSteelGold>(hero.Context.GlobalTalentOwner).
+                    hero.Grade.CombineLatest(
+                        hero.Context.GlobalTalentOwner.SumTalentsOfDoubleAsReactiveProperty<Talents.IncreaseGoldSteelGold>().AddTo(Disposables),
+                        (grade, _) => GoldForGrade(grade) * 0.01).ToReadOnlyReactivePropertySafe().
                         AddTo(Disposables);
 
             Skills.Contexts.IGoldSteel context = (Skills.Contexts.IGoldSteel)
