@@ -49,6 +49,8 @@ public class EconomyTests
         Assert.Equal(new BigInteger(200), new BigInteger(100).AddTalentsAsPercent<Talents.IncreaseTapDamage, ScalarTalent.MultiplicandArithmetics.BigInt, BigInteger>(ScalarTalent.MultiplicandArithmetics.BigInt.Default, owner));
         bonus.Value = 10;
         Assert.Equal(60, sum.Value);
+        Assert.Equal(513600, 300000.AddTalentsAsPercent<Talents.IncreaseTapDamage, Talents.CriticalChance>(owner));
+        Assert.Equal(5136, 3000.AddTalentsAsPercent<Talents.IncreaseTapDamage, Talents.CriticalChance, Talents.IncreaseTapDamageBySkill>(owner));
     }
 
     class LevelOwner : ILevelOwner, IServiceProvider

@@ -537,7 +537,7 @@ public static class ScalarTalent
         where T1 : IScalarTalent<double>
         where T2 : IScalarTalent<double>
     {
-        return source.AddTalentsAsPercent<T1, T2, MultiplicandArithmetics.Int, int>(MultiplicandArithmetics.Int.Default, talentOwner);
+        return BigInteger.ToInt32(((BigInteger)source).AddTalentsAsPercent<T1, T2>(talentOwner));
     }
     
     public static int AddTalentsAsPercent<T1, T2, T3>(this int source, ITalentOwner talentOwner)
@@ -545,7 +545,7 @@ public static class ScalarTalent
         where T2 : IScalarTalent<double>
         where T3 : IScalarTalent<double>
     {
-        return source.AddTalentsAsPercent<T1, T2, T3, MultiplicandArithmetics.Int, int>(MultiplicandArithmetics.Int.Default, talentOwner);
+        return BigInteger.ToInt32(((BigInteger)source).AddTalentsAsPercent<T1, T2, T3>(talentOwner));
     }
 
     public static ReadOnlyReactiveProperty<int> AddTalentsAsPercent<T>(this IReadOnlyReactiveProperty<int> source, ITalentOwner talentOwner)
