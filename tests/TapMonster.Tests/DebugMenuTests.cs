@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using ScottGarland;
@@ -192,5 +193,11 @@ public class DebugMenuTests
         var gift = Assert.IsType<Rewards.FairyGift>(Assert.Single(game.Model.GiftInbox.Rewards));
         Assert.IsType<Rewards.DropDiamonds>(gift.InnerReward);
         Assert.True(gift.Video);
+
+        var expired = new List<IReward>();
+        game.Model.Fairy.ObserveExpired().Subscribe(expired.Add);
+        Assert.True(game.Model.GiftInbox.Receive(gift)); // caught before its 30 s are up
+        game.Frames(31, 1f);
+        Assert.Empty(expired);
     }
 }

@@ -74,7 +74,7 @@ public class Fairy : DisposableBase
         // 30秒経っても捕まえていない場合は期限切れ報酬を発行
         inbox.ObserveAdd().Delay(TimeSpan.FromSeconds(30), scheduler).Subscribe(reward =>
         {
-            if (expired != null)
+            if (expired != null && inbox.Rewards.Contains(reward))
             {
                 expired.OnNext(reward);
             }
