@@ -11,10 +11,10 @@ public class SmartHealth : DisposableBase, IHealth
         this.current = current;
         this.max = max;
 
-        this.max.Pairwise((oldMax, newMax) => (double)ScottGarland.BigInteger.ToInt32(newMax * accuracy / oldMax) / (double)accuracy)
+        this.max.Pairwise((oldMax, newMax) => oldMax == 0 ? (ScottGarland.BigInteger)accuracy : newMax * accuracy / oldMax)
             .Subscribe(x =>
             {
-                this.current.Value = this.current.Value.Multiply(x);
+                this.current.Value = this.current.Value * x / accuracy;
             })
             .AddTo(Disposables);
     }

@@ -69,7 +69,7 @@ public class BossAttacker : DisposableBase
 													() =>
 													{
 														var attack = attackEnumerator.MoveNext();
-														if ( !attack ) observer.OnCompleted();
+														if ( !attack ) { observer.OnCompleted(); return Observable.Empty<BigInteger>(); }
 
 														return
 															Observable
