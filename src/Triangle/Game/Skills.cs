@@ -338,7 +338,7 @@ public static class Skills
 
 			public SkillInstance(GoldRush parent)
 			{
-				timer = CountdownTickTimer.StartNew(parent.context.Ticks, TimeSpan.FromSeconds(DURATION));
+				timer = CountdownTickTimer.StartNew(parent.context.Ticks, TimeSpan.FromSeconds(DURATION)).AddTo(Disposables);
 				MessageBroker.Default.Publish(GoldRushBeginEvent.Default);
 
 				var coins = GoldHelper.Split(parent.goldAmount.Value, COINS, 0.1f).AsEnumerable().GetEnumerator().AddTo(Disposables);

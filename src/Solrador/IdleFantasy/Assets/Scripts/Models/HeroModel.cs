@@ -678,7 +678,7 @@ public class HeroModel : InventoryItem<HeroType>, IServiceProvider, ILevelOwner,
     IDisposable CreateLevelUpCommand(IReadOnlyReactiveProperty<Gold> cost, int levelUpCount, out ReadOnlyReactiveProperty<HeroLevelUpState> state, out ReactiveCommand command)
     {
         var disposable = new CompositeDisposable();
-        var spendable = context.GoldWallet.CanSpendReactive(cost);
+        var spendable = context.GoldWallet.CanSpendReactive(cost).AddTo(disposable);
         state = levelContainer.Level.CombineLatest(spendable, (level, spendable_) =>
         {
             return (level >= MAX_LEVEL) ? HeroLevelUpState.MaxLevel : (spendable_ ? HeroLevelUpState.Available : HeroLevelUpState.NotEnoughGold);

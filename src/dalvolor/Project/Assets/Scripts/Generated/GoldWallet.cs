@@ -60,6 +60,7 @@ public static class GoldHelper
 		for (var i = 0; i < maxCount - 1; i++)
 		{
 			var current = (value / maxCount).Multiply(UnityEngine.Random.Range(1 - randomness, 1 + randomness));
+			if (current > accum) current = accum;
 			if (current >= 1)
 			{
 				list.Add(current);
