@@ -20,8 +20,8 @@ public static class Earthquake
                 .Subscribe(_ =>
                 {
                     var position = source.localPosition;
-                    position.x = UnityEngine.Random.Range(-amplitude.x, amplitude.x);
-                    position.y = UnityEngine.Random.Range(-amplitude.y, amplitude.y);
+                    position.x = initialPosition.x + UnityEngine.Random.Range(-amplitude.x, amplitude.x);
+                    position.y = initialPosition.y + UnityEngine.Random.Range(-amplitude.y, amplitude.y);
                     source.localPosition = position;
                 });
         var stopDisposable =

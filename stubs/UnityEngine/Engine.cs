@@ -89,11 +89,12 @@ namespace UnityEngine
                     if (!co.IsDone && mb.gameObject.activeInHierarchy && !co.Waiting(endOfFrame)) co.Step();
         }
 
+        /// <summary>As a component becomes active: Awake the first time, then OnEnable each time.</summary>
         internal static void Awake(Component c)
         {
-            if (c.awoken || !(c is MonoBehaviour)) return;
-            c.awoken = true;
-            Invoke(c, "Awake");
+            if (!(c is MonoBehaviour mb)) return;
+            if (!c.awoken) { c.awoken = true; Invoke(c, "Awake"); }
+            if (mb.enabled) Invoke(c, "OnEnable");
         }
         internal static void AwakeHierarchy(GameObject go) { go.ForEachInHierarchy(c => { if (c.gameObject.activeInHierarchy) Awake(c); }); }
 

@@ -160,7 +160,7 @@ namespace UnityEngine
             if (activeSelfValue == value) return;
             bool was = activeInHierarchy;
             activeSelfValue = value;
-            if (was && !activeInHierarchy) ForEachInHierarchy(c => { if (c is Behaviour b && b.enabled && c.awoken) Engine.Invoke(c, "OnDisable"); });
+            if (was && !activeInHierarchy) ForEachInHierarchy(c => { if (c is MonoBehaviour mb) mb.StopAllCoroutines(); if (c is Behaviour b && b.enabled && c.awoken) Engine.Invoke(c, "OnDisable"); });
             if (!was && activeInHierarchy) Engine.AwakeHierarchy(this);
         }
 

@@ -59,6 +59,23 @@ public class TapMonTests
     }
 
     [Fact]
+    public void TheTenAndHundredButtonsStillCloseWhenThePartyListIsLeftWhileTheyWait()
+    {
+        using var s = ServerGame.Playing();
+        AddGold(s.Model, 1000);
+        s.Game.Send("heroes");
+        var cell = Object.FindObjectOfType<PartyScrollUI>().grid.GetComponentsInChildren<PartyCell>(true)[0];
+        cell.OnPressedLevelUp(); // the level-up button held down opens them
+        s.Game.Frames(10, 0.1f);
+        cell.OnReleasedLevelUp();
+        Assert.True(cell.tenButton.gameObject.activeSelf);
+        s.Game.Send("monsters");
+        s.Game.Send("heroes");
+        s.Game.Frames(40, 0.1f); // they close 3 s after the last press
+        Assert.False(cell.tenButton.gameObject.activeSelf);
+    }
+
+    [Fact]
     public void TheMainHerosSkillIsActivatedFromItsButton()
     {
         using var s = new ServerGame("TapMon");

@@ -335,6 +335,15 @@ public class PartyCell : MonoBehaviour
 				}
 		}
 
+		// 非アクティブになって止まった閉じ待ちのコルーチンを、戻ったときに続ける
+		void OnEnable ()
+		{
+				if ( isPlayCoroutine )
+				{
+						StartCoroutine ( WaitForCloseButton () );
+				}
+		}
+
 		/// <summary>
 		/// 10倍ボタンを待ち時間が過ぎたら閉じる
 		/// </summary>

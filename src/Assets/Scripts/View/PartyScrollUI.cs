@@ -95,6 +95,7 @@ public class PartyScrollUI : PartyView
         if (cell)
         {
             enable = cell.Enable();
+            cell.transform.parent = null;
             Destroy(cell.gameObject);
         }
         return enable;

@@ -12,6 +12,7 @@ public class ScreenEffect : ScreenEffectView
 	bool isPrestige;
 	bool isHeroDamage;
 	bool isHeroDead;
+	Coroutine heroDamage;
 
 	public bool IsPrestge()
 	{
@@ -76,7 +77,7 @@ public class ScreenEffect : ScreenEffectView
 	public void PlayHeroDamageEffect()
 	{
 		if (!isHeroDamage && !isHeroDead) {
-			StartCoroutine (HeroDamage());
+			heroDamage = StartCoroutine (HeroDamage());
 		}
 	}
 
@@ -104,7 +105,10 @@ public class ScreenEffect : ScreenEffectView
 	public void PlayHeroDeadEffect()
 	{
 		if (!isHeroDead) {
-			StopCoroutine (HeroDamage());
+			if (isHeroDamage) {
+				StopCoroutine (heroDamage);
+				isHeroDamage = false;
+			}
 			StartCoroutine (HeroDead());
 		}
 	}

@@ -37,6 +37,7 @@ public class Sns : MonoBehaviour
 		
 		var width = Screen.width;
 		var height = Screen.height;
+		if (texture) Destroy (texture);
 		texture = new Texture2D (width, height, TextureFormat.RGB24, false);
 		texture.ReadPixels(new Rect(0, 0, width, height), 0, 0);
 		texture.Apply();

@@ -43,7 +43,7 @@ public class InfoDialogPresenter : GameModelPresenterBase
 
     void Reload()
     {
-        if (model == null)
+        if (model == null || view.GetVisible())
         {
             return;
         }

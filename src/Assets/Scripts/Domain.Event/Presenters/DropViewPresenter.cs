@@ -74,7 +74,7 @@ public class DropViewPresenter : GameModelPresenterBase {
 					goldView.Collect ((Rewards.Gold)reward);
 				} else if( reward is Rewards.Diamonds ){
 					diamondView.Collect ((Rewards.Diamonds)reward);
-				} else if( reward is Rewards.Egg ){
+				} else if( reward is Rewards.Egg && eggView ){
 					eggView.Collect ((Rewards.Egg)reward);
 				}
 			}).AddTo (disposable);
@@ -94,12 +94,14 @@ public class DropViewPresenter : GameModelPresenterBase {
 				}
 			}).AddTo (disposable);
 
-		eggView.ObserveReceived ()
-			.Subscribe (drop => {
-				if (drop.key is Rewards.Egg) {
-					model.DropInbox.Receive ((Rewards.Egg)drop.key);
-				}
-			}).AddTo (disposable);
+		if (eggView) {
+			eggView.ObserveReceived ()
+				.Subscribe (drop => {
+					if (drop.key is Rewards.Egg) {
+						model.DropInbox.Receive ((Rewards.Egg)drop.key);
+					}
+				}).AddTo (disposable);
+		}
 
 		return StableCompositeDisposableReverse.Create (disposable);
 	}

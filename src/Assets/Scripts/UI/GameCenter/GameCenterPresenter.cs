@@ -19,6 +19,7 @@ public class GameCenterPresenter : PresenterBase<IReadOnlyReactiveProperty<GameM
 
     protected override void Initialize(IReadOnlyReactiveProperty<GameModel> gameModel)
     {
+        var achievements = new SerialDisposable().AddTo(gameObject);
         GooglePlayPlayerConnected().Subscribe(_ =>
         {
             logger.Log("on player connected");
@@ -37,7 +38,7 @@ public class GameCenterPresenter : PresenterBase<IReadOnlyReactiveProperty<GameM
                     {
                         logger.Log("loading succeeded");
                         
-                        args.model.AchievementInventory.Items
+                        achievements.Disposable = args.model.AchievementInventory.Items
                             .ForEachReactive(b =>
                             {
                                 var achievementId = (string)b.ItemType.UserInfo.GetValueOrDefault("google_play_achievement_id", null);
@@ -64,7 +65,7 @@ public class GameCenterPresenter : PresenterBase<IReadOnlyReactiveProperty<GameM
                                     logger.LogFormatLazy("achievement not found, id={0}", new object[] { achievementId });
                                     return Disposable.Empty;
                                 }
-                            }).AddTo(gameObject);
+                            });
                     }
                     else
                     {
@@ -72,7 +73,7 @@ public class GameCenterPresenter : PresenterBase<IReadOnlyReactiveProperty<GameM
                             new object[] { args.result.Response, args.result.Message });
                     }
                 });
-        });
+        }).AddTo(gameObject);
 
         logger.Log("google play connect");
         GooglePlayConnection.Instance.Connect();

@@ -36,7 +36,7 @@ public class AdfurikunMovieRewardUtilityUser : MonoBehaviour, IVideo
             this.subject = new Subject<bool>();
 
             this.Play();
-            return this.subject;
+            return this.subject ?? Observable.Return(false);
         });
     }
 
@@ -51,6 +51,7 @@ public class AdfurikunMovieRewardUtilityUser : MonoBehaviour, IVideo
         else
         {
             Debug.LogWarning("AdfurikunMovieRewardUtility: not prepared movie");
+            this.subject = null;
         }
     }
 

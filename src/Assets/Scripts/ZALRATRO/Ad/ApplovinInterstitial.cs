@@ -39,6 +39,12 @@ public class ApplovinInterstitial : MonoBehaviour {
                     {
                         AppLovin.PreloadInterstitial();
                     }
+                    else
+                    {
+                        Observable.Timer(System.TimeSpan.FromSeconds(5))
+                            .Subscribe(_ => AppLovin.PreloadInterstitial())
+                            .AddTo(this);
+                    }
                 })
             .AddTo(this);
     }

@@ -41,6 +41,12 @@ public class ApplovinVideo : MonoBehaviour, IVideo {
 					{
 						AppLovin.LoadRewardedInterstitial();
 					}
+					else
+					{
+						Observable.Timer(System.TimeSpan.FromSeconds(5))
+							.Subscribe(_ => AppLovin.LoadRewardedInterstitial())
+							.AddTo(this);
+					}
 
 					this.OnFinished(result);
 				})
@@ -65,7 +71,7 @@ public class ApplovinVideo : MonoBehaviour, IVideo {
             this.finished = new Subject<bool>();
 
             this.Play();
-            return this.finished;
+            return this.finished ?? Observable.Return(false);
         });
     }
 
@@ -80,6 +86,7 @@ public class ApplovinVideo : MonoBehaviour, IVideo {
         else
         {
             logger.Warning("not prepared");
+            this.finished = null;
         }
     }
 

@@ -38,7 +38,7 @@ public class FairySkillPresenter : PresenterBase<IReadOnlyReactiveProperty<GameM
             .AddTo(group);
         InitSkillView<Skills.SongOfSpirits>(model, SkillId.SongOfSpirits, "精霊の詩", "comn_icon_skill_D")
             .AddTo(group);
-        InitSkillView<Skills.CureEtoile>(model, SkillId.CureEtoile, "キュアエトワール", "comn_icon_skill_D")
+        InitSkillView<Skills.CureEtoile>(model, SkillId.CureEtoile, "キュアエトワール", "comn_icon_skill_E")
             .AddTo(group);
         InitSkillView<Skills.RagingPower>(model, SkillId.RagingPower, "レージングパワー", "comn_icon_skill_F")
             .AddTo(group);
