@@ -67,6 +67,38 @@ public class TapMonTests
     }
 
     [Fact]
+    public void ASkillButtonWhoseHeroLeftAtPrestigeAndWasHiredAgainVotesNoSkillDuringItsCooldown()
+    {
+        using var s = ServerGame.Playing();
+        void HireMary()
+        {
+            AddGold(s.Model, 1000);
+            s.Game.Frames(1);
+            var cells = Object.FindObjectOfType<PartyScrollUI>().grid.GetComponentsInChildren<PartyCell>(true);
+            cells[0].OnLevelUpClick(); // Mary joins once Takuto is level 2
+            cells[1].OnLevelUpClick();
+            s.Game.Frames(2);
+        }
+        s.Game.Send("heroes");
+        HireMary();
+        s.Model.HeroInventory.ItemsForIds["hero_takuto"].Level.Value = 300;
+        s.Model.StageProgress.RoundInfo.Value = new RoundInfo(30, 1);
+        s.Game.Send("partyViewPresenter/view/grid/prestigeCellPrefab(Clone)");
+        s.Game.Send("prestigeViewPresenter/view/Dialog_prestige(Clone)", "OnPrestige"); // Mary leaves
+        s.Game.Frames(10, 0.25f);
+        s.Game.Send("prestigeResultDialogPresenter/view/Dialog_prestige_result(Clone)", "OnClickNextStige");
+        HireMary();
+        var slot = s.Model.HeroInventory.ItemsForIds["hero_mary"].HeroPower.Slot;
+        var votes = 0;
+        using var agreed = UniRx.MessageBroker.Default.ObserveAgreedVotes<SkillVote>().Subscribe(v => votes = v.Count());
+        s.Game.Send("ability2/view");
+        s.WaitUntil(() => slot.ActivateState.Value == SkillSlotActivateState.CooldownRemaining, 0.5f);
+        s.Game.Send("ability2/view");
+        s.Game.Frames(2);
+        Assert.Equal(0, votes); // the Mary who left took the click in the new one's cooldown: her skill showed as running
+    }
+
+    [Fact]
     public void ADroppedCoinTappedReachesTheWallet()
     {
         using var s = new ServerGame("TapMon");

@@ -64,7 +64,7 @@ public class DebugMenu : MonoBehaviour
 	{
 		Assert.raiseExceptions = true;
 		KillAppOnException.Enable();
-		offlineSimulatorEvent = MessageBroker.Default.Receive<OfflineSimulatorEvent>().ToReadOnlyReactivePropertySafe();
+		offlineSimulatorEvent = MessageBroker.Default.Receive<OfflineSimulatorEvent>().ToReadOnlyReactivePropertySafe().AddTo(gameObject);
 		PlayerPrefsHelper.SetBool("force_purchase_crash", false);
 		PlayerPrefsHelper.SetBool("force_diamond_sync_crash", false);
 	}

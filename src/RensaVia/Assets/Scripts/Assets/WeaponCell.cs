@@ -87,6 +87,7 @@ public class WeaponCell : MonoBehaviour
 			this.buttonAttach.SetActive (false);
 			this.buttonAttached.SetActive (true);
 			buttonLevelUp.SetActive (false);
+			buttonLevelUpInactive.SetActive (false);
 			buttonLevelMax.SetActive (false);
 		}
 		else
@@ -94,6 +95,7 @@ public class WeaponCell : MonoBehaviour
 			this.buttonAttach.SetActive (true);
 			this.buttonAttached.SetActive (false);
 			buttonLevelUp.SetActive (false);
+			buttonLevelUpInactive.SetActive (false);
 			buttonLevelMax.SetActive (false);
 		}
 	}

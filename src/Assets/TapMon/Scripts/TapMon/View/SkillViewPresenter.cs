@@ -48,10 +48,14 @@ public class SkillViewPresenter : PresenterBase<SkillViewPresenterArgs>
         .AddTo(gameObject);
 
         var stateDisposable = new SerialDisposable().AddTo(gameObject);
+        var heroDisposable = new SerialDisposable().AddTo(gameObject);
         args.Hero
         .TakeWhile(_ => this)
         .Subscribe(heroObj =>
         {
+            var heroSubscriptions = new CompositeDisposable();
+            heroDisposable.Disposable = heroSubscriptions;
+            stateDisposable.Disposable = null;
             if (heroObj == null)
             {
                 view.SetUnlocked(false);
@@ -110,7 +114,7 @@ public class SkillViewPresenter : PresenterBase<SkillViewPresenterArgs>
                     view.OnAvailable();
                 }
             })
-            .AddTo(gameObject);
+            .AddTo(heroSubscriptions);
 
             view.ObserveClick()
             .Subscribe(_ => {
@@ -120,7 +124,7 @@ public class SkillViewPresenter : PresenterBase<SkillViewPresenterArgs>
                     skillSlot.ActivateCommand.Execute(new ActivateContext(this));
                 }
             })
-            .AddTo(gameObject);
+            .AddTo(heroSubscriptions);
 
             view.SetUnlocked(true);
             view.OnAvailable();
@@ -158,6 +162,6 @@ public class SkillViewPresenter : PresenterBase<SkillViewPresenterArgs>
 
     string ToString(TimeSpan time)
     {
-        return string.Format("{0:00}:{1:00}", (int)time.TotalMinutes, (int)Math.Ceiling(Math.Min(time.Seconds, 59.0)));
+        return string.Format("{0:00}:{1:00}", (int)time.TotalMinutes, (int)Math.Ceiling(Math.Min(time.TotalSeconds % 60, 59.0)));
     }
 }

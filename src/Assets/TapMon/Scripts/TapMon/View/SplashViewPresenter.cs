@@ -74,8 +74,8 @@ public class SplashViewPresenter : GameModelPresenterBase
             view.SetDownloading(true);
 
             model.User.FetchUserToken(false)
-            .TakeUntil(onDestroy)
             .ContinueWith(userToken => model.UserApi.DownloadDataAsyncParsed(code, userToken.UserId, userToken.Token))
+            .TakeUntil(onDestroy)
             .CatchIgnore<ApiExtensions.DownloadResult, ApiErrorException>(e => {
                 logger.ErrorFormatLazy("download failure, exception={0}", e);
 
@@ -104,6 +104,7 @@ public class SplashViewPresenter : GameModelPresenterBase
 
     void OnDestroy()
     {
+        if (onDestroy == null) return;
         onDestroy.OnNext(Unit.Default);
         onDestroy.OnCompleted();
     }
