@@ -168,7 +168,7 @@ public class TapMonTests
         s.Game.Send("heroes"); // the button the hand points at
         s.Game.Frames(20, 0.1f);
         s.Game.Send("partyCellPrefab(Clone)/oneButton"); // main_hero_level_up_btn
-        Assert.Null(CurrentTutorial(s));
+        Assert.True(s.Model.TutorialInventory.ItemsForIds["tutorial_4"].IsCompleted.Value); // not "no tutorial": a random egg may start tutorial_9
     }
 
     [Fact]
