@@ -188,7 +188,7 @@ public class UserModel : DisposableBase
                 uploadTime.Value = result.UploadTime;
             });
 
-        var uploadFailed = Observable.Defer(() => errorSubject ?? (errorSubject = new AsyncSubject<string>()));
+        var uploadFailed = errorSubject;
 
         return Observable.Merge(exId.TakeNotNullOne(), uploadFailed);
     }

@@ -62,7 +62,7 @@ public class AssetCache : IDisposable
         fetchDisposables[path] = fetchDisposable;
 
         // 待ち受ける場合
-        return Observable.Defer(() => subject ?? (subject = new AsyncSubject<Unit>()));
+        return subject;
     }
 
     // 指定のAsset要求が存在すれば、その破棄処理
