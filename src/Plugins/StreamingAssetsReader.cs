@@ -1,8 +1,14 @@
-using System.Collections.Generic;
 using System.IO;
-
+using System.Linq;
+using UnityEngine;
+using UnityEngine.Purchasing;
+using UnityEngine.Purchasing.Extension;
 public static partial class StreamingAssetsReader {
-    public static IEnumerable<string> ReadLines(string path) {
-        return File.ReadAllLines(ToFullPath(path));
+    public static string ReadAllText(string path) {
+        return string.Join(string.Empty, ReadLines(path).ToArray());
+    }
+
+    private static string ToFullPath(string path) {
+        return Path.Combine(Application.streamingAssetsPath, path);
     }
 }
