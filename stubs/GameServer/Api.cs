@@ -35,7 +35,7 @@ namespace TapMonster.GameServer
                 case "/event/find": return FindEvents(Auth(q), now);
                 case "/event/score/save": return SaveScore(Auth(q), Int(q, "e"), Int(q, "s"), now);
                 case "/app/event/reward": return RewardTable(Int(q, "e")).Select(t => new { rankRate = t.Rate, rewardItems = t.Items.Select(i => new { itemId = i.Id, itemName = i.Name, itemNum = i.Num }) });
-                default: throw new ApiError(ApiError.NotFound, "no such api: " + path) { Status = 404 };
+                default: throw new ApiError(ApiError.NotFound, "no such api: " + path) { Status = ApiError.NotFound };
             }
         }
 
