@@ -45,8 +45,8 @@ public class LoginStatus : DisposableBase
 	public LoginStatus(Dictionary<string, object> source, IClock clock)
 	{
 		this.clock = clock;
-		ReactiveDictionary<string, object> source2 = source.ToReactiveDictionary<string, object>();
-		this.logoutAt = source2.ValueAsReactiveProperty("logout_at", null).SelectReactiveProperty<object, DateTimeOffset?>(MyValueConverterProvider.Default);
+		ReactiveDictionary<string, object> data = source.ToReactiveDictionary<string, object>();
+		this.logoutAt = data.ValueAsReactiveProperty("logout_at", null).SelectReactiveProperty<object, DateTimeOffset?>(MyValueConverterProvider.Default);
 		this.isLoggedIn = new ReactiveProperty<bool>(false).AddTo(this.Disposables);
 		this.unplayedTime = new ReactiveProperty<TimeSpan?>((TimeSpan?)null).AddTo(this.Disposables);
 		this.loginDisposable = new SerialDisposable().AddTo(this.Disposables);

@@ -70,12 +70,12 @@ public class AssetCache : IDisposable
     {
         if (isDisposed) throw new ObjectDisposedException(string.Empty);
 
-        IDisposable typeCache;
-        if (fetchDisposables.TryGetValue(path, out typeCache))
+        IDisposable fetchDisposable;
+        if (fetchDisposables.TryGetValue(path, out fetchDisposable))
         {
-            if (typeCache != null)
+            if (fetchDisposable != null)
             {
-                typeCache.Dispose();
+                fetchDisposable.Dispose();
             }
             fetchDisposables.Remove(path);
         }

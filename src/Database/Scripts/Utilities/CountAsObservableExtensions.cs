@@ -13,7 +13,7 @@ public static class CountAsObservableExtensions
 
             bool canPublish = false;            // this skips the count increments/decrements until OnNext is called the first time
 
-            IDisposable collection = source.ForEachReactive(x =>
+            IDisposable connection = source.ForEachReactive(x =>
             {
                 if (predicate(x))
                 {
@@ -38,7 +38,7 @@ public static class CountAsObservableExtensions
 
             observer.OnNext(count);
             
-            return collection;
+            return connection;
         });
     }
     
@@ -51,7 +51,7 @@ public static class CountAsObservableExtensions
             
             bool canPublish = false;            // this skips the count increments/decrements until OnNext is called the first time
 
-            IDisposable collection = source.ForEachReactive(x =>
+            IDisposable connection = source.ForEachReactive(x =>
             {
                 bool increment = false;
                 
@@ -95,7 +95,7 @@ public static class CountAsObservableExtensions
 
             observer.OnNext(count);
                 
-            return collection;
+            return connection;
         });
     }
 }

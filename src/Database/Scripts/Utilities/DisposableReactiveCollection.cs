@@ -40,8 +40,8 @@ public class DisposableReactiveCollection<T> : IReactiveCollection<T>, IDisposab
 	
 	public IEnumerator<T> GetEnumerator()
 	{
-		foreach (var sprite in inner)
-			yield return sprite;
+		foreach (var item in inner)
+			yield return item;
 	}
 
 	public bool Contains(T item)											=> inner.Contains(item);

@@ -118,9 +118,9 @@ public class Tutorial : DisposableBase
 
 		var tutorial_5 = parent.TutorialInventory.ItemsForIds["tutorial_5"];
 		var mary = parent.HeroTypeProvider.Get("hero_mary");
-		var hero = parent.HeroInventory.HeroCost(mary);
+		var maryCost = parent.HeroInventory.HeroCost(mary);
 		var unlocked = parent.HeroInventory.ItemsForIds.ContainsKeyAsReactiveProperty("hero_mary");
-		var canSpend = parent.MoneyInventory.GoldWallet.CanSpendReactive(hero);
+		var canSpend = parent.MoneyInventory.GoldWallet.CanSpendReactive(maryCost);
 		var condition2 = parent.HeroInventory.ItemsForIds["hero_takuto"].Level.Select(lv => lv >= 2);
 		var tutorial_5_Trigger = tutorial_4.IsCompleted
 			.CombineLatestAllTrue(unlocked.Select(x => !x), canSpend, condition2)
