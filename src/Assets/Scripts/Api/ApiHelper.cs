@@ -46,9 +46,7 @@ public static class ApiHelper
     public static IObservable<string> Get(string url, IEnumerable<Tuple<string, string>> fields)
     {
         var query = GetQuery(url, fields);
-        var observable = UniRx.ObservableWWW.Get(query);
-
-        return observable;
+        return UniRx.ObservableWWW.Get(query);
     }
 
     /// <summary>
@@ -62,12 +60,10 @@ public static class ApiHelper
         var query = GetQuery(url, fields);
 
         var data = text == null ? null : System.Text.Encoding.UTF8.GetBytes(text);
-        var observable = UniRx.ObservableWWW.Post(query, data, new Dictionary<string, string>
+        return UniRx.ObservableWWW.Post(query, data, new Dictionary<string, string>
         {
             { "Content-Type", "text/plain;charset=UTF-8" },
         });
-
-        return observable;
     }
 
     private static string GetQuery(string url, IEnumerable<Tuple<string, string>> fields)

@@ -64,16 +64,15 @@ public class LoginStatus : DisposableBase
 		this.loginDisposable.Disposable = (from x in this.clock.CurrentTime.TakeOne((DateTimeOffset? x) => x.HasValue)
 		select x.Value).Subscribe(delegate(DateTimeOffset currentTime)
 		{
-			TimeSpan? timeSpan;
+			TimeSpan? value;
 			if (this.logoutAt.Value != null)
 			{
-				timeSpan = new TimeSpan?(currentTime - this.logoutAt.Value.Value);
+				value = new TimeSpan?(currentTime - this.logoutAt.Value.Value);
 			}
 			else
 			{
-				timeSpan = null;
+				value = null;
 			}
-			TimeSpan? value = timeSpan;
 			if (value != null && value.Value < TimeSpan.Zero)
 			{
 				value = new TimeSpan?(TimeSpan.Zero);

@@ -122,8 +122,7 @@ public class MyValueConverterProvider : IServiceProvider
 
   public IValueConverter<T, TR> GetConverter<T, TR>()
   {
-    var converter = GetService(typeof(IValueConverter<T, TR>)) as IValueConverter<T, TR>;
-    return converter;
+    return GetService(typeof(IValueConverter<T, TR>)) as IValueConverter<T, TR>;
   }
 
   public object GetService(Type type)

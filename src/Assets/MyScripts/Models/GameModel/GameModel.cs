@@ -62,7 +62,7 @@ public partial class GameModel : DisposableBase, IGlobalTalentOwner, ISavable
 		services.AddService(typeof(StageProgress), StageProgress);
 		StageStatus = new StageStatus(this).AddTo(Disposables);
 		LoginStatus = new LoginStatus(root.SetDefaultDicitonary("login_status"), Clock).AddTo(Disposables);
-		OfflineGold = root.SetDefaultDicitonary("offline").ToReactiveDictionary().ValueAsReactiveProperty("gold", (object)"0")
+		OfflineGold = root.SetDefaultDicitonary("offline").ToReactiveDictionary().ValueAsReactiveProperty("gold", "0")
 			.SelectReactiveProperty<object, BigInteger>(MyValueConverterProvider.Default);
 		User = new UserModel(UserApi, root.SetDefaultDicitonary("user"), HeroTypeProvider.Get(MainHeroId).Name, CreateUploadData).AddTo(Disposables);
 
