@@ -45,8 +45,8 @@ public class LoginStatus : DisposableBase
 	public LoginStatus(Dictionary<string, object> source, IClock clock)
 	{
 		this.clock = clock;
-		ReactiveDictionary<string, object> source2 = source.ToReactiveDictionary<string, object>();
-		this.logoutAt = source2.ValueAsReactiveProperty("logout_at", null).SelectReactiveProperty<object, DateTimeOffset?>(MyValueConverterProvider.Default);
+		ReactiveDictionary<string, object> data = source.ToReactiveDictionary<string, object>();
+		this.logoutAt = data.ValueAsReactiveProperty("logout_at", null).SelectReactiveProperty<object, DateTimeOffset?>(MyValueConverterProvider.Default);
 		this.isLoggedIn = new ReactiveProperty<bool>(false).AddTo(this.Disposables);
 		this.unplayedTime = new ReactiveProperty<TimeSpan?>((TimeSpan?)null).AddTo(this.Disposables);
 		this.loginDisposable = new SerialDisposable().AddTo(this.Disposables);
@@ -64,16 +64,15 @@ public class LoginStatus : DisposableBase
 		this.loginDisposable.Disposable = (from x in this.clock.CurrentTime.TakeOne((DateTimeOffset? x) => x.HasValue)
 		select x.Value).Subscribe(delegate(DateTimeOffset currentTime)
 		{
-			TimeSpan? timeSpan;
+			TimeSpan? value;
 			if (this.logoutAt.Value != null)
 			{
-				timeSpan = new TimeSpan?(currentTime - this.logoutAt.Value.Value);
+				value = new TimeSpan?(currentTime - this.logoutAt.Value.Value);
 			}
 			else
 			{
-				timeSpan = null;
+				value = null;
 			}
-			TimeSpan? value = timeSpan;
 			if (value != null && value.Value < TimeSpan.Zero)
 			{
 				value = new TimeSpan?(TimeSpan.Zero);
