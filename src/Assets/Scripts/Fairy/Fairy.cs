@@ -94,8 +94,7 @@ public class Fairy : DisposableBase
 
     static TimeSpan GetFairyInterval()
     {
-        var interval = TimeSpan.FromSeconds(180);
-        return interval;
+        return TimeSpan.FromSeconds(180);
     }
 
     IReward GetRandomReward()
@@ -213,8 +212,7 @@ public class Fairy : DisposableBase
         var gold = new Gold((stageProgress.BaseGold.Value * 10)
             .AddTalentsAsPercent<IncreaseFairyGold>(globalTalentOwner));
         var goldWallet = (GoldWallet)services.GetService(typeof(GoldWallet));
-        var reward = new FairyGift(new Rewards.DropGold(gold, 20, "FAIRY", goldWallet, dropInbox), false);
-        return reward;
+        return new FairyGift(new Rewards.DropGold(gold, 20, "FAIRY", goldWallet, dropInbox), false);
     }
 
     FairyGift GoldRewardWithVideo()
@@ -237,8 +235,7 @@ public class Fairy : DisposableBase
         });
         var gold = new Gold(max.AddTalentsAsPercent<IncreaseFairyGold>(globalTalentOwner));
         var goldWallet = (GoldWallet)services.GetService(typeof(GoldWallet));
-        var reward = new FairyGift(new Rewards.DropGold(gold, 40, "FAIRY_VIDEO", goldWallet, dropInbox), true);
-        return reward;
+        return new FairyGift(new Rewards.DropGold(gold, 40, "FAIRY_VIDEO", goldWallet, dropInbox), true);
     }
 
     FairyGift ManaRewardWithVideo()
@@ -257,33 +254,29 @@ public class Fairy : DisposableBase
         {
             manaAmount = 3;
         }
-        var gold = new Mana(manaAmount);
+        var mana = new Mana(manaAmount);
         var manaWallet = (ManaWallet)services.GetService(typeof(ManaWallet));
-        var reward = new FairyGift(new Rewards.Mana(gold, manaWallet, "FAIRY"), true);
-        return reward;
+        return new FairyGift(new Rewards.Mana(mana, manaWallet, "FAIRY"), true);
     }
 
     FairyGift RuneRewardWithVideo()
     {
         var rune = new TapMonster.Rune(1);
         var runeWallet = (TapMonster.RuneWallet)services.GetService(typeof(TapMonster.RuneWallet));
-        var reward = new FairyGift(new Rewards.Rune(rune, runeWallet, "FAIRY"), true);
-        return reward;
+        return new FairyGift(new Rewards.Rune(rune, runeWallet, "FAIRY"), true);
     }
 
     FairyGift DiamondReward()
     {
         var diamondWallet = (DiamondWallet)services.GetService(typeof(DiamondWallet));
-        var reward = new FairyGift(new DropDiamonds(Diamond.CreateFreeDiamonds(1), "FAIRY", diamondWallet, dropInbox), false);
-        return reward;
+        return new FairyGift(new DropDiamonds(Diamond.CreateFreeDiamonds(1), "FAIRY", diamondWallet, dropInbox), false);
     }
 
     FairyGift DiamondRewardWithVideo()
     {
         var diamondWallet = (DiamondWallet)services.GetService(typeof(DiamondWallet));
-        var reward = new FairyGift(new DropDiamonds(
+        return new FairyGift(new DropDiamonds(
             Diamond.CreateFreeDiamonds(5), "FAIRY", diamondWallet, dropInbox), true);
-        return reward;
     }
 
     FairyGift GlareBloom()
@@ -291,47 +284,41 @@ public class Fairy : DisposableBase
         var duration = TimeSpan.FromSeconds(10);
         var interval = TimeSpan.FromSeconds(0.1);
         var tapAttacker = (ITapAttacker)services.GetService(typeof(ITapAttacker));
-        var skill = new FairyGift(new FairySkill(new SkillTypes.GlareBloom(duration, tapAttacker.Damage.Value, interval), services), false);
-        return skill;
+        return new FairyGift(new FairySkill(new SkillTypes.GlareBloom(duration, tapAttacker.Damage.Value, interval), services), false);
     }
 
     FairyGift DeadlyChop()
     {
         var skillDuration = TimeSpan.FromSeconds(10);
-        var hitCount = 5;
-        var skill = new FairyGift(new FairySkill(new SkillTypes.DeadlyChop(skillDuration, hitCount), services), false);
-        return skill;
+        var chance = 5;
+        return new FairyGift(new FairySkill(new SkillTypes.DeadlyChop(skillDuration, chance), services), false);
     }
 
     FairyGift SongOfSpirits()
     {
         var skillDuration = TimeSpan.FromSeconds(10);
-        var multiplier = 100;
-        var skill = new FairyGift(new FairySkill(new SkillTypes.SongOfSpirits(skillDuration, multiplier), services), false);
-        return skill;
+        var increase = 100;
+        return new FairyGift(new FairySkill(new SkillTypes.SongOfSpirits(skillDuration, increase), services), false);
     }
 
     FairyGift CureEtoile()
     {
         var percentOfHP = 20;
-        var skill = new FairyGift(new FairySkill(new SkillTypes.CureEtoile(percentOfHP), services), false);
-        return skill;
+        return new FairyGift(new FairySkill(new SkillTypes.CureEtoile(percentOfHP), services), false);
     }
 
     FairyGift RagingPower()
     {
         var skillDuration = TimeSpan.FromSeconds(10);
-        var percentOfHP = 40;
-        var skill = new FairyGift(new FairySkill(new SkillTypes.RagingPower(skillDuration, percentOfHP), services), false);
-        return skill;
+        var increase = 40;
+        return new FairyGift(new FairySkill(new SkillTypes.RagingPower(skillDuration, increase), services), false);
     }
 
     FairyGift GoldSteel()
     {
         var skillDuration = TimeSpan.FromSeconds(10);
-        var damageReturnRate = 0.1;
-        var skill = new FairyGift(new FairySkill(new SkillTypes.GoldSteel(skillDuration, damageReturnRate), services), false);
-        return skill;
+        var goldRate = 0.1;
+        return new FairyGift(new FairySkill(new SkillTypes.GoldSteel(skillDuration, goldRate), services), false);
     }
 }
 
