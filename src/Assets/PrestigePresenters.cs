@@ -155,8 +155,8 @@ public class PrestigeViewPresenter : PresenterBase<IReadOnlyReactiveProperty<Gam
 
 													return new MonsterEggPair
 													{
-														MonsterSpriteName = (string)monster.UserInfo.GetValueOrDefault("otomo_sprite", (object)String.Empty),
-														EggSpriteName = (string)egg.UserInfo.GetValueOrDefault("thumbnail", (object)string.Empty),
+														MonsterSpriteName = (string)monster.UserInfo.GetValueOrDefault("otomo_sprite", String.Empty),
+														EggSpriteName = (string)egg.UserInfo.GetValueOrDefault("thumbnail", string.Empty),
 														Mana = item.Mana.HasValue
 													};
 												}).ToArray();

@@ -12,7 +12,7 @@ public class ContinueModel : DisposableBase
     {
 
         var reactiveRoot = source.ToReactiveDictionary();
-        this.continueCount = reactiveRoot.ValueAsReactiveProperty("continue_count", (object)0).SelectReactiveProperty<object, int>(MyValueConverterProvider.Default);
+        this.continueCount = reactiveRoot.ValueAsReactiveProperty("continue_count", 0).SelectReactiveProperty<object, int>(MyValueConverterProvider.Default);
 
         stageProgress.Round.SkipLatestValueOnSubscribe().Subscribe(_ => this.ResetContinueCount()).AddTo(Disposables);
 

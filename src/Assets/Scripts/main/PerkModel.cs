@@ -169,7 +169,7 @@ public class PerkModel : InventoryItem<PerkType>
       .Select(x => Diamond.CreateVirtualDiamonds((int)Math.Round(x, 0)))
       .ToReadOnlyReactivePropertySafe()
       .AddTo(Disposables);
-    count = Source.ValueAsReactiveProperty<string, object>("count", (object)0)
+    count = Source.ValueAsReactiveProperty<string, object>("count", 0)
       .SelectReactiveProperty<object, int>(MyValueConverterProvider.Default);
     var skill = ItemType.Skill.CreateInstance(context.GameServices);
     skillSlot = new SkillSlot(context.Ticks, skill).AddTo(Disposables);

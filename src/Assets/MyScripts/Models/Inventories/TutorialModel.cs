@@ -16,7 +16,7 @@ public class TutorialModel : InventoryItem<TutorialType>
 		: base(tutorialType, source)
 	{ 
 		// bool値とobject変換器による変換
-		isCompleted = Source.ValueAsReactiveProperty("completed", (object)false)
+		isCompleted = Source.ValueAsReactiveProperty("completed", false)
 			.SelectReactiveProperty<object, bool>(MyValueConverterProvider.Default);
 	}
 

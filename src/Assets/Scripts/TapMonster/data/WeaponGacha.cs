@@ -42,7 +42,7 @@ namespace TapMonster {
 			UserModel user
 		) {
 			var sourceDictionary = source.ToReactiveDictionary();
-			var sourceSeed = sourceDictionary.ValueAsReactiveProperty("seed", (object)0).SelectReactiveProperty<object, uint>(MyValueConverterProvider.Default);
+			var sourceSeed = sourceDictionary.ValueAsReactiveProperty("seed", 0).SelectReactiveProperty<object, uint>(MyValueConverterProvider.Default);
 
 			this.weaponInventory = weaponInventory;
 			this.weaponCreationContext = weaponCreationContext;
