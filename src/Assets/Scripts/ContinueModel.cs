@@ -32,8 +32,8 @@ public class ContinueModel : DisposableBase
         this.payActivateCommand = payActivateState.Select(x => x == ContinuePayActivateState.Available).ToReactiveCommand().AddTo(Disposables);
         payActivateCommand.Subscribe(_ =>
         {
-            var same = diamondWallet.Spend(cost.Value);
-            if (!same)
+            var spent = diamondWallet.Spend(cost.Value);
+            if (!spent)
             {
                 return;
             }

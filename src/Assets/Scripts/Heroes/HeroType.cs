@@ -59,10 +59,10 @@ public class HeroType : IIdedObject
     /// <returns></returns>
     public ScottGarland.BigInteger GetInitialCostWithTalents(ITalentOwner talentOwner)
     {
-        var a = ScalarTalent.SumTalentsOfDouble<Talents.DecreaseAllHeroCost>(talentOwner);
-        var m = Math.Max(1d, 100 - a) * 0.01;
+        var decreasePercent = ScalarTalent.SumTalentsOfDouble<Talents.DecreaseAllHeroCost>(talentOwner);
+        var multiplier = Math.Max(1d, 100 - decreasePercent) * 0.01;
 
-        return this.InitialCost.Multiply(m);
+        return this.InitialCost.Multiply(multiplier);
     }
 
     public ScottGarland.BigInteger GetInitialDps()
