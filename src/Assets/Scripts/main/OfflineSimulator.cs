@@ -44,7 +44,7 @@ public class OfflineSimulator : DisposableBase
           item.RespawnCooldownRemaining.Value -= elapsedTime; // Death
           if(item.IsAlive.Value)
           {
-            Health.AddToCurrent(item.Health, regenerationAmount, 1000);
+            Health.AddToCurrent(item.Health, regenerationAmount, HeroModel.REGENERATION_MAX_HEALTH);
           }
         }
         foreach(var item in parent.MonsterInventory.Items)
