@@ -12,7 +12,7 @@ public class ContinueModel : DisposableBase
     {
 
         var reactiveRoot = source.ToReactiveDictionary();
-        this.continueCount = reactiveRoot.ValueAsReactiveProperty("continue_count", (object)0).SelectReactiveProperty<object, int>(MyValueConverterProvider.Default);
+        this.continueCount = reactiveRoot.ValueAsReactiveProperty("continue_count", 0).SelectReactiveProperty<object, int>(MyValueConverterProvider.Default);
 
         stageProgress.Round.SkipLatestValueOnSubscribe().Subscribe(_ => this.ResetContinueCount()).AddTo(Disposables);
 
@@ -32,8 +32,8 @@ public class ContinueModel : DisposableBase
         this.payActivateCommand = payActivateState.Select(x => x == ContinuePayActivateState.Available).ToReactiveCommand().AddTo(Disposables);
         payActivateCommand.Subscribe(_ =>
         {
-            var same = diamondWallet.Spend(cost.Value);
-            if (!same)
+            var spent = diamondWallet.Spend(cost.Value);
+            if (!spent)
             {
                 return;
             }
