@@ -47,8 +47,8 @@ public class HeroInventory : Inventory<HeroModel, HeroType>, ITalentOwner
 	/// </summary>
 	public ReadOnlyReactiveProperty<HeroState> HeroState(HeroType heroType)
 	{
-		ReadOnlyReactiveProperty<Gold> tmp;
-		return this.HeroState(heroType, out tmp);
+		ReadOnlyReactiveProperty<Gold> cost;
+		return this.HeroState(heroType, out cost);
 	}
 
 	/// <summary>

@@ -232,8 +232,8 @@ public class MonsterModel : InventoryItem<MonsterType>, IServiceProvider, ILevel
 		select state == MonsterLevelUpState.Available).ToReactiveCommand(true).AddTo(this.Disposables);
 		this.levelUpCommand.Subscribe(delegate(Unit _)
 		{
-			bool flag = this.context.ManaWallet.Spend(this.levelUpCost.Value, null, false);
-			if (flag)
+			bool success = this.context.ManaWallet.Spend(this.levelUpCost.Value, null, false);
+			if (success)
 			{
 				this.levelContainer.Level.Value++;
 				MessageBroker.Default.Publish<MonsterLevelUpEvent>(new MonsterLevelUpEvent(1));
@@ -281,8 +281,8 @@ public class MonsterModel : InventoryItem<MonsterType>, IServiceProvider, ILevel
 		public MonsterModel Convert(object value)
 		{
 			Dictionary<string, object> dictionary = (Dictionary<string, object>)value;
-			string arg = MyValueConverterProvider.Default.GetConverter<object, string>().Convert(dictionary["id"]);
-			return new MonsterModel(this.monsterTypeProvider.Get(arg), this.context, dictionary);
+			string id = MyValueConverterProvider.Default.GetConverter<object, string>().Convert(dictionary["id"]);
+			return new MonsterModel(this.monsterTypeProvider.Get(id), this.context, dictionary);
 		}
 
 		public object ConvertBack(MonsterModel value)

@@ -110,9 +110,9 @@ public static class Rewards
 
 			public Gold Convert(object value)
 			{
-				var t = (Dictionary<string, object>)value;
-				var amount = MyValueConverterProvider.Default.GetConverter<object, BigInteger>().Convert(t["amount"]);
-				var from = MyValueConverterProvider.Default.GetConverter<object, string>().Convert(t["from"]);
+				var dict = (Dictionary<string, object>)value;
+				var amount = MyValueConverterProvider.Default.GetConverter<object, BigInteger>().Convert(dict["amount"]);
+				var from = MyValueConverterProvider.Default.GetConverter<object, string>().Convert(dict["from"]);
 				return new Gold(new global::Gold(amount), from, Lazy.Create(() => (GoldWallet)services.GetService(typeof(GoldWallet))));
 			}
 
@@ -177,10 +177,10 @@ public static class Rewards
 
 			public DropGold Convert(object value)
 			{
-				var t = (Dictionary<string, object>)value;
-				var amount = MyValueConverterProvider.Default.GetConverter<object, BigInteger>().Convert(t["amount"]);
-				var count = MyValueConverterProvider.Default.GetConverter<object, int>().Convert(t["count"]);
-				var from = MyValueConverterProvider.Default.GetConverter<object, string>().Convert(t["from"]);
+				var dict = (Dictionary<string, object>)value;
+				var amount = MyValueConverterProvider.Default.GetConverter<object, BigInteger>().Convert(dict["amount"]);
+				var count = MyValueConverterProvider.Default.GetConverter<object, int>().Convert(dict["count"]);
+				var from = MyValueConverterProvider.Default.GetConverter<object, string>().Convert(dict["from"]);
 				var dropInbox = (DropInbox)services.GetService(typeof(DropInbox));
 				return new DropGold(new global::Gold(amount), count, from, Lazy.Create(() => (GoldWallet)services.GetService(typeof(GoldWallet))), dropInbox);
 			}
@@ -239,9 +239,9 @@ public static class Rewards
 
 			public Diamonds Convert(object value)
 			{
-				var t = (Dictionary<string, object>)value;
-				var amount = MyValueConverterProvider.Default.GetConverter<object, int>().Convert(t["amount"]);
-				var from = MyValueConverterProvider.Default.GetConverter<object, string>().Convert(t["from"]);
+				var dict = (Dictionary<string, object>)value;
+				var amount = MyValueConverterProvider.Default.GetConverter<object, int>().Convert(dict["amount"]);
+				var from = MyValueConverterProvider.Default.GetConverter<object, string>().Convert(dict["from"]);
 				return new Diamonds(Diamond.CreateFreeDiamonds(amount), from, Lazy.Create(() => (DiamondWallet)services.GetService(typeof(DiamondWallet))));
 			}
 
@@ -303,9 +303,9 @@ public static class Rewards
 
 			public DropDiamonds Convert(object value)
 			{
-				var t = (Dictionary<string, object>)value;
-				var amount = MyValueConverterProvider.Default.GetConverter<object, int>().Convert(t["amount"]);
-				var from = MyValueConverterProvider.Default.GetConverter<object, string>().Convert(t["from"]);
+				var dict = (Dictionary<string, object>)value;
+				var amount = MyValueConverterProvider.Default.GetConverter<object, int>().Convert(dict["amount"]);
+				var from = MyValueConverterProvider.Default.GetConverter<object, string>().Convert(dict["from"]);
 				var dropInbox = (DropInbox)services.GetService(typeof(DropInbox));
 				return new DropDiamonds(Diamond.CreateFreeDiamonds(amount), from, Lazy.Create(() => (DiamondWallet)services.GetService(typeof(DiamondWallet))), dropInbox);
 			}
@@ -363,9 +363,9 @@ public static class Rewards
 
 			public Mana Convert(object value)
 			{
-				var t = (Dictionary<string, object>)value;
-				var amount = MyValueConverterProvider.Default.GetConverter<object, int>().Convert(t["amount"]);
-				var from = MyValueConverterProvider.Default.GetConverter<object, string>().Convert(t["from"]);
+				var dict = (Dictionary<string, object>)value;
+				var amount = MyValueConverterProvider.Default.GetConverter<object, int>().Convert(dict["amount"]);
+				var from = MyValueConverterProvider.Default.GetConverter<object, string>().Convert(dict["from"]);
 				return new Mana(new global::Mana(amount), Lazy.CreateWithState(services, serv => (ManaWallet)serv.GetService(typeof(ManaWallet))), from);
 			}
 
@@ -422,9 +422,9 @@ public static class Rewards
 
 			public Rune Convert(object value)
 			{
-				var t = (Dictionary<string, object>)value;
-				var amount = t.GetInt("amount").Value;
-				var from = t.GetString("from");
+				var dict = (Dictionary<string, object>)value;
+				var amount = dict.GetInt("amount").Value;
+				var from = dict.GetString("from");
 				return new Rune(new TapMonster.Rune(amount), Lazy.Create(() => (TapMonster.RuneWallet)services.GetService(typeof(TapMonster.RuneWallet))), from);
 			}
 
@@ -473,9 +473,9 @@ public static class Rewards
 
 			public Egg Convert(object value)
 			{
-				var t = (Dictionary<string, object>)value;
+				var dict = (Dictionary<string, object>)value;
 				var eggContainer = (IdedObjectContainer<EggType>)services.GetService(typeof(IdedObjectContainer<EggType>));
-				var eggId = MyValueConverterProvider.Default.GetConverter<object, string>().Convert(t["egg_id"]);
+				var eggId = MyValueConverterProvider.Default.GetConverter<object, string>().Convert(dict["egg_id"]);
 				return new Egg(Lazy.Create(() => (EggInventory)services.GetService(typeof(EggInventory))), eggContainer.ItemsForIds[eggId]);
 			}
 
@@ -528,13 +528,13 @@ public static class Rewards
 
 			public Monster Convert(object value)
 			{
-				var t = (Dictionary<string, object>)value;
+				var dict = (Dictionary<string, object>)value;
 				var inventory = (MonsterInventory)services.GetService(typeof(MonsterInventory));
 				var monsterTypeContainer = (IdedObjectContainer<MonsterType>)services.GetService(typeof(IdedObjectContainer<MonsterType>));
 				var eggTypeContainer = (IdedObjectContainer<EggType>)services.GetService(typeof(IdedObjectContainer<EggType>));
 				var context = (MonsterCreationContext)services.GetService(typeof(MonsterCreationContext));
-				var monsterId = MyValueConverterProvider.Default.GetConverter<object, string>().Convert(t["monster_id"]);
-				var eggId = MyValueConverterProvider.Default.GetConverter<object, string>().Convert(t["egg_id"]);
+				var monsterId = MyValueConverterProvider.Default.GetConverter<object, string>().Convert(dict["monster_id"]);
+				var eggId = MyValueConverterProvider.Default.GetConverter<object, string>().Convert(dict["egg_id"]);
 				return new Monster(inventory, monsterTypeContainer.ItemsForIds[monsterId], context, eggTypeContainer.ItemsForIds[eggId]);
 			}
 
@@ -581,9 +581,9 @@ public static class Rewards
 			public FairySkill Convert(object value)
 			{
 				var skillTypeConverter = new SkillTypeConverter();
-				var t = (Dictionary<string, object>)value;
-				var skillId = skillTypeConverter.Convert(t["skill"]);
-				return new FairySkill(skillId, services);
+				var dict = (Dictionary<string, object>)value;
+				var skillType = skillTypeConverter.Convert(dict["skill"]);
+				return new FairySkill(skillType, services);
 			}
 
 			public object ConvertBack(FairySkill value)
@@ -628,9 +628,9 @@ public static class Rewards
 			public FairyGift Convert(object value)
 			{
 				var rewardConverter = (RewardConverter)services.GetService(typeof(RewardConverter));
-				var t = (Dictionary<string, object>)value;
-				var inner = rewardConverter.Convert(t["reward"]);
-				var video = MyValueConverterProvider.Default.GetConverter<object, bool>().Convert(t["video"]);
+				var dict = (Dictionary<string, object>)value;
+				var inner = rewardConverter.Convert(dict["reward"]);
+				var video = MyValueConverterProvider.Default.GetConverter<object, bool>().Convert(dict["video"]);
 				return new FairyGift(inner, video);
 			}
 

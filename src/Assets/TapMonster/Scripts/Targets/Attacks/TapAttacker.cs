@@ -16,18 +16,18 @@ public class TapAttacker : DisposableBase, ITapAttacker
 	{
 		this.target = target;
 
-		var a = talentOwner.SumTalentsOfBigIntAsReactiveProperty<Talents.TapDamage>();
-		var b = a.AddTalentsAsPercent<Talents.IncreaseTapDamage, Talents.IncreaseTapDamageBySkill>(talentOwner);
-		damage = this.target.GetDamageToCurrentEnemy("hero_takuto", b, talentOwner);
+		var baseDamage = talentOwner.SumTalentsOfBigIntAsReactiveProperty<Talents.TapDamage>();
+		var tapDamage = baseDamage.AddTalentsAsPercent<Talents.IncreaseTapDamage, Talents.IncreaseTapDamageBySkill>(talentOwner);
+		damage = this.target.GetDamageToCurrentEnemy("hero_takuto", tapDamage, talentOwner);
 		((System.IDisposable)damage).AddTo(Disposables);
 
 		criticalChance = new RangeProperty<double>(0, 0, 100).AddTo(Disposables);
-		var c = talentOwner.SumTalentsOfDoubleAsReactiveProperty<Talents.CriticalChance>();
-		var d = c.AddTalents<Talents.IncreaseCriticalChance>(talentOwner);
-		d.SubscribeToProperty(criticalChance).AddTo(Disposables);
+		var baseCriticalChance = talentOwner.SumTalentsOfDoubleAsReactiveProperty<Talents.CriticalChance>();
+		var totalCriticalChance = baseCriticalChance.AddTalents<Talents.IncreaseCriticalChance>(talentOwner);
+		totalCriticalChance.SubscribeToProperty(criticalChance).AddTo(Disposables);
 
-		var e = talentOwner.SumTalentsOfDoubleAsReactiveProperty<Talents.CriticalMultiplier>();
-		criticalMultiplier = e.AddTalentsAsPercent<Talents.IncreaseCriticalMultiplier>(talentOwner).AddTo(Disposables);
+		var baseCriticalMultiplier = talentOwner.SumTalentsOfDoubleAsReactiveProperty<Talents.CriticalMultiplier>();
+		criticalMultiplier = baseCriticalMultiplier.AddTalentsAsPercent<Talents.IncreaseCriticalMultiplier>(talentOwner).AddTo(Disposables);
 
 		this.scheduler = scheduler;
 		attackDisposable = new SerialDisposable().AddTo(Disposables);
