@@ -35,7 +35,7 @@ public static class VoteExtensions
 
             var trigger = new BehaviorSubject<Unit>(Unit.Default);
 
-            var subscriber1 = broker.Receive<T>()
+            var voteSubscription = broker.Receive<T>()
                 .Subscribe(vote =>
                 {
                     if (vote.IsAgreed)
@@ -50,7 +50,7 @@ public static class VoteExtensions
                     trigger.OnNext(Unit.Default);
                 });
 
-            var subscriber2 = trigger.SubscribeWithState2(observer, dict, (x, obs, d) =>
+            var triggerSubscription = trigger.SubscribeWithState2(observer, dict, (x, obs, d) =>
             {
                 obs.OnNext(d.Values);
             }, (ex, obs, _) =>
@@ -61,7 +61,7 @@ public static class VoteExtensions
                 obs.OnCompleted();
             });
 
-            return StableCompositeDisposable.Create(trigger, subscriber1, subscriber2);
+            return StableCompositeDisposable.Create(trigger, voteSubscription, triggerSubscription);
         });
     }
 }

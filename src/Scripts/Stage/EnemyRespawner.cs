@@ -45,7 +45,7 @@ public class EnemyRespawner : DisposableBase
 	}
 	
 	private static readonly Logger logger = new Logger("EnemyRespawner");
-	private Dictionary<string, object> tmpDict = new Dictionary<string, object>();
+	private Dictionary<string, object> roundSearchKey = new Dictionary<string, object>();
 	private RoundComparer roundComparer = new RoundComparer();
 
 	public EnemyRespawner(Dictionary<string, object> source, EnemyModel enemy, EnemyTypeContainer enemyTypeContainer, StageProgress stageProgress, StageUpdater stageUpdater, ITalentOwner talentOwner)
@@ -95,29 +95,29 @@ public class EnemyRespawner : DisposableBase
 					respawnDisposable.Disposable = null;
 
 					// 復活の条件
-					IObservable<bool> check0 = enemy.Health.Current.Value <= 0
+					IObservable<bool> enemyDead = enemy.Health.Current.Value <= 0
 						? Observable.Return(stageProgress.Boss.Value).Do (boss => logger.LogFormatLazy ("respawn trigger: enemy dead, boss={0}", boss))
 						: Observable.Never<bool> ();
-					IObservable<bool> check1 = MessageBroker.Default.Receive<PrestigeSuccessEvent>()
+					IObservable<bool> prestigeSucceeded = MessageBroker.Default.Receive<PrestigeSuccessEvent>()
 						.Select(_ => stageProgress.Boss.Value);
-					IObservable<bool> check2 = enemy.SpawnInfo.Where(info => info == null)
+					IObservable<bool> noSpawnInfo = enemy.SpawnInfo.Where(info => info == null)
 						.DistinctUntilChanged()
 						.Select(_ => stageProgress.Boss.Value)
 						.Do (boss => logger.LogFormatLazy ("respawn trigger: no spawn info, boss={0}", boss));
-					IObservable<bool> check3 = stageUpdater.ObserveWaveChanged()
+					IObservable<bool> waveChanged = stageUpdater.ObserveWaveChanged()
 						.Select(e => e.BossNextRound && !stageProgress.BossCanceled.Value)
 						.Delay(TimeSpan.FromTicks(RESPAWN_DELAY))
 						.Do (boss => logger.LogFormatLazy ("respawn trigger: wave changed, boss={0}", boss));
-					IObservable<bool> check4 = stageProgress.BossCanceled.ObserveFalseToTrue()
+					IObservable<bool> bossCanceled = stageProgress.BossCanceled.ObserveFalseToTrue()
 						.Select(_ => false)
 						.Do (boss => logger.LogFormatLazy ("respawn trigger: boss canceled, boss={0}", boss));
-					IObservable<bool> check5 = stageProgress.BossCanceled.ObserveTrueToFalse()
+					IObservable<bool> bossRematch = stageProgress.BossCanceled.ObserveTrueToFalse()
 						.Select(x => true)
 						.Do (boss => logger.LogFormatLazy ("respawn trigger: boss rematch, boss={0}", boss));
-					IObservable<bool> check6 = (stageProgress.BossCanceled.Value && enemy.SpawnInfo.Value != null && enemy.SpawnInfo.Value.Tag.StartsWith("boss"))
+					IObservable<bool> forcedBossCancel = (stageProgress.BossCanceled.Value && enemy.SpawnInfo.Value != null && enemy.SpawnInfo.Value.Tag.StartsWith("boss"))
 						? Observable.Return(false).Do (boss => logger.LogFormatLazy ("respawn trigger: force boss cancel, boss={0}", boss))
 						: Observable.Never<bool> ();
-					IObservable<bool> check = Observable.Merge(check0, check1, check2, check3, check4, check5, check6);
+					IObservable<bool> check = Observable.Merge(enemyDead, prestigeSucceeded, noSpawnInfo, waveChanged, bossCanceled, bossRematch, forcedBossCancel);
 					respawnDisposable.Disposable = check.ThrottleFrame(1).Subscribe(boss =>
 						{
 							var enemies = enemiesForCurrentRound.Value;
@@ -220,8 +220,8 @@ public class EnemyRespawner : DisposableBase
 	/// </summary>
 	private IEnumerable<Enemy> FindEnemiesForRound(int round)
 	{
-		tmpDict["round"] = round;
-		var index = stageInfo.BinarySearch(tmpDict, roundComparer);
+		roundSearchKey["round"] = round;
+		var index = stageInfo.BinarySearch(roundSearchKey, roundComparer);
 		if (index < 0)
 		{
 			index = ~index;

@@ -10,14 +10,14 @@ using UnityEngine.Purchasing;
 public class GoldWallet : WalletBase<Gold, Gold.Arithmetic>
 {
 	private bool isDisposed = false;
-	private IDisposable subscription1;
-	private IDisposable subscription2;
+	private IDisposable sourceSubscription;
+	private IDisposable increaseSubscription;
 
 	public GoldWallet(IReactiveProperty<BigInteger> source) : base(new Gold(source.Value))
 	{
-		this.subscription1 = this.Subscribe(x => source.Value = x.Value);
+		this.sourceSubscription = this.Subscribe(x => source.Value = x.Value);
 
-		this.subscription2 = this
+		this.increaseSubscription = this
 			.Select(x => x.Value)
 			.Pairwise((old, new_) => new_ - old)
 			.Where(x => x > 0)
@@ -32,10 +32,10 @@ public class GoldWallet : WalletBase<Gold, Gold.Arithmetic>
 		if (isDisposed) return;
 		isDisposed = true;
 
-		this.subscription1.Dispose();
-		this.subscription1 = null;
-		this.subscription2.Dispose();
-		this.subscription2 = null;
+		this.sourceSubscription.Dispose();
+		this.sourceSubscription = null;
+		this.increaseSubscription.Dispose();
+		this.increaseSubscription = null;
 
 		base.Dispose(disposing);
 	}
