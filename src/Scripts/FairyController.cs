@@ -133,8 +133,7 @@ public class FairyController : MonoBehaviour
 		nDegree = nDegree % 360;
 		var fRadiX = nDegree * degToRad;
 
-		var pos = new Vector3(cx + Mathf.Cos(fRadiX) * loopRadiusX, cy + Mathf.Sin(fRadiX) * loopRadiusY, 0);
-		return pos;
+		return new Vector3(cx + Mathf.Cos(fRadiX) * loopRadiusX, cy + Mathf.Sin(fRadiX) * loopRadiusY, 0);
 	}
 
 	public void Hide()

@@ -37,8 +37,7 @@ public class MainHeroSkill : MonoBehaviour
 		main_hero_fire.Play();
 		SE.Play("se_takuto_skill_02");
 
-		var offset = mainHeroSkillAction.transform.position;
-		var skillActionY = offset.y;
+		var skillActionY = mainHeroSkillAction.transform.position.y;
 		yield return new WaitForSeconds(0.8f);
 
 		main_hero_fire.transform.localPosition = new Vector3(0f, -50f, 0f);
