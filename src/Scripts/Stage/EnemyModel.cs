@@ -53,7 +53,7 @@ public class EnemyModel : DisposableBase
 		this.spawnInfo = this.source.ValueAsReactiveProperty("spawn_info", null as object)
 			.SelectReactiveProperty(EnemySpawnInfo.Converter.Default);
 
-		IReactiveProperty<BigInteger> initialHealth = this.source.ValueAsReactiveProperty("health", "0" as object)
+		IReactiveProperty<BigInteger> initialHealth = this.source.ValueAsReactiveProperty("health", "0")
 			.SelectReactiveProperty<object, BigInteger>(MyValueConverterProvider.Default);
 		ReadOnlyReactivePropertySafe<BigInteger> maxHealth = spawnInfo
 			.Select(info => info == null ? BigIntegerConstants.Zero : info.MaxHealth)

@@ -52,7 +52,7 @@ public class EnemyRespawner : DisposableBase
 	{
 		var convertedSource = source.ToReactiveDictionary();
 
-		this.bossSeed = convertedSource.ValueAsReactiveProperty("boss_seed", (object)0)
+		this.bossSeed = convertedSource.ValueAsReactiveProperty("boss_seed", 0)
 			.SelectReactiveProperty<object, uint>(MyValueConverterProvider.Default);
 		this.enabled = new ReactiveProperty<bool>(false).AddTo(Disposables);
 		this.respawnDisposable = new SerialDisposable().AddTo(Disposables);

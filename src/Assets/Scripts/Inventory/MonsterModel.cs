@@ -198,7 +198,7 @@ public class MonsterModel : InventoryItem<MonsterType>, IServiceProvider, ILevel
 	{
 		this.levelContainer = new LevelContainer(base.Source, "level", 0, base.ItemType.MaxLevel, 1).AddTo(this.Disposables);
 		this.levelUpCost = (from x in this.levelContainer.Level
-		select new Mana((int)Math.Round(this.ItemType.CostA * (float)((int)Math.Pow((double)(x + 1), (double)this.ItemType.CostB))))).ToReadOnlyReactivePropertySafe<Mana>().AddTo(this.Disposables);
+		select new Mana((int)Math.Round(this.ItemType.CostA * (float)((int)Math.Pow(x + 1, this.ItemType.CostB))))).ToReadOnlyReactivePropertySafe<Mana>().AddTo(this.Disposables);
 		this.partnerHeroId = this.Source.ValueAsReactiveProperty("partner", null).SelectReactiveProperty<object, string>(MyValueConverterProvider.Default);
 		this.sleepCooldown = this.Source.ValueAsReactiveProperty("sleep_cooldown", "0:0:0").SelectReactiveProperty<object, TimeSpan>(MyValueConverterProvider.Default);
 		this.sleepCooldownTimer = CountdownTickTimer.StartNew(this.context.Ticks, this.sleepCooldown.Value).AddTo(this.Disposables);

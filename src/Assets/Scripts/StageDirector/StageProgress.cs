@@ -22,9 +22,9 @@ public class StageProgress : DisposableBase {
 
     public StageProgress(Dictionary<string, object> source) {
         ReactiveDictionary<string, object> dict = source.ToReactiveDictionary();
-        IReactiveProperty<int> round = dict.ValueAsReactiveProperty("round", (object)1).SelectReactiveProperty<object, int>(MyValueConverterProvider.Default);
-        IReactiveProperty<int> wave = dict.ValueAsReactiveProperty("wave", (object)1).SelectReactiveProperty<object, int>(MyValueConverterProvider.Default);
-        boss = dict.ValueAsReactiveProperty("boss", (object)false).SelectReactiveProperty<object, bool>(MyValueConverterProvider.Default);
+        IReactiveProperty<int> round = dict.ValueAsReactiveProperty("round", 1).SelectReactiveProperty<object, int>(MyValueConverterProvider.Default);
+        IReactiveProperty<int> wave = dict.ValueAsReactiveProperty("wave", 1).SelectReactiveProperty<object, int>(MyValueConverterProvider.Default);
+        boss = dict.ValueAsReactiveProperty("boss", false).SelectReactiveProperty<object, bool>(MyValueConverterProvider.Default);
         bossCanceled = new ReactiveProperty<bool>(boss.Value).AddTo(Disposables);
 
         RangeProperty<int> roundRange = new RangeProperty<int>(round.Value, 0, MAX_ROUND).AddTo(Disposables);

@@ -25,19 +25,19 @@ public class Statistics : DisposableBase {
 
     public Statistics(Dictionary<string, object> source) {
         ReactiveDictionary<string, object> dict = source.ToReactiveDictionary();
-        enemyKillCount = dict.ValueAsReactiveProperty("enemy_kill_count", (object)0).SelectReactiveProperty<object, int>(MyValueConverterProvider.Default);
-        bossKillCount = dict.ValueAsReactiveProperty("boss_kill_count", (object)0).SelectReactiveProperty<object, int>(MyValueConverterProvider.Default);
-        totalGold = dict.ValueAsReactiveProperty("total_gold", (object)"0").SelectReactiveProperty<object, BigInteger>(MyValueConverterProvider.Default);
-        maxRound = dict.ValueAsReactiveProperty("max_round", (object)0).SelectReactiveProperty<object, int>(MyValueConverterProvider.Default);
-        tapCount = dict.ValueAsReactiveProperty("tap_count", (object)0).SelectReactiveProperty<object, int>(MyValueConverterProvider.Default);
-        maxMonsterCount = dict.ValueAsReactiveProperty("max_monster_count", (object)0).SelectReactiveProperty<object, int>(MyValueConverterProvider.Default);
-        maxDps = dict.ValueAsReactiveProperty("max_dps", (object)"0").SelectReactiveProperty<object, BigInteger>(MyValueConverterProvider.Default);
-        prestigeCount = dict.ValueAsReactiveProperty("prestige_count", (object)0).SelectReactiveProperty<object, int>(MyValueConverterProvider.Default);
-        fairyGiftCount = dict.ValueAsReactiveProperty("fairy_gift_count", (object)0).SelectReactiveProperty<object, int>(MyValueConverterProvider.Default);
-        totalHeroLevelUp = dict.ValueAsReactiveProperty("total_hero_level_up", (object)0).SelectReactiveProperty<object, int>(MyValueConverterProvider.Default);
-        totalMonsterLevelUp = dict.ValueAsReactiveProperty("total_monster_level_up", (object)0).SelectReactiveProperty<object, int>(MyValueConverterProvider.Default);
-        firstEgg = dict.ValueAsReactiveProperty("first_egg", (object)0).SelectReactiveProperty<object, bool>(MyValueConverterProvider.Default);
-        firstSkill = dict.ValueAsReactiveProperty("first_skill", (object)false).SelectReactiveProperty<object, bool>(MyValueConverterProvider.Default);
+        enemyKillCount = dict.ValueAsReactiveProperty("enemy_kill_count", 0).SelectReactiveProperty<object, int>(MyValueConverterProvider.Default);
+        bossKillCount = dict.ValueAsReactiveProperty("boss_kill_count", 0).SelectReactiveProperty<object, int>(MyValueConverterProvider.Default);
+        totalGold = dict.ValueAsReactiveProperty("total_gold", "0").SelectReactiveProperty<object, BigInteger>(MyValueConverterProvider.Default);
+        maxRound = dict.ValueAsReactiveProperty("max_round", 0).SelectReactiveProperty<object, int>(MyValueConverterProvider.Default);
+        tapCount = dict.ValueAsReactiveProperty("tap_count", 0).SelectReactiveProperty<object, int>(MyValueConverterProvider.Default);
+        maxMonsterCount = dict.ValueAsReactiveProperty("max_monster_count", 0).SelectReactiveProperty<object, int>(MyValueConverterProvider.Default);
+        maxDps = dict.ValueAsReactiveProperty("max_dps", "0").SelectReactiveProperty<object, BigInteger>(MyValueConverterProvider.Default);
+        prestigeCount = dict.ValueAsReactiveProperty("prestige_count", 0).SelectReactiveProperty<object, int>(MyValueConverterProvider.Default);
+        fairyGiftCount = dict.ValueAsReactiveProperty("fairy_gift_count", 0).SelectReactiveProperty<object, int>(MyValueConverterProvider.Default);
+        totalHeroLevelUp = dict.ValueAsReactiveProperty("total_hero_level_up", 0).SelectReactiveProperty<object, int>(MyValueConverterProvider.Default);
+        totalMonsterLevelUp = dict.ValueAsReactiveProperty("total_monster_level_up", 0).SelectReactiveProperty<object, int>(MyValueConverterProvider.Default);
+        firstEgg = dict.ValueAsReactiveProperty("first_egg", 0).SelectReactiveProperty<object, bool>(MyValueConverterProvider.Default);
+        firstSkill = dict.ValueAsReactiveProperty("first_skill", false).SelectReactiveProperty<object, bool>(MyValueConverterProvider.Default);
     }
 
     public IReactiveProperty<int> EnemyKillCount {

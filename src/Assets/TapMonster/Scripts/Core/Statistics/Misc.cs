@@ -10,9 +10,9 @@ public class Misc
 	public Misc(Dictionary<string, object> source, Statistics stats)
 	{
 		var reactiveDictionary = source.ToReactiveDictionary();
-		wabi102_isReceived = reactiveDictionary.ValueAsReactiveProperty("wabi102_received", (object)0).SelectReactiveProperty<object, bool>(MyValueConverterProvider.Default);
-		wabi102_prestigeCount = reactiveDictionary.ValueAsReactiveProperty("wabi102_prestige_count", (object)(-1)).SelectReactiveProperty<object, int>(MyValueConverterProvider.Default);
-		wabi105_isReceived = reactiveDictionary.ValueAsReactiveProperty("wabi105_received", (object)0).SelectReactiveProperty<object, bool>(MyValueConverterProvider.Default);
+		wabi102_isReceived = reactiveDictionary.ValueAsReactiveProperty("wabi102_received", 0).SelectReactiveProperty<object, bool>(MyValueConverterProvider.Default);
+		wabi102_prestigeCount = reactiveDictionary.ValueAsReactiveProperty("wabi102_prestige_count", -1).SelectReactiveProperty<object, int>(MyValueConverterProvider.Default);
+		wabi105_isReceived = reactiveDictionary.ValueAsReactiveProperty("wabi105_received", 0).SelectReactiveProperty<object, bool>(MyValueConverterProvider.Default);
 
 		if (IsVersionMatchedForWabi102())
 		{

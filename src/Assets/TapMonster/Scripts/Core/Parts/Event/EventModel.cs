@@ -39,10 +39,10 @@ namespace TapMonster
 
 		public EventModel(EventType eventType, Dictionary<string, object> source) : base(eventType, source)
 		{
-			retryCount = Source.ValueAsReactiveProperty("retry_count", (object)false).SelectReactiveProperty<object, int>(MyValueConverterProvider.Default);
-			isSubmitted = Source.ValueAsReactiveProperty("submitted", (object)false).SelectReactiveProperty<object, bool>(MyValueConverterProvider.Default);
-			isCompleted = Source.ValueAsReactiveProperty("completed", (object)false).SelectReactiveProperty<object, bool>(MyValueConverterProvider.Default);
-			hasScore = Source.ValueAsReactiveProperty("has_score", (object)false).SelectReactiveProperty<object, bool>(MyValueConverterProvider.Default);
+			retryCount = Source.ValueAsReactiveProperty("retry_count", false).SelectReactiveProperty<object, int>(MyValueConverterProvider.Default);
+			isSubmitted = Source.ValueAsReactiveProperty("submitted", false).SelectReactiveProperty<object, bool>(MyValueConverterProvider.Default);
+			isCompleted = Source.ValueAsReactiveProperty("completed", false).SelectReactiveProperty<object, bool>(MyValueConverterProvider.Default);
+			hasScore = Source.ValueAsReactiveProperty("has_score", false).SelectReactiveProperty<object, bool>(MyValueConverterProvider.Default);
 		}
 
 		public IReactiveProperty<int> RetryCount { get { return retryCount; } }
