@@ -198,7 +198,7 @@ public class MonsterModel : InventoryItem<MonsterType>, IServiceProvider, ILevel
 	{
 		this.levelContainer = new LevelContainer(base.Source, "level", 0, base.ItemType.MaxLevel, 1).AddTo(this.Disposables);
 		this.levelUpCost = (from x in this.levelContainer.Level
-		select new Mana((int)Math.Round(this.ItemType.CostA * (float)((int)Math.Pow((double)(x + 1), (double)this.ItemType.CostB))))).ToReadOnlyReactivePropertySafe<Mana>().AddTo(this.Disposables);
+		select new Mana((int)Math.Round(this.ItemType.CostA * (float)((int)Math.Pow(x + 1, this.ItemType.CostB))))).ToReadOnlyReactivePropertySafe<Mana>().AddTo(this.Disposables);
 		this.partnerHeroId = this.Source.ValueAsReactiveProperty("partner", null).SelectReactiveProperty<object, string>(MyValueConverterProvider.Default);
 		this.sleepCooldown = this.Source.ValueAsReactiveProperty("sleep_cooldown", "0:0:0").SelectReactiveProperty<object, TimeSpan>(MyValueConverterProvider.Default);
 		this.sleepCooldownTimer = CountdownTickTimer.StartNew(this.context.Ticks, this.sleepCooldown.Value).AddTo(this.Disposables);
@@ -232,8 +232,8 @@ public class MonsterModel : InventoryItem<MonsterType>, IServiceProvider, ILevel
 		select state == MonsterLevelUpState.Available).ToReactiveCommand(true).AddTo(this.Disposables);
 		this.levelUpCommand.Subscribe(delegate(Unit _)
 		{
-			bool flag = this.context.ManaWallet.Spend(this.levelUpCost.Value, null, false);
-			if (flag)
+			bool success = this.context.ManaWallet.Spend(this.levelUpCost.Value, null, false);
+			if (success)
 			{
 				this.levelContainer.Level.Value++;
 				MessageBroker.Default.Publish<MonsterLevelUpEvent>(new MonsterLevelUpEvent(1));
@@ -281,8 +281,8 @@ public class MonsterModel : InventoryItem<MonsterType>, IServiceProvider, ILevel
 		public MonsterModel Convert(object value)
 		{
 			Dictionary<string, object> dictionary = (Dictionary<string, object>)value;
-			string arg = MyValueConverterProvider.Default.GetConverter<object, string>().Convert(dictionary["id"]);
-			return new MonsterModel(this.monsterTypeProvider.Get(arg), this.context, dictionary);
+			string id = MyValueConverterProvider.Default.GetConverter<object, string>().Convert(dictionary["id"]);
+			return new MonsterModel(this.monsterTypeProvider.Get(id), this.context, dictionary);
 		}
 
 		public object ConvertBack(MonsterModel value)
