@@ -42,7 +42,7 @@ public class WeaponViewPresenter : GameModelPresenterBase {
         view.SetTitle(HEADER_TITLE);
 
         view.SetDiamonds(string.Empty);
-        view.SetGachaCost(100.ToString());
+        view.SetGachaCost(WeaponGacha.PLAY_COST.ToString());
         
         base.Initialize(gameModel);
     }

@@ -20,7 +20,7 @@ public class WeaponGachaViewPresenter : GameModelPresenterBase {
     }
 
     public string Message {
-      get { return string.Format(Localization.Get("weapon_gacha_confirm_message_format"), 100); }
+      get { return string.Format(Localization.Get("weapon_gacha_confirm_message_format"), WeaponGacha.PLAY_COST); }
     }
 
     public ConfirmDialogView.DialogBtnType DialogButtonType {
@@ -83,7 +83,7 @@ public class WeaponGachaViewPresenter : GameModelPresenterBase {
       view.SetResultType(WeaponGachaView.ResultType.Runes);
       view.SetRunes("x" + runes);
     }
-    view.SetCost(100.ToString());
+    view.SetCost(WeaponGacha.PLAY_COST.ToString());
     view.SetWeaponName(type.Name);
     view.SetWeaponSpriteName((string)type.UserInfo.GetValueOrDefault("icon", string.Empty) + ".png");
     view.SetWeaponRarity(ToWeaponRarity(type.Rarity));
