@@ -205,7 +205,7 @@ public class PartyViewPresenter : GameModelPresenterBase
         {
             this.userName = userName;
 
-            var levelList = hero.ItemType.DpsListForLevelsWithTalents(new int[]{ 1, 100, 250, 500, 1000 }, talentOwner);
+            var levelList = hero.ItemType.DpsListForLevelsWithTalents(new int[]{ HeroModel.LevelForGradeD, HeroModel.LevelForGradeC, HeroModel.LevelForGradeB, HeroModel.LevelForGradeA, HeroModel.LevelForGradeS }, talentOwner);
             var skillIcon = (string)hero.ItemType.UserInfo.GetValueOrDefault("skill_icon", string.Empty);
 
             model = new PartyDialogModel()
@@ -224,35 +224,35 @@ public class PartyViewPresenter : GameModelPresenterBase
 
                 discription = (string)hero.ItemType.UserInfo.GetValueOrDefault("bio", string.Empty),
 
-                isUnlockedD = hero.Grade.Value >= 0,
-                unlockLevelD = "Lv." + 1,
+                isUnlockedD = hero.Grade.Value >= HeroModel.GradeD,
+                unlockLevelD = "Lv." + HeroModel.LevelForGradeD,
                 upAttackD = NumberFormatter.ToString(levelList[0]),
                 upSkillIconNameD = skillIcon,
-                upSkillD = hero.HeroPower.DescriptionForGrade(0),
+                upSkillD = hero.HeroPower.DescriptionForGrade(HeroModel.GradeD),
 
-                isUnlockedC = hero.Grade.Value >= 1,
-                unlockLevelC = "Lv." + 100,
+                isUnlockedC = hero.Grade.Value >= HeroModel.GradeC,
+                unlockLevelC = "Lv." + HeroModel.LevelForGradeC,
                 upAttackC = NumberFormatter.ToString(levelList[1]),
                 upSkillIconNameC = skillIcon,
-                upSkillC = hero.HeroPower.DescriptionForGrade(1),
+                upSkillC = hero.HeroPower.DescriptionForGrade(HeroModel.GradeC),
 
-                isUnlockedB = hero.Grade.Value >= 2,
-                unlockLevelB = "Lv." + 250,
+                isUnlockedB = hero.Grade.Value >= HeroModel.GradeB,
+                unlockLevelB = "Lv." + HeroModel.LevelForGradeB,
                 upAttackB = NumberFormatter.ToString(levelList[2]),
                 upSkillIconNameB = skillIcon,
-                upSkillB = hero.HeroPower.DescriptionForGrade(2),
+                upSkillB = hero.HeroPower.DescriptionForGrade(HeroModel.GradeB),
 
-                isUnlockedA = hero.Grade.Value >= 3,
-                unlockLevelA = "Lv." + 500,
+                isUnlockedA = hero.Grade.Value >= HeroModel.GradeA,
+                unlockLevelA = "Lv." + HeroModel.LevelForGradeA,
                 upAttackA = NumberFormatter.ToString(levelList[3]),
                 upSkillIconNameA = skillIcon,
-                upSkillA = hero.HeroPower.DescriptionForGrade(3),
+                upSkillA = hero.HeroPower.DescriptionForGrade(HeroModel.GradeA),
 
-                isUnlockedS = hero.Grade.Value >= 4,
-                unlockLevelS = "Lv." + 1000,
+                isUnlockedS = hero.Grade.Value >= HeroModel.GradeS,
+                unlockLevelS = "Lv." + HeroModel.LevelForGradeS,
                 upAttackS = NumberFormatter.ToString(levelList[4]),
                 upSkillIconNameS = skillIcon,
-                upSkillS = hero.HeroPower.DescriptionForGrade(4),
+                upSkillS = hero.HeroPower.DescriptionForGrade(HeroModel.GradeS),
             };
         }
 
@@ -315,7 +315,7 @@ public class PartyViewPresenter : GameModelPresenterBase
 			timeToRespawn = string.Empty;
 		}
 
-		if (hero.Level.Value < 2000)
+		if (hero.Level.Value < HeroModel.MAX_LEVEL)
 		{
 			deltaDamage = hero.ItemType.DpsListForLevelsWithTalents (new int[] { hero.Level.Value + 1 }, talentOwner)[0] - hero.Dps.Value;
 
@@ -362,7 +362,7 @@ public class PartyViewPresenter : GameModelPresenterBase
 			reviveCost = hero.FirstAidCost.Value.Value.ToString(),
 			reviveEnabled = hero.FirstAidCommand.CanExecute.Value,
 
-			isMaxLevel = (hero.Level.Value >= 2000),
+			isMaxLevel = (hero.Level.Value >= HeroModel.MAX_LEVEL),
 
 			isNew = false,
 		};
