@@ -9,7 +9,7 @@ public class MainAttackEffect : AttackEffectView
 	public Transform[] trailParents;
 	public Animation mainHeroAnimation;
 
-	private int i;
+	private int attackIndex;
 
 	private SerialDisposable attackDisposable;
 
@@ -20,7 +20,7 @@ public class MainAttackEffect : AttackEffectView
 
 	public override void PlayAttackEffect(float timeScale)
 	{
-		var anim = attackAnimations[i];
+		var anim = attackAnimations[attackIndex];
 
 		mainHeroAnimation.Rewind(anim);
 		mainHeroAnimation.CrossFade(anim, 0.1f);
@@ -31,13 +31,13 @@ public class MainAttackEffect : AttackEffectView
 			.TakeOne(x => !x)
 			.Subscribe(_ => mainHeroAnimation.Play("Idel"));
 
-		var prefab = bladeTrailPrefabs[i];
+		var prefab = bladeTrailPrefabs[attackIndex];
 		var trail = Instantiate(prefab);
-		trail.transform.SetParent(trailParents[i], false);
+		trail.transform.SetParent(trailParents[attackIndex], false);
 		trail.depth = 10;
 		Destroy(trail.gameObject, 1f);
 
-		i++;
-		i %= attackAnimations.Length;
+		attackIndex++;
+		attackIndex %= attackAnimations.Length;
 	}
 }

@@ -50,10 +50,10 @@ public class PrestigeUI : PrestigeView
 
     public void OnPrestige()
     {
-        ScreenEffect effecr = FindObjectOfType<ScreenEffect>();
-        if (effecr != null)
+        ScreenEffect effect = FindObjectOfType<ScreenEffect>();
+        if (effect != null)
         {
-            effecr.PlayPrestige(this);
+            effect.PlayPrestige(this);
             SE.Play("se_rebirth");
         }
     }

@@ -201,8 +201,8 @@ public class CommonHeroUI : HeroView
 
 		if (screenEffect)
 		{
-			var screenEY = FindObjectOfType<ScreenEffect>();
-			if (screenEY != null) screenEY.PlayHeroDeadEffect();
+			var effect = FindObjectOfType<ScreenEffect>();
+			if (effect != null) effect.PlayHeroDeadEffect();
 		}
 
 		var titleSplashObject = GameObject.FindGameObjectWithTag("splash"); // Title splash

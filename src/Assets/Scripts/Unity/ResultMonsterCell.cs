@@ -20,11 +20,11 @@ public class ResultMonsterCell : MonoBehaviour
 				monsterSprite.SetDimensions ( data.width , data.height );
 		}
 
-		public void SetMana ( bool boo )
+		public void SetMana ( bool isMana )
 		{
-				manaSprite.enabled = boo;
-				manaMonsterSprite.enabled = boo;
-				monsterSprite.enabled = !boo;
+				manaSprite.enabled = isMana;
+				manaMonsterSprite.enabled = isMana;
+				monsterSprite.enabled = !isMana;
 		}
 
 }

@@ -57,8 +57,8 @@ public class EnemyPresenter : GameModelPresenterBase {
 				} else {
 					type = EnemyView.EnemyType.Nomal;
 				}
-				var isAttacked = !model.Ticker.Enabled;
-				view.Show ("Enemys/" + enemy.Prefab, type, power, isAttacked);
+				var noSound = !model.Ticker.Enabled;
+				view.Show ("Enemys/" + enemy.Prefab, type, power, noSound);
 			})
 			.AddTo (disposable);
 		

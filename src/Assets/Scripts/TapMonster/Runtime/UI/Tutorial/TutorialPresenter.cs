@@ -19,12 +19,12 @@ public class TutorialPresenter : GameModelPresenterBase {
             .Select(_ => tutorial))
         .Switch()
         .Subscribe(tutorial => {
-          var left = tutorial.ItemType.Id;
-          var right = model.Tutorial.Current.Value == null
+          var expected = tutorial.ItemType.Id;
+          var actual = model.Tutorial.Current.Value == null
               ? ("null")
               : model.Tutorial.Current.Value.ItemType.Id;
-          logger.LogFormatLazy("tutorial finished, expected={0}, actual={1}", left, right);
-          if (left == right) {
+          logger.LogFormatLazy("tutorial finished, expected={0}, actual={1}", expected, actual);
+          if (expected == actual) {
             this.dialog.Hide();
             model.Tutorial.EndCurrent();
           }

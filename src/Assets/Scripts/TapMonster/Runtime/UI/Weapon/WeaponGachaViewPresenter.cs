@@ -66,8 +66,8 @@ public class WeaponGachaViewPresenter : GameModelPresenterBase {
     viewDisposable.Disposable = null;
     WeaponType type;
     int runes;
-    bool placed = model.WeaponGacha.Play(out type, out runes);
-    if (!placed) {
+    bool played = model.WeaponGacha.Play(out type, out runes);
+    if (!played) {
       view.SetVisible(false);
       viewDisposable.Disposable = null;
       return;
