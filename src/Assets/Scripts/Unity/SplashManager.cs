@@ -102,7 +102,7 @@ public class SplashManager : SplashView
 
 				int offset = 4;
 				var widget = tortelio.GetComponent <UIWidget> ();
-				widget.SetScreenRect ( 0, 0, ( int )750 + offset, ( int )( 750 * ratio ) + offset );//なんか小さく切れるのでoffset足しました。
+				widget.SetScreenRect ( 0, 0, 750 + offset, ( int )( 750 * ratio ) + offset );//なんか小さく切れるのでoffset足しました。
 
 				loadingDisposable = new SerialDisposable ().AddTo ( gameObject );
 				isLoading = new ReactiveProperty<bool> ( false ).AddTo ( gameObject );

@@ -39,7 +39,7 @@ public class TutorialPresenter : GameModelPresenterBase {
   }
 
   IObservable<Unit> ShowDialogsAsync(TutorialModel tutorial) {
-    var quotes = (IEnumerable)(IList<object>)tutorial.ItemType.UserInfo["quotes"];
+    var quotes = (IList<object>)tutorial.ItemType.UserInfo["quotes"];
     var chain = quotes.Cast<Dictionary<string, object>>()
                 .Select((dict, index) => Observable.Defer(() => {
                   logger.LogFormatLazy("show dialog, tutorial={0}, index={1}", tutorial.ItemType.Id, index);
