@@ -15,7 +15,7 @@ public class AchievementViewPresenter : GameModelPresenterBase
 
 	protected override void Initialize (IReadOnlyReactiveProperty<GameModel> gameModel)
 	{
-		if (!((bool)view)) {
+		if (!view) {
 			logger.Warning ("view is null", this);
 			return;
 		}

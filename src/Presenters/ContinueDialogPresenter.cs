@@ -12,7 +12,7 @@ public class ContinueDialogPresenter : GameModelPresenterBase
 
 	protected override void Initialize (IReadOnlyReactiveProperty<GameModel> gameModel)
 	{
-		if (!(bool)dialog) {
+		if (!dialog) {
 			logger.Warning ("dialog is null");
 			return;
 		}

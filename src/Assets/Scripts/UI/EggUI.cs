@@ -28,7 +28,7 @@ public class EggUI : EggView
 
 		for (int i = 0; i < items.Length; ++i)
 		{
-			var eggListCell = (EggListCell) Instantiate(eggListCellPrefab);
+			var eggListCell = Instantiate(eggListCellPrefab);
 			eggListCell.SetModel(items[i]);
 			eggListCell.transform.SetParent(grid.transform, false);
 		}

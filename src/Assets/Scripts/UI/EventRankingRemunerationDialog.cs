@@ -31,7 +31,7 @@ public class EventRankingRemunerationDialog : EventRankingRemunerationDialogView
 
 		for (int i = 0; i < models.Length; ++i)
 		{
-			var cell = (RemunerationCell) Instantiate(prefab);
+			var cell = Instantiate(prefab);
 			cell.SetModel(models[i], i);
 			cell.transform.SetParent(grid.transform, false);
 		}

@@ -21,7 +21,7 @@ public static class RenderQueueHelper
 
 		var cloneList = new List<Material>();
 		foreach(var renderer in targets) {
-			var clone = UnityEngine.Object.Instantiate(renderer.sharedMaterial) as Material;
+			var clone = UnityEngine.Object.Instantiate(renderer.sharedMaterial);
 			clone.renderQueue = renderQueue;
 			renderer.material = clone;
 			cloneList.Add(clone);

@@ -24,7 +24,7 @@ public class SetRenderQueue : MonoBehaviour
 		} else {
 			cloneList = new List<Material>();
 			foreach(var renderer in targetRenderers) {
-				var clone = UnityEngine.Object.Instantiate(renderer.sharedMaterial) as Material;
+				var clone = UnityEngine.Object.Instantiate(renderer.sharedMaterial);
 				clone.renderQueue = renderQueue;
 				renderer.material = clone;
 				cloneList.Add(clone);
