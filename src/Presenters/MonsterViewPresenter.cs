@@ -177,7 +177,7 @@ public class MonsterViewPresenter : GameModelPresenterBase
     MonsterListModel OwnedViewItem(MonsterModel model, BadgeModel badgeModel)
     {
         var time = model.SleepCooldownRemaining.Value;
-        var listModel = new MonsterListModel
+        return new MonsterListModel
         {
             id = model.ItemType.Id,
             spriteName = (string)model.ItemType.UserInfo.GetValueOrDefault("thumbnail", string.Empty),
@@ -198,7 +198,6 @@ public class MonsterViewPresenter : GameModelPresenterBase
             },
             isMaxLevel = model.LevelUpState.Value == MonsterLevelUpState.MaxLevel,
         };
-        return listModel;
     }
 
     IObservable<Unit> GetChanges(MonsterModel monster, BadgeModel badgeModel)

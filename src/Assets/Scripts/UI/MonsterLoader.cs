@@ -146,8 +146,7 @@ public class MonsterLoader : EnemyView {
         }
 
         logger.LogFormatLazy("preload, prefab={0}", prefabName);
-        var fetch = assetCache.Fetch(prefabName, typeof(GameObject));
-        return fetch;
+        return assetCache.Fetch(prefabName, typeof(GameObject));
     }
 
     public void ClearCache() {
