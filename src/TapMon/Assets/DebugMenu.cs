@@ -127,11 +127,11 @@ public class DebugMenu : MonoBehaviour
 
 	private void OnGUI()
 	{
-		var height = Screen.height / 480f;
-		GUI.matrix = Matrix4x4.TRS(Vector3.zero, Quaternion.identity, Vector3.one * height);
+		var scale = Screen.height / 480f;
+		GUI.matrix = Matrix4x4.TRS(Vector3.zero, Quaternion.identity, Vector3.one * scale);
 		var model = gameModelContainer.Model.Value;
 
-		using (GuiScope.Area(new Rect(0.0f, 0.0f, Screen.width / height, Screen.height / height)))
+		using (GuiScope.Area(new Rect(0.0f, 0.0f, Screen.width / scale, Screen.height / scale)))
 		using (GuiScope.ScrollView(ref scrollPos))
 		{
 			GUILayout.Label("デバッグメニュー");
