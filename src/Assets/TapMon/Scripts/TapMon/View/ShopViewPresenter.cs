@@ -233,15 +233,15 @@ public class ShopViewPresenter : GameModelPresenterBase
 
     IObservable<Unit> GetChanges(PerkModel perk)
     {
-        IObservable<Unit> _;
+        IObservable<Unit> visibleChanged;
         if (perk.ItemType.ProductId != null) {
-            _ = visible
+            visibleChanged = visible
             .Where(x => x)
             .AsUnitObservable();
-            var __ = MyStore.Current.GetProduct(perk.ItemType.ProductId).BuyState
+            var buyStateChanged = MyStore.Current.GetProduct(perk.ItemType.ProductId).BuyState
             .AsUnitObservable();
-            return Observable.Merge(_, __)
-            .Where(_x => visible.Value)
+            return Observable.Merge(visibleChanged, buyStateChanged)
+            .Where(_ => visible.Value)
             .BatchFrame();
         } else {
 			var skill = perk.SkillSlot.Skill as Skills.GoldRush;
@@ -251,13 +251,13 @@ public class ShopViewPresenter : GameModelPresenterBase
 			} else {
 				goldAmount = Observable.Never<Unit>();
 			}
-            _ = visible
+            visibleChanged = visible
             .Where(x => x)
             .AsUnitObservable();
-            var __ = perk.Cost.AsUnitObservable();
-            var ___ = perk.BuyState.AsUnitObservable();
-            return Observable.Merge(_, __, ___, goldAmount)
-            .Where(_x => visible.Value)
+            var costChanged = perk.Cost.AsUnitObservable();
+            var buyStateChanged = perk.BuyState.AsUnitObservable();
+            return Observable.Merge(visibleChanged, costChanged, buyStateChanged, goldAmount)
+            .Where(_ => visible.Value)
             .BatchFrame();
         }
     }
