@@ -85,10 +85,10 @@ public class InterstitialAdPresenter : GameModelPresenterBase
             if (20 <= TabCount)
             {
                 // 広告を表示しようとして、表示が成功したかどうか
-                var r = ShowInterstitial();
+                var shown = ShowInterstitial();
 
                 // 広告表示を試みて、成功した場合、タブカウントを初期化
-                if (r) TabCount = 0;
+                if (shown) TabCount = 0;
             }
             else
             {
@@ -96,10 +96,10 @@ public class InterstitialAdPresenter : GameModelPresenterBase
                 if (50 <= KillCount)
                 {
                     // 広告を表示しようとして、表示が成功したかどうか
-                    var r = ShowInterstitial();
+                    var shown = ShowInterstitial();
 
                     // 広告表示を試みて、成功した場合、キルカウントを初期化
-                    if (r) KillCount = 0;
+                    if (shown) KillCount = 0;
                 }
             }
         })
