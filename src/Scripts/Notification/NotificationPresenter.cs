@@ -65,12 +65,12 @@ public class NotificationPresenter : PresenterBase<IReadOnlyReactiveProperty<Gam
 
         if (eventResults != null)
         {
-            var serverDatetimeOffset = DateTimeOffset.Now;
+            var now = DateTimeOffset.Now;
             foreach (var info in eventResults)
             {
-                if (info.StartTime != null && info.StartTime.Value > serverDatetimeOffset)
+                if (info.StartTime != null && info.StartTime.Value > now)
                 {
-                    var time = info.StartTime.Value - serverDatetimeOffset;
+                    var time = info.StartTime.Value - now;
                     var message = string.Format(Localization.Get("notification_event_format"), info.EventName);
                     ScheduleNotification(message, (int)Math.Ceiling(time.TotalSeconds));
                 }
