@@ -82,7 +82,7 @@ public class HeroModel : InventoryItem<HeroType>, IServiceProvider, ILevelOwner,
     {
         public Regenerator(HeroModel parent)
         {
-            var regenAmount = 100.ToConstantProperty()
+            var regenAmount = LevelForGradeC.ToConstantProperty()
                 .AddTalentsAsPercent<Talents.IncreaseAllHeroRegeneration>(parent.Context.GlobalTalentOwner)
                 .AddTalentsAsPercent<Talents.IncreaseHeroRegeneration>(parent.Context.GlobalTalentOwner, x => x.HeroId == parent.ItemType.Id)
                 .Select(x => ((BigInteger)x).Multiply(0.01))
@@ -546,7 +546,7 @@ public class HeroModel : InventoryItem<HeroType>, IServiceProvider, ILevelOwner,
         //
         CreateLevelUpCommand(levelUpCost, 1, out levelUpState, out levelUpCommand).AddTo(Disposables);
         CreateLevelUpCommand(levelUpCostByTen, 10, out levelUpByTenState, out levelUpByTenCommand).AddTo(Disposables);
-        CreateLevelUpCommand(levelUpCostByHundred, 100, out levelUpByHundredState, out levelUpByHundredCommand).AddTo(Disposables);
+        CreateLevelUpCommand(levelUpCostByHundred, LevelForGradeC, out levelUpByHundredState, out levelUpByHundredCommand).AddTo(Disposables);
 
         heroPowerCooldown = Source.ValueAsReactiveProperty("hero_power_cooldown", "0:0:0")
             .SelectReactiveProperty<object, TimeSpan>(MyValueConverterProvider.Default);
